@@ -1,0 +1,7 @@
+namespace TalsaFen.Client.Shared
+{
+    public partial class MainLayoutBlank
+    {
+
+    }
+}
