@@ -60,6 +60,7 @@ namespace TalsaFen.Core.Services.Logic
             // AzureKeyCredential rejects an empty key by throwing, so missing keys also fail here.
             var openAIKeyCredential = new AzureKeyCredential(openAIApiKey);
             OpenAIClient = new OpenAIClient(new Uri(endpoint), openAIKeyCredential);
+            OpenAIClient.UseDeployment(DeploymentModel);
 
             var adminCredential = new AzureKeyCredential(Key);
             SearchIndexClient indexClient = new SearchIndexClient(new Uri(ServiceEndpoint), adminCredential);
@@ -100,7 +101,6 @@ namespace TalsaFen.Core.Services.Logic
                         QueryCaption = new QueryCaption(QueryCaptionType.Extractive),
                         QueryAnswer = new QueryAnswer(QueryAnswerType.Extractive)
                     },
-                    QueryLanguage = QueryLanguage.EnUs,
                     QueryType = SearchQueryType.Semantic,
                     Size = 5
                 };
@@ -177,7 +177,7 @@ namespace TalsaFen.Core.Services.Logic
                 var chatCompletionsOptions = ChatQueryConfiguration(searchText);
                 // Only the first choice is read; if Choices is empty the index error is turned
                 // into the generic exception below.
-                var chatResult = (await OpenAIClient.GetChatCompletionsAsync(chatCompletionsOptions)).Value.Choices[0].Message;
+                var chatResult = (await OpenAIClient.GetChatCompletionsAsync(DeploymentModel, chatCompletionsOptions)).Value.Choices[0].Message;
 
                 //Get chat result text
                 searchResult.Text = chatResult.Content;
@@ -204,29 +204,8 @@ namespace TalsaFen.Core.Services.Logic
             {
                 Messages =
                 {
-                    new ChatRequestUserMessage(searchText)
+                    new ChatMessage(ChatRole.User, searchText)
                 },
-                AzureExtensionsOptions = new AzureChatExtensionsOptions()
-                {
-                    Extensions =
-                           {
-                               new AzureCognitiveSearchChatExtensionConfiguration()
-                               {
-                                   // The null fallback cannot apply since the endpoint is already
-                                   // non-null, and an empty endpoint would have failed
-                                   // construction.
-                                   SearchEndpoint = new Uri(ServiceEndpoint??string.Empty),
-                                   IndexName = IndexName,
-
-                                   Authentication = new OnYourDataApiKeyAuthenticationOptions(Key),
-
-                                   // Only if you want Hybrid semantic search over your data
-                                   QueryType = AzureCognitiveSearchQueryType.Semantic,
-                                   SemanticConfiguration = SemanticSearchConfigName
-                               }
-                           }
-                },
-                DeploymentName = DeploymentModel,
                 MaxTokens = 800,
                 Temperature = 0f,
             };

@@ -50,25 +50,25 @@ public class BaseRepositoryAsync : IBaseRepositoryAsync
 
     private void CreateTables()
     {
-        // These calls are not awaited, so the constructor returns before tables exist and their
-        // exceptions bypass the catch above.
-        Conn.CreateTableAsync<Article>();
-        Conn.CreateTableAsync<Layout>();
-        Conn.CreateTableAsync<LayoutWidget>();
-        Conn.CreateTableAsync<ContentVersion> ();
-        Conn.CreateTableAsync<Folder>();
-        Conn.CreateTableAsync<Image>();
-        Conn.CreateTableAsync<Settings>();
-        Conn.CreateTableAsync<Tag>();
-        Conn.CreateTableAsync<Theme>();
-        Conn.CreateTableAsync<Topic>();
-        Conn.CreateTableAsync<Widget>();
-        Conn.CreateTableAsync<ThemeToIssue>();
-        Conn.CreateTableAsync<ArticleExceptionOrder>();
-        Conn.CreateTableAsync<BookMark>();
-        Conn.CreateTableAsync<MergedPublications>();
-        Conn.CreateTableAsync<ContentReference>();
-        Conn.CreateTableAsync<AppUser>();
+        // The constructor waits for every table, so no query runs before its table exists.
+        Task.WaitAll(
+        Conn.CreateTableAsync<Article>(),
+        Conn.CreateTableAsync<Layout>(),
+        Conn.CreateTableAsync<LayoutWidget>(),
+        Conn.CreateTableAsync<ContentVersion>(),
+        Conn.CreateTableAsync<Folder>(),
+        Conn.CreateTableAsync<Image>(),
+        Conn.CreateTableAsync<Settings>(),
+        Conn.CreateTableAsync<Tag>(),
+        Conn.CreateTableAsync<Theme>(),
+        Conn.CreateTableAsync<Topic>(),
+        Conn.CreateTableAsync<Widget>(),
+        Conn.CreateTableAsync<ThemeToIssue>(),
+        Conn.CreateTableAsync<ArticleExceptionOrder>(),
+        Conn.CreateTableAsync<BookMark>(),
+        Conn.CreateTableAsync<MergedPublications>(),
+        Conn.CreateTableAsync<ContentReference>(),
+        Conn.CreateTableAsync<AppUser>());
     }
 
     public async Task<List<T>> GetQueryAsync<T>(string query) where T : new()

@@ -4,10 +4,8 @@ using Microsoft.JSInterop;
 using System.Threading;
 using TalsaFen.Core.Services.Interfaces;
 using System.IO;
-using TalsaFen.Core.Repositories.Models;
 using System.Text.Json;
 using Microsoft.Maui.Controls;
-using TalsaFen.Core.Common;
 
 namespace TalsaFen.Core.Services.Logic
 {

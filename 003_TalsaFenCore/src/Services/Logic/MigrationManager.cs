@@ -2,7 +2,6 @@ using Blazored.LocalStorage;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
-using TalsaFen.Core.Repositories.Models;
 using TalsaFen.Core.Services.Interfaces;
 using System;
 using System.Diagnostics.CodeAnalysis;

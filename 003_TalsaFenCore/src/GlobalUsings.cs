@@ -1,0 +1,13 @@
+global using System.Globalization;
+global using System.Text.RegularExpressions;
+global using Blazored.LocalStorage;
+global using CommunityToolkit.Mvvm.Messaging;
+global using TalsaFen.Core.Models.Account;
+global using TalsaFen.Core.Models.AppStructure;
+global using TalsaFen.Core.Models.Database;
+global using TalsaFen.Core.Models.Database.Helpers;
+global using TalsaFen.Core.Models.Enums;
+global using TalsaFen.Core.Models.UI;
+global using TalsaFen.Core.RefreshServices.Interfaces;
+global using TalsaFen.Core.Services.Interfaces;
+global using Enums = TalsaFen.Core.Models.Enums;

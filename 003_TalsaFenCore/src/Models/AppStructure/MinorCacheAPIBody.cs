@@ -1,0 +1,7 @@
+namespace TalsaFen.Core.Models.AppStructure;
+
+public class MinorCacheAPIBody
+{
+    public DateTime cacheDate { get; set; }
+    public bool IsPinApp { get; set; }
+}

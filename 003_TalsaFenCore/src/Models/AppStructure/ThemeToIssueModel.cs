@@ -1,0 +1,7 @@
+namespace TalsaFen.Core.Models.AppStructure;
+
+public class ThemeToIssueModel
+{
+    public Guid IssueId { get; set; }
+    public Guid ThemeId { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace TalsaFen.Core.Models.Auth;
+
+public class AccessPermissionResponse
+{
+    public string PermissionList { get; set; }
+}

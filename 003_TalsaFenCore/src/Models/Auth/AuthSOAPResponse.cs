@@ -1,0 +1,7 @@
+namespace TalsaFen.Core.Models.Auth;
+
+public class AuthSOAPResponse
+{
+    public string UserId { get; set; }
+    public int Status { get; set; }
+}

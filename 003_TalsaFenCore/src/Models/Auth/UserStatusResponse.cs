@@ -1,0 +1,6 @@
+namespace TalsaFen.Core.Models.Auth;
+
+public class UserStatusResponse
+{
+    public int Status { get; set; }
+}

@@ -1,0 +1,17 @@
+using SQLite;
+using TalsaFen.Core.Models.Content;
+
+namespace TalsaFen.Core.Models.Database;
+
+public class MergedPublications
+{
+    [PrimaryKey]
+    public Guid Id { get; set; }
+    public string ParentPublicationId { get; set; }
+    public string PublicationId { get; set; }
+    public string Name { get; set; }
+    public string HexColor { get; set; }
+    public int Order { get; set; }
+    public int ContentType { get; set; }
+    public ContentStatus Status { get; set; }
+}

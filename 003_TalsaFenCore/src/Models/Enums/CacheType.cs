@@ -1,0 +1,10 @@
+namespace TalsaFen.Core.Models.Enums;
+
+public enum CacheType
+{
+    Major,
+    Minor,
+    Structure,
+    Content,
+    Article
+}

@@ -1,0 +1,7 @@
+namespace TalsaFen.Core.Models.Help;
+
+public class SupportDetails
+{
+    public string Email { get; set; }
+    public string ContactUsURL { get; set; }
+}

@@ -1,0 +1,15 @@
+using TalsaFen.Core.RefreshServices.Interfaces;
+using System;
+
+namespace TalsaFen.Core.RefreshServices.Logic
+{
+    public class RefreshProfileService : IRefreshProfileService
+    {
+        public event Action RefreshRequested;
+
+        public void CallRequestRefresh()
+        {
+            RefreshRequested?.Invoke();
+        }
+    }
+}
