@@ -1,4 +1,6 @@
+#if ANDROID
 using Android.Media;
+#endif
 
 namespace ClientApp;
 
@@ -26,7 +28,9 @@ public partial class MainPage : ContentPage
             var display = DeviceDisplay.MainDisplayInfo;
             var statusBarHeight = GetStatusBarHeight();
 
+#if ANDROID
             var density = Platform.CurrentActivity.Resources.DisplayMetrics.Density;
+#endif
 
         }
     }
@@ -34,6 +38,7 @@ public partial class MainPage : ContentPage
     private int GetStatusBarHeight()
     {
         int result = 0;
+#if ANDROID
         // A result of zero means the Android resource was not found; the height then stays zero.
         int resourceId = Platform.CurrentActivity.Resources.GetIdentifier("status_bar_height", "dimen", "android");
         if (resourceId > 0)
@@ -42,6 +47,7 @@ public partial class MainPage : ContentPage
             // device-independent units.
             result = Platform.CurrentActivity.Resources.GetDimensionPixelSize(resourceId);
         }
+#endif
         return result;
     }
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Services.Interfaces;
 using WMBlazorSlickCarousel.WMBSC;
-using TalsaFen.Client.Shared.Config;
 using Microsoft.Extensions.Configuration;
 using HtmlAgilityPack;
 using Microsoft.JSInterop;

@@ -78,7 +78,7 @@ public class MoreContentPage : ComponentBase
             }
             await InvokeAsync(() => StateHasChanged());
 
-            _contentService.CallBackButtonForArticlePage(true, hideBackButton: false, backFuction: "", Id);
+            _contentService.CallBackButtonForArticlePage(true, false, "", Id);
         }
     }
 

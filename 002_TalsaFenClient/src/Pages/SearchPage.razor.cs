@@ -12,7 +12,6 @@ using TalsaFen.Core.Models.AI_Search;
 using Microsoft.AspNetCore.Components.Web;
 using Blazored.LocalStorage;
 using TalsaFen.Core.Services;
-using TalsaFen.Core.Utility;
 using TalsaFen.Core.Models.WeakReferenceMessenger;
 using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Languages;

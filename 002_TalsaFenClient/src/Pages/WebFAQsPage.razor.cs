@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using TalsaFen.Client.Shared;
-using TalsaFen.Core.Services.Implementations;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Pages

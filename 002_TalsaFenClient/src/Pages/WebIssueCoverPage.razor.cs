@@ -11,7 +11,6 @@ using TalsaFen.Core.Models.Enums;
 using TalsaFen.Core.Models.Menu;
 using TalsaFen.Core.Models.WeakReferenceMessenger;
 using TalsaFen.Core.RefreshServices.Interfaces;
-using TalsaFen.Core.Services.Implementations;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Pages

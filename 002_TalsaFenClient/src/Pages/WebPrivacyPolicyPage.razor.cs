@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Models.Help;
 using TalsaFen.Core.RefreshServices.Interfaces;
-using TalsaFen.Core.Services.Implementations;
 using TalsaFen.Core.Services.Interfaces;
 using System.Text.Json;
 

@@ -6,7 +6,6 @@ using Microsoft.JSInterop;
 using TalsaFen.Core.Models.Account;
 using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Models.Database;
-using TalsaFen.Core.Models.Media;
 using TalsaFen.Core.RefreshServices.Interfaces;
 using TalsaFen.Core.Services;
 using TalsaFen.Core.Services.Interfaces;

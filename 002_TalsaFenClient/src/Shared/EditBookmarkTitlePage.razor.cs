@@ -9,7 +9,6 @@ using classesBlazor = MudBlazor;
 using Newtonsoft.Json;
 using TalsaFen.Core.Services;
 using WMBlazorSlickCarousel;
-using TalsaFen.Core.Services.Mapper;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace TalsaFen.Client.Shared

@@ -2,13 +2,11 @@ using Blazored.LocalStorage;
 using MudBlazor;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using TalsaFen.Client.Models.Account;
 using TalsaFen.Client.Shared.Components;
 using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Models.Account;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
-using TalsaFen.Core.Services.Implementations;
 using TalsaFen.Core.Services.Interfaces;
 using Microsoft.JSInterop;
 

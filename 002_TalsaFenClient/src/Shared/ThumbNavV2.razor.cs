@@ -6,7 +6,6 @@ using Microsoft.JSInterop;
 using TalsaFen.Core.Models.Database;
 using System.Threading.Tasks;
 using System.Linq;
-using TalsaFen.Core.Models.WidgetStructure;
 
 namespace TalsaFen.Client.Shared
 {

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
-using TalsaFen.Core.Helpers;
 using TalsaFen.Core.Models.Account;
 using MudBlazor;
 using TalsaFen.Core.RefreshServices.Interfaces;

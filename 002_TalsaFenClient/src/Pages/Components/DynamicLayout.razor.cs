@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using TalsaFen.Client.ViewModels.Base;
 using TalsaFen.Core.Models.Database;
-using TalsaFen.Core.Resources.Constants;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Pages.Components

@@ -5,7 +5,6 @@ using Microsoft.JSInterop;
 using TalsaFen.Client.ViewModels.Base;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.RefreshServices.Interfaces;
-using TalsaFen.Core.Resources.Constants;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Pages.Components

@@ -11,7 +11,6 @@ using TalsaFen.Core.Models.AppStructure;
 using Microsoft.Extensions.Configuration;
 using System.Text.Json;
 using TalsaFen.Core.Services;
-using TalsaFen.Core.Services.Callouts.Onboarding;
 using Blazored.LocalStorage;
 
 namespace TalsaFen.Client.Pages.Components

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using TalsaFen.Client.ViewModels.Base;
-using TalsaFen.Core.ClientServices.Interface;
 using TalsaFen.Core.Models;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Models.Enums;
@@ -40,7 +39,7 @@ namespace TalsaFen.Client.Pages.Components
             {
                 if (!await _helper.CheckOfflineBehaviour(aticleId))
                 {
-                    await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
+                    await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
                     return;
                 }
             }
@@ -63,7 +62,7 @@ namespace TalsaFen.Client.Pages.Components
                     var isValidated = await _contentService.ValidatePermission(selectedFolder.ParentId);
                     if (!isValidated)
                     {
-                        await Application.Current.MainPage.DisplayAlert(NoPermissionTitle, NoPermissionMessage, "Close");
+                        await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(NoPermissionTitle, NoPermissionMessage, "Close");
                         return;
                     }
                 }
@@ -72,7 +71,7 @@ namespace TalsaFen.Client.Pages.Components
             if (mergedModel != null && mergedModel.Count() > 0)
             {
                 var currentModel = mergedModel.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId);
-                contentType = currentModel?.ContentType == ContentTypes.Issue_Based_Content ? ContentTypes.Non_Issue_Based_Content : ContentTypes.Issue_Based_Content;
+                contentType = (ContentTypes?)currentModel?.ContentType == ContentTypes.Issue_Based_Content ? ContentTypes.Non_Issue_Based_Content : ContentTypes.Issue_Based_Content;
             }
             if (ContentTypes.Non_Issue_Based_Content == contentType)
             {

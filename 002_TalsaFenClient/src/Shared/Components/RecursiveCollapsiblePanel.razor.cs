@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
-using TalsaFen.Core.Helper.Enums;
 using TalsaFen.Core.Models.Menu;
 using TalsaFen.Core.RefreshServices.Interfaces;
 using TalsaFen.Core.Services.Interfaces;

@@ -15,7 +15,7 @@ public enum ContentTypes
     Issue,
     Issues,
     Non,
-    Non_Issue_Based_Content,
+    Non_Issue_Based_Content = StreamBased,
     /// <summary>
     /// Shares 0 with Articles: callers compare a merged publication's ContentType with it.
     /// </summary>
