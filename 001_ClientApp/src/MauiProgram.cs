@@ -34,40 +34,7 @@ public static class MauiProgram
         builder.UseAptabase(builder.Configuration["Aptabase:AppKey"]);
 
         builder.Services.AddMauiBlazorWebView();
-        builder.Services.AddMudServices();
-        builder.Services.AddBlazoredLocalStorage();
-        builder.Services.AddLocalization();
-        builder.Services.AddAuthorizationCore(options =>
-            options.AddPolicy(Constants.SubscriptionPolicy, policy => policy.AddRequirements(new SubscriptionRequirement())));
-        builder.Services.AddScoped<IAuthorizationHandler, SubscriptionRequirementHandler>();
-        builder.Services.AddScoped<AuthenticationStateProvider, DeviceAuthenticationStateProvider>();
-        builder.Services.AddCascadingAuthenticationState();
-
-        builder.Services.AddSingleton<IAppConfig, AppConfig>();
-        builder.Services.AddSingleton<IBaseRepositoryAsync, BaseRepositoryAsync>();
-        builder.Services.AddSingleton<IFileManager, FileManager>();
-        builder.Services.AddSingleton<IDeduplicationService, DeduplicationService>();
-        builder.Services.AddSingleton<IAzureSearchService, AzureSearchService>();
-        builder.Services.AddSingleton<IInAppPurchaseService, InAppPurchaseService>();
-        builder.Services.AddSingleton<IAptabaseAnalyticsService, AptabaseAnalyticsService>();
-        builder.Services.AddSingleton<RefreshViewState>();
-        builder.Services.AddSingleton<GlobalModel>();
-        builder.Services.AddSingleton<IRefreshInstallProgressService, RefreshInstallProgressService>();
-        builder.Services.AddSingleton<IRefreshFlyoutMenuService, RefreshFlyoutMenuService>();
-        builder.Services.AddSingleton<IRefreshCustomWidgetsService, RefreshCustomWidgetsService>();
-        builder.Services.AddSingleton<IRefreshProfileService, RefreshProfileService>();
-        builder.Services.AddSingleton<IRefreshRefreshViewAvailabilityService, RefreshRefreshViewAvailabilityService>();
-        builder.Services.AddSingleton<IRefreshWebHeaderService, RefreshWebHeaderService>();
-
-        builder.Services.AddScoped<WebLocalStorageService>();
-        builder.Services.AddScoped<IContentRepository, ContentRepository>();
-        builder.Services.AddScoped<IHttpService, HttpService>();
-        builder.Services.AddScoped<IContentService, ContentService>();
-        builder.Services.AddScoped<IAuthService, AuthService>();
-        builder.Services.AddScoped<IContactService, ContactService>();
-        builder.Services.AddScoped<IHelper, Helper>();
-        builder.Services.AddScoped<MigrationManager>();
-
+        builder.Services.AddAppServices();
         builder.Services.AddNotifications<NotificationDelegate>();
         builder.Services.AddPush<PushDelegate>();
         builder.Services.AddJob(typeof(SyncJobDelegate));
@@ -76,5 +43,46 @@ public static class MauiProgram
         builder.Logging.AddDebug();
 #endif
         return builder.Build();
+    }
+
+    /// <summary>
+    /// The services that the pages, widgets and App take, each as its real class.
+    /// </summary>
+    public static IServiceCollection AddAppServices(this IServiceCollection services)
+    {
+        services.AddMudServices();
+        services.AddBlazoredLocalStorage();
+        services.AddLocalization();
+        services.AddAuthorizationCore(options =>
+            options.AddPolicy(Constants.SubscriptionPolicy, policy => policy.AddRequirements(new SubscriptionRequirement())));
+        services.AddScoped<IAuthorizationHandler, SubscriptionRequirementHandler>();
+        services.AddScoped<AuthenticationStateProvider, DeviceAuthenticationStateProvider>();
+        services.AddCascadingAuthenticationState();
+
+        services.AddSingleton<IAppConfig, AppConfig>();
+        services.AddSingleton<IBaseRepositoryAsync, BaseRepositoryAsync>();
+        services.AddSingleton<IFileManager, FileManager>();
+        services.AddSingleton<IDeduplicationService, DeduplicationService>();
+        services.AddSingleton<IAzureSearchService, AzureSearchService>();
+        services.AddSingleton<IInAppPurchaseService, InAppPurchaseService>();
+        services.AddSingleton<IAptabaseAnalyticsService, AptabaseAnalyticsService>();
+        services.AddSingleton<RefreshViewState>();
+        services.AddSingleton<GlobalModel>();
+        services.AddSingleton<IRefreshInstallProgressService, RefreshInstallProgressService>();
+        services.AddSingleton<IRefreshFlyoutMenuService, RefreshFlyoutMenuService>();
+        services.AddSingleton<IRefreshCustomWidgetsService, RefreshCustomWidgetsService>();
+        services.AddSingleton<IRefreshProfileService, RefreshProfileService>();
+        services.AddSingleton<IRefreshRefreshViewAvailabilityService, RefreshRefreshViewAvailabilityService>();
+        services.AddSingleton<IRefreshWebHeaderService, RefreshWebHeaderService>();
+
+        services.AddScoped<WebLocalStorageService>();
+        services.AddScoped<IContentRepository, ContentRepository>();
+        services.AddScoped<IHttpService, HttpService>();
+        services.AddScoped<IContentService, ContentService>();
+        services.AddScoped<IAuthService, AuthService>();
+        services.AddScoped<IContactService, ContactService>();
+        services.AddScoped<IHelper, Helper>();
+        services.AddScoped<MigrationManager>();
+        return services;
     }
 }
