@@ -31,6 +31,7 @@ public partial class App : Microsoft.Maui.Controls.Application
         IRefreshCustomWidgetsService refreshCustomWidgetService, IHttpService httpService)
     {
         InitializeComponent();
+        Resources["RootParentId"] = configuration["PublicationId"];
         _contentService = contentService;
         _contentRepository = contentRepository;
         _aptabaseAnalyticsService = aptabaseAnalyticsService;
@@ -130,7 +131,7 @@ public partial class App : Microsoft.Maui.Controls.Application
                             !ImageUrl.Contains("https://cms.sitebuilder.example/") && 
                             !ImageUrl.Contains("https://static.newsportal.example/"))
                         {
-                            ImageUrl = "https://admin.contenthub.example/" + ImageUrl;
+                            ImageUrl = _configuration["Domain"] + ImageUrl;
                         }
                         await SaveImageToAppDataAsync(ImageUrl);
                     }

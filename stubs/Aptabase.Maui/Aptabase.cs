@@ -1,5 +1,5 @@
 // Stands in for the Aptabase.Maui analytics package (not served): events are kept in memory, in the
-// order they were sent, instead of going to an analytics server.
+// order they were sent, and printed, instead of going to an analytics server.
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Hosting;
 
@@ -28,6 +28,7 @@ public class AptabaseClient : IAptabaseClient
     public void TrackEvent(string eventName, Dictionary<string, object> props = null)
     {
         lock (_events) _events.Add(new AptabaseEvent(eventName, new Dictionary<string, object>(props ?? [])));
+        Console.WriteLine($"[Aptabase] {eventName} {System.Text.Json.JsonSerializer.Serialize(props)}");
     }
 }
 

@@ -80,8 +80,13 @@ public static class ContentHubServer
         app.MapGet("/", () => store.Publications().Select(p => new { p.Id, p.Name, p.ParentPublicationId }));
 
         // A publication's whole content, by its id or its pin.
-        app.MapGet("/api/app/getMajorCacheContentV3/{id}", (string id, HttpRequest request) =>
-            store.Find(id) is { } p ? Packet(request, "majorcache", store.Cache(p, HubStore.Major)) : Results.NotFound());
+        app.MapGet("/api/app/getMajorCacheContentV3/{id}", (string id, HttpRequest request, ILogger<HubStore> log) =>
+        {
+            if (store.Find(id) is not { } p)
+                return Results.NotFound();
+            log.LogInformation("Major cache of {Name}", p.Name);
+            return Packet(request, "majorcache", store.Cache(p, HubStore.Major));
+        });
 
         // Packets are composed on each request, so a rebuild only checks that the publication composes.
         app.MapGet("/api/app/rebuildMajorCacheContentV3/{id}", (string id, ILogger<HubStore> log) =>

@@ -1,10 +1,12 @@
 // Stands in for the MAUI platform's app start and lifecycle on Linux: creates the window on the main
-// thread (App's OnStart runs), and sends sleep + resume on a "resume" console line or SIGUSR1.
+// thread (App's OnStart runs), and sends sleep + resume on a "resume" console line or SIGUSR1; "offline" and
+// "online" lines change the network access; other lines go to the app's own handler (e.g. pushes, jobs).
 using System.Runtime.InteropServices;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Networking;
 using Microsoft.Maui.Platform;
 
 namespace MauiLinux;
@@ -12,7 +14,7 @@ namespace MauiLinux;
 public static class LinuxApplication
 {
     /// <summary>Builds the app on the main thread, creates its window and keeps it until SIGTERM/SIGINT.</summary>
-    public static void Run(Func<MauiApp> createApp)
+    public static void Run(Func<MauiApp> createApp, Action<IServiceProvider, string> command = null)
     {
         var main = LinuxEssentials.Dispatcher;
         var window = main.DispatchAsync(() => CreateWindow(createApp())).GetAwaiter().GetResult();
@@ -22,8 +24,14 @@ public static class LinuxApplication
         using var resume = PosixSignalRegistration.Create((PosixSignal)10, c => { c.Cancel = true; main.Dispatch(() => Resume(window)); });
         new Thread(() =>
         {
-            while (Console.ReadLine() is { } line)
-                if (line.Trim() == "resume") main.Dispatch(() => Resume(window));
+            while (Console.ReadLine()?.Trim() is { } line)
+                main.Dispatch(() =>
+                {
+                    if (line == "resume") Resume(window);
+                    else if (line is "online" or "offline")
+                        LinuxEssentials.Connectivity.NetworkAccess = line == "online" ? NetworkAccess.Internet : NetworkAccess.None;
+                    else command?.Invoke(window.Handler!.MauiContext!.Services, line);
+                });
         }) { IsBackground = true }.Start();
         stop.Wait();
         main.DispatchAsync(() => { window.Deactivated(); window.Stopped(); window.Destroying(); }).Wait(TimeSpan.FromSeconds(5));

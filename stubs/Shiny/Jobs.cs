@@ -63,6 +63,7 @@ namespace Shiny.Jobs
             using var scope = services.CreateScope();
             var job = (IJob)ActivatorUtilities.CreateInstance(scope.ServiceProvider, info.JobType);
             await job.Run(info, cancelToken);
+            Console.WriteLine($"[Shiny] job {identifier} ran");
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Shiny.Notifications
                 if (notification.Id == 0) notification.Id = sent.Count + 1;
                 sent.Add(notification);
             }
-            Console.WriteLine($"[Shiny] notification {notification.Id}: {notification.Title} - {notification.Message}");
+            Console.WriteLine($"[Shiny] notification {notification.Id}: {notification.Title} - {notification.Message} {System.Text.Json.JsonSerializer.Serialize(notification.Payload)}");
             return Task.CompletedTask;
         }
     }

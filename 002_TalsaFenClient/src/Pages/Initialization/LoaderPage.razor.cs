@@ -4,6 +4,7 @@ using Microsoft.Extensions.Localization;
 using TalsaFen.Core.Languages;
 using TalsaFen.Core.RefreshServices.Interfaces;
 using TalsaFen.Core.Services.Interfaces;
+using TalsaFen.Core.Services.Logic;
 
 namespace TalsaFen.Client.Pages.Initialization
 {
@@ -15,6 +16,7 @@ namespace TalsaFen.Client.Pages.Initialization
     {
         [Inject] private IContentService _contentService { get; set; }
         [Inject] private IContentRepository _contentRepository { get; set; }
+        [Inject] private MigrationManager _migrationManager { get; set; }
         [Inject] private IRefreshInstallProgressService _refreshService { get; set; }
         [Inject] private ILocalStorageService _localStorage { get; set; }
         [Inject] private NavigationManager _navigationManager { get; set; }
@@ -35,6 +37,8 @@ namespace TalsaFen.Client.Pages.Initialization
             if (!firstRender)
                 return;
 
+            // The stored database is brought up to date before any content is read.
+            await _migrationManager.ExecuteMigrationScripts();
             // Nothing is installed until a content version has been stored.
             var isAppEmpty = await _contentRepository.GetVersionDateByIdAsync() == null;
             var installed = await _contentService.InstantiateContentAsync(isAppEmpty);

@@ -60,6 +60,8 @@ namespace TalsaFen.Core.Services.Logic
 			_configuration = configuration;
 			_localStorage = localStorage;
 			_refreshInstallProgressService = refreshInstallProgressService;
+			// App's own instance never runs InstantiateContentAsync, so it starts from the configured publication.
+			_appSettings.PublicationId = configuration.GetValue<string>("PublicationId");
 		}
 
 		#endregion
