@@ -90,6 +90,8 @@ public class BlazorWebViewHandler : ViewHandler<BlazorWebView, object>
         app.MapGet("/_framework/blazor.server.js", () => Results.Text(ServerScript, "text/javascript"));
         app.MapGet("/_framework/blazor.webview.js", () => Results.Text(webViewScript, "text/javascript"));
         app.MapGet("/favicon.ico", () => Results.NoContent()); // a browser asks for it, a web view does not
+        // the phone's network switch for runs here: POST /_device/network/None (or Internet) sets what Connectivity reports
+        app.MapPost("/_device/network/{access}", (Microsoft.Maui.Networking.NetworkAccess access) => MauiLinux.LinuxEssentials.Connectivity.NetworkAccess = access);
         app.MapBlazorHub();
         app.MapFallbackToFile(Path.GetFileName(hostPage));
         return app;
