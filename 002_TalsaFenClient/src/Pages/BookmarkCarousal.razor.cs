@@ -44,7 +44,7 @@ namespace TalsaFen.Client.Pages
 
             // With no bookmarks, no fragment is built and the markup shows the download prompt
             // instead.
-            if (bookmarkItems.Count > 0)
+            if (bookmarkItems?.Count > 0)
             {
                 foreach (var item in bookmarkItems)
                 {

@@ -46,7 +46,7 @@ namespace TalsaFen.Client.Shared
         public async void SaveText()
         {
             _navigationManager.NavigateTo(
-                  $"/editBookmark" + "/" + EditType + "/" + EditTypeText,
+                  $"/editBookmark" + "/" + EditType + "/" + Uri.EscapeDataString(EditTypeText ?? string.Empty),
                     false, false);
         }
 
