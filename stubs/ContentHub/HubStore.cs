@@ -118,7 +118,8 @@ public class HubStore(string dataFolder)
         ["ParentId"] = a.Section,
         ["Name"] = a.Name,
         ["Summary"] = a.Summary,
-        ["Content"] = ArticleBody(p, a),
+        // As a whole page with a style element, where the app puts the theme.
+        ["Content"] = $"<html><head><meta charset=\"utf-8\"><style></style></head><body>{ArticleBody(p, a)}</body></html>",
         ["ExternalId"] = Path.GetFileNameWithoutExtension(a.Body),
         ["ImageId"] = IdFor(a.Id + "/" + a.Image).ToString(),
         ["WebLink"] = HubToken + "web/articles/" + a.Id,

@@ -126,6 +126,9 @@ namespace TalsaFen.Client.Pages
                 }
                 if (this.SelectedArticle != null)
                 {
+                    _contentService.UpdateBookmark(SelectedArticle.Id, SelectedArticle.ParentId, Id, SelectedArticle.Name);
+                    if (_appConfig.GetConfigurationValue<bool>("UpdateHeaderWithSectionName"))
+                        _contentService.UpdateHeader("ContentCarousel", SelectedArticle.Id, SelectedArticle.ParentId, Id, await _contentRepository.GetFolderName(SelectedArticle.ParentId));
                     if (!string.IsNullOrEmpty(WidgetId))
                     {
                         _global.CurrentUri = $"/content-carousel/{this.ContentType}/{this.WidgetId}/{this.Id}";

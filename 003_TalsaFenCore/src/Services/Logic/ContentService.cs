@@ -732,10 +732,10 @@ namespace TalsaFen.Core.Services.Logic
                             // that ends the image caching for all remaining articles.
                             string imgUrl = imgTag.Attributes["src"].Value;
                             // A src that does not start with one of the listed hosts is treated as
-                            // relative and given the admin host as a prefix.
+                            // relative and given the content hub address (Domain) as a prefix.
                             if ((!imgUrl.Contains("https://imagestore.example")) && (!imgUrl.Contains("https://app.publisher.example/")) && (!imgUrl.Contains("https://admin.publisher.example/")) && (!imgUrl.Contains("https://cms.partner.example/")) && (!imgUrl.Contains("https://static.newsfeed.example/")))
                             {
-                                imgUrl = "https://admin.publisher.example/" + imgUrl;
+                                imgUrl = _appConfig.ReptileCMSDomain + imgUrl;
                             }
 
                             await SaveImageToAppDataAsync(imgUrl);

@@ -1,0 +1,165 @@
+using Bunit;
+using MauiLinux;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Maui.Networking;
+using MudBlazor;
+using TalsaFen.Client.Pages;
+using TalsaFen.Client.Pages.Components;
+using TalsaFen.Client.Shared;
+using TalsaFen.Core.Models.AppStructure;
+using TalsaFen.Core.Services.Interfaces;
+using Carousel = ClientApp.Pages.ContentCarouselPage;
+using Gallery = ClientApp.Pages.GalleryCarouselPage;
+
+namespace TalsaFen.Tests.Client;
+
+/// <summary>Sections, the article carousel, the article view and the gallery on the sample publication.</summary>
+public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "false"))
+{
+    const string Spring = "1a000000-0000-4000-8000-000000000001", Research = "2b000000-0000-4000-8000-000000000001",
+        Heart = "3c000000-0000-4000-8000-000000000001", Sleep = "3c000000-0000-4000-8000-000000000002",
+        Clinic = "3c000000-0000-4000-8000-000000000003", Hygiene = "3c000000-0000-4000-8000-000000000004";
+    static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    string Uri => Get<NavigationManager>().Uri;
+
+    async Task<IRenderedComponent<ContentContainer>> Article(string id, string searched = null)
+    {
+        await InstallContent();
+        var article = await Get<IContentRepository>().GetArticleByIdAsync(id);
+        var view = Render<ContentContainer>(p => p.Add(c => c.ContentItem, article).Add(c => c.SectionId, Spring).Add(c => c.SearchedText, searched));
+        view.WaitForAssertion(() => Assert.Contains("subcontent", view.Markup), Wait);
+        return view;
+    }
+
+    [Fact]
+    public async Task SectionDetailsListsTheSectionsInTheirColoursAndOpensAnArticle()
+    {
+        await InstallContent();
+        var page = Render<SectionDetailsPage>(p => p.Add(s => s.ArticleId, Spring));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".flyout-menu-panel").Count), Wait);
+
+        var sections = page.FindAll(".flyout-menu-panel");
+        Assert.Equal(["Research", "Practice"], sections.Select(s => s.TextContent.Trim()));
+        Assert.Contains("#e8eef7", sections[0].GetAttribute("style"));
+        Assert.Contains("#f7efe4", sections[1].GetAttribute("style"));
+        sections[0].Click();
+        Assert.Equal(["Heart Rhythm Monitors at Home", "Sleep and Recovery After Surgery"], page.FindAll(".flyout-menu-content p").Select(a => a.TextContent));
+        page.FindAll(".flyout-menu-content a")[1].Click();
+        Assert.EndsWith($"/content-carousel/Issue/{Sleep}/{Research}/{Spring}", Uri);
+    }
+
+    [Fact]
+    public async Task CarouselSwipesThroughTheWidgetsArticlesAndTheHeaderFollows()
+    {
+        await InstallContent();
+        var header = Render<HeaderStatic>();
+        var page = Render<Carousel>(p => p.Add(c => c.ContentType, "StreamBased").Add(c => c.WidgetId, "4d000000-0000-4000-8000-000000000003").Add(c => c.Id, Heart));
+        page.WaitForAssertion(() => Assert.Contains("Adhesive patch monitors", page.Markup), Wait);
+        header.WaitForAssertion(() => Assert.Equal("Research", header.Find(".header-text").TextContent), Wait);
+        header.Find(".bookmark-img");
+
+        await page.InvokeAsync(() => page.FindComponent<MudCarousel<object>>().Instance.Next());
+
+        page.WaitForAssertion(() => Assert.Contains("The median wait", page.Markup), Wait);
+        header.WaitForAssertion(() => Assert.Equal("Practice", header.Find(".header-text").TextContent), Wait);
+        header.Find(".bookmark-img").Click();
+        Assert.Contains($"/editBookmark/{Clinic}/", Uri);
+        header.Find(".back-button").Click();
+        Assert.EndsWith("/home", Uri);
+    }
+
+    [Fact]
+    public async Task IssueRoutesWalkTheIssueSectionBySectionFromTheChosenArticle()
+    {
+        await InstallContent();
+        var page = Render<Carousel>(p => p.Add(c => c.ContentType, "IssueBased").Add(c => c.Id, Spring));
+        var carousel = page.WaitForComponent<MudCarousel<object>>(Wait);
+        foreach (var id in new[] { Heart, Sleep, Clinic, Hygiene })
+        {
+            page.WaitForAssertion(() => Assert.Contains(id, Get<GlobalModel>().CurrentUri), Wait);
+            await page.InvokeAsync(() => carousel.Instance.Next());
+        }
+
+        page.Render(p => p.Add(c => c.ContentType, "Issue").Add(c => c.ArticleId, Clinic).Add(c => c.ParentId, "2b000000-0000-4000-8000-000000000002"));
+        page.WaitForAssertion(() => Assert.Contains("The median wait", page.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task ArticleShowsWithItsThemeTheChosenTextSizeAndTheSearchedTerm()
+    {
+        JSInterop.Setup<string>("highlightBodyContent", _ => true).SetResult("<p>after <mark class=\"search-highlight\">surgery</mark></p>");
+        await InstallContent();
+        await Get<IContentRepository>().SetSettingsForKeyAsync("TextSize", "1.25");
+        var article = await Get<IContentRepository>().GetArticleByIdAsync(Sleep);
+        var view = Render<ContentContainer>(p => p.Add(c => c.ContentItem, article).Add(c => c.SearchedText, "surgery"));
+
+        view.WaitForAssertion(() => view.Find("mark.search-highlight"), Wait);
+        var highlight = JSInterop.Invocations["highlightBodyContent"].Single().Arguments;
+        Assert.Contains("font-family: Georgia, serif", (string)highlight[0]);
+        Assert.Contains("<div class=\"subcontent\"><p>Patients who slept", (string)highlight[0]);
+        Assert.Equal("surgery", highlight[1]);
+        Assert.Contains(JSInterop.Invocations["eval"], i => ((string)i.Arguments[0]).Contains("'--app-article-zoom-factor', '1.25'"));
+    }
+
+    [Fact]
+    public async Task AReferenceOpensItsPopupAndCopiesItsPlainText()
+    {
+        var view = await Article(Sleep);
+        view.InvokeAsync(() => view.Instance.OpenSpecialLinks("http://127.0.0.1/x#localReference_ref2"));
+        view.WaitForAssertion(() => Assert.StartsWith("2. Lindqvist A", view.Find(".reference-popup-content").TextContent), Wait);
+
+        view.FindAll(".reference-popup-buttons button")[0].Click();
+        await Until(() => LinuxEssentials.Clipboard.HasText);
+        Assert.Equal("2. Lindqvist A, Moreau P. Quiet hours on surgical wards: a before and after study. Nursing Practice 2023;8:113-119.",
+            await LinuxEssentials.Clipboard.GetTextAsync());
+        view.FindAll(".reference-popup-buttons button")[1].Click();
+        Assert.Empty(view.FindAll(".reference-popup"));
+    }
+
+    [Fact]
+    public async Task OutsideLinksOpenInTheBrowserAndImagesOpenTheGallery()
+    {
+        var view = await Article(Heart);
+        view.InvokeAsync(() => view.Instance.OpenSpecialLinks("https://guidelines.example.org/palpitations"));
+        view.WaitForAssertion(() => Assert.Contains("launcher: https://guidelines.example.org/palpitations", LinuxEssentials.Opened), Wait);
+        Assert.Contains(HubFixture.Domain + "images/heart-monitor.png", view.Markup);
+
+        view.Find("#input_file").Click();
+        Assert.EndsWith($"/Gallery-Carousel/False/{Heart}/{Research}/{Spring}", Uri);
+    }
+
+    [Fact]
+    public async Task GalleryShowsTheArticlesImagesAndClosesBackToTheArticle()
+    {
+        await InstallContent();
+        var page = Render<Gallery>(p => p.Add(g => g.IsBookmarkCarousal, "False").Add(g => g.ArticleId, Heart).Add(g => g.ParentId, Research).Add(g => g.SectionId, Spring));
+
+        page.WaitForAssertion(() => Assert.Equal([HubFixture.Domain + "images/heart-monitor.png", HubFixture.Domain + "images/ecg-strip.png"],
+            page.FindAll(".gallery-carousel-image").Select(i => i.GetAttribute("src"))), Wait);
+        page.WaitForAssertion(() => Assert.Equal(2, JSInterop.Invocations["hammerIt"].Count), Wait);
+        page.Find(".close-section").Click();
+        Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Research}/{Spring}", Uri);
+    }
+
+    [Fact]
+    public async Task OfflineTheGalleryShowsTheCopiesSavedWhenTheIssueWasDownloaded()
+    {
+        await InstallContent();
+        await Get<IContentService>().GetDownloadIssue(Spring);
+        var copy = Path.Combine(DataDirectory, "ecg-strip.png");
+        await Until(() => File.Exists(copy));
+        LinuxEssentials.Connectivity.NetworkAccess = NetworkAccess.None;
+
+        var page = Render<TalsaFen.Client.Pages.GalleryCarouselPage>(p => p.Add(g => g.ArticleId, Heart));
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".gallery-carousel-image").Count), Wait);
+        Assert.Contains("data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes(copy)), page.Markup);
+    }
+
+    static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 100 && !done(); i++)
+            await Task.Delay(100);
+    }
+}
