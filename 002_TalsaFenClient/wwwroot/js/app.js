@@ -207,3 +207,6 @@
         }
     };
 })();
+
+// The web zoom control: the shown article takes the new text zoom at once.
+window.setTextZoom = factor => document.querySelectorAll('.web-content-item').forEach(e => e.style.zoom = factor);

@@ -31,6 +31,8 @@ namespace TalsaFen.Client.Pages.Components
         private NavigationManager navigation { get; set; }
         [Inject]
         private IContentRepository _contentRepository { get; set; }
+        [Inject]
+        private IAppConfig _appConfig { get; set; }
 
 
         private async Task InstantiateContent()
@@ -102,7 +104,7 @@ namespace TalsaFen.Client.Pages.Components
                     !link_url.Contains("https://web.mediasite.example/") &&
                     !link_url.Contains("https://backoffice.mediasite.example/"))
                 {
-                    link_url = "https://web.mediasite.example" + link_url;
+                    link_url = _appConfig.ReptileCMSDomain + link_url;
                 }
                 link.SetAttributeValue("src", link_url);
             }
