@@ -71,7 +71,8 @@ public static class MauiProgram
         services.AddSingleton<IRefreshInstallProgressService, RefreshInstallProgressService>();
         services.AddSingleton<IRefreshFlyoutMenuService, RefreshFlyoutMenuService>();
         services.AddSingleton<IRefreshCustomWidgetsService, RefreshCustomWidgetsService>();
-        services.AddSingleton<IRefreshProfileService, RefreshProfileService>();
+        // One per web view (scoped), as the components that listen to it live in one web view.
+        services.AddScoped<IRefreshProfileService, RefreshProfileService>();
         services.AddSingleton<IRefreshRefreshViewAvailabilityService, RefreshRefreshViewAvailabilityService>();
         services.AddSingleton<IRefreshWebHeaderService, RefreshWebHeaderService>();
 

@@ -1,5 +1,6 @@
 // Stand-in for the publisher's sign-in service (the AutiApiURL, PermissionApiURL and AuthUserStatusURL
-// settings): REST (JSON) and SOAP-style (form in, XML out) calls checked against users.json.
+// settings): REST (JSON) and SOAP-style (form in, XML out) calls checked against users.json; and for the
+// account service of the Login page (password grant token, current user's profile under the Domain setting).
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -19,6 +20,8 @@ public static class HubAuth
 
     /// <summary>The app reads these answers with System.Text.Json's defaults, so names stay as written.</summary>
     private static readonly JsonSerializerOptions AsWritten = new();
+
+    private static HubUser lastSignedIn;
 
     private static List<HubUser> Users(HubStore store) =>
         JsonSerializer.Deserialize<List<HubUser>>(File.ReadAllText(Path.Combine(store.DataFolder, "users.json")), Options);
@@ -66,6 +69,28 @@ public static class HubAuth
             var form = await request.ReadFormAsync();
             var user = Users(store).FirstOrDefault(u => u.UserId == form["UserID"]);
             return user == null ? Results.NotFound() : Xml(new XElement("AccessPermissionResponse", new XElement("PermissionList", user.PermissionList)));
+        });
+
+        // Password grant: url-encoded username/password (sent labelled as JSON) -> { access_token }; 400 when refused.
+        app.MapPost("/api/token", async (HttpRequest request) =>
+        {
+            var form = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(await new StreamReader(request.Body).ReadToEndAsync());
+            var user = SignIn(store, form.GetValueOrDefault("username"), form.GetValueOrDefault("password"));
+            if (user == null)
+                return Results.BadRequest(new { error = "invalid_grant" });
+            lastSignedIn = user;
+            return Results.Json(new { access_token = Token(user), token_type = "bearer" }, AsWritten);
+        });
+
+        // The profile of the bearer token's user; the app sends no token here, so the last user given one.
+        app.MapGet("/api/UserManagement/getCurrentUser", (HttpRequest request) =>
+        {
+            var bearer = request.Headers.Authorization.ToString().Replace("Bearer ", "");
+            var user = Users(store).FirstOrDefault(u => Token(u) == bearer) ?? lastSignedIn;
+            if (user == null)
+                return Results.Unauthorized();
+            var names = user.Name.Split(' ', 2);
+            return Results.Json(new { FirstName = names[0], LastName = names.ElementAtOrDefault(1), ImageUrl = (string)null }, AsWritten);
         });
 
         // REST: UserStatusRequest { UserId, UserToken, AppId, Version } -> UserStatusResponse { Status }.

@@ -1,12 +1,15 @@
+using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Plugin.InAppBilling;
 using TalsaFen.Core.Languages;
+using TalsaFen.Core.Models.Account;
 using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Models.Auth;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Models.Enums;
 using TalsaFen.Core.Models.Help;
+using TalsaFen.Core.RefreshServices.Interfaces;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Pages.Account
@@ -27,6 +30,8 @@ namespace TalsaFen.Client.Pages.Account
         [Inject] private IAptabaseAnalyticsService _aptabaseAnalyticsService { get; set; }
         [Inject] private IStringLocalizer<Language> _myResource { get; set; }
         [Inject] private NavigationManager _navigationManager { get; set; }
+        [Inject] private ILocalStorageService _localStorage { get; set; }
+        [Inject] private IRefreshProfileService _refreshProfileService { get; set; }
 
         [Parameter] public string ArticleId { get; set; }
         [Parameter] public string WidgetId { get; set; }
@@ -34,6 +39,7 @@ namespace TalsaFen.Client.Pages.Account
         private string credentialOne;
         private string credentialTwo;
         private bool loading;
+        private string permissionList;
         private bool supportInAppPurchases;
         public bool hasError;
         public string errorTitle;
@@ -57,17 +63,44 @@ namespace TalsaFen.Client.Pages.Account
                 ShowError("Offline", "You appear to be offline, please connect to the internet to login");
                 return;
             }
+            if (string.IsNullOrWhiteSpace(credentialOne) || string.IsNullOrWhiteSpace(credentialTwo))
+            {
+                ShowError("Login", "Please enter your username and password.");
+                return;
+            }
             loading = true;
             try
             {
-                var result = await _authService.AuthenticateAndAuthorizeUser(credentialOne, credentialTwo);
-                await SaveNewUserData(result);
+                await SaveNewUserData(await Authenticate());
             }
             catch (Exception)
             {
                 ShowError("Login", _myResource["GenericLoadingError"].Value);
             }
             loading = false;
+        }
+
+        /// <summary>
+        /// Signs in over SOAP when "UseSOAPAuthentication" is set, else over REST with the user's
+        /// status checked; the permission list is then fetched for the user.
+        /// </summary>
+        private async Task<AuthResponse> Authenticate()
+        {
+            AuthResponse result;
+            if (_appConfig.GetConfigurationValue<bool>("UseSOAPAuthentication"))
+            {
+                var soap = await _authService.AuthenticateAndAuthorizeSOAPUser(credentialOne, credentialTwo);
+                result = soap == null ? null : new AuthResponse { UserId = soap.UserId, Status = soap.Status, Name = credentialOne, LoginType = "SOAP" };
+            }
+            else
+            {
+                result = await _authService.AuthenticateAndAuthorizeUser(credentialOne, credentialTwo);
+                if (!string.IsNullOrEmpty(result?.UserId))
+                    result.Status = (await _authService.CheckUserStatus(result.UserId, result.UserToken))?.Status ?? (int)StatusCode.Failed;
+            }
+            if (!string.IsNullOrEmpty(result?.UserId))
+                permissionList = (await _authService.GetUserPermissions(result.UserId))?.PermissionList;
+            return result;
         }
 
         /// <summary>
@@ -128,9 +161,13 @@ namespace TalsaFen.Client.Pages.Account
                     IsCurrentUser = true,
                     LastAuth = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fffffff"),
                     LoginType = result.LoginType,
-                    UserToken = result.UserToken
+                    UserToken = result.UserToken,
+                    PermissionList = permissionList
                 }
             ]);
+            var names = (result.Name ?? "").Split(' ', 2);
+            await _localStorage.SetItemAsync("Profile", new ProfileModel { FirstName = names[0], LastName = names.ElementAtOrDefault(1) });
+            _refreshProfileService.CallRequestRefresh();
             _aptabaseAnalyticsService.TrackEventObject("login", "successful_login");
             _navigationManager.NavigateTo(GetNextPage(), false, false);
             _global.CurrentUri = null;

@@ -26,6 +26,7 @@ namespace TalsaFen.Client.Pages.Account
         [Inject] private ILocalStorageService _localStorage { get; set; }
         [Inject] private NavigationManager navigationManager { get; set; }
         [Inject] private IHttpService _httpService {get; set;}
+        [Inject] private IAppConfig _appConfig { get; set; }
 
         /// <summary>
         /// The form binds straight to this instance, so its values persist across failed attempts
@@ -35,7 +36,7 @@ namespace TalsaFen.Client.Pages.Account
         private async Task LoginUser()
         {
             var result =
-                await _httpService.PostUrlEncoded<AuthenticationModel>("https://app.herpkeeper.example/api/token",
+                await _httpService.PostUrlEncoded<AuthenticationModel>(_appConfig.ReptileCMSDomain + "api/token",
                     LoginRequest.ToDictionary());
             // A null result is the only failure signal checked, and every such case is reported as
             // a wrong username or password.
@@ -44,7 +45,7 @@ namespace TalsaFen.Client.Pages.Account
                 await _localStorage.SetItemAsync("AuthToken", result);
                 snackbar.Add("Logged in successfully", Severity.Success);
 
-                var profileResult = await _httpService.Get<ProfileModel>("https://app.herpkeeper.example/api/UserManagement/getCurrentUser");
+                var profileResult = await _httpService.Get<ProfileModel>(_appConfig.ReptileCMSDomain + "api/UserManagement/getCurrentUser");
 
                 // If the profile request returns null, any previously stored Profile stays as it
                 // was, yet the refresh and redirect still run.

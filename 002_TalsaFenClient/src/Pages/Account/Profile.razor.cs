@@ -49,8 +49,8 @@ namespace TalsaFen.Client.Pages.Account
             builder.AddAttribute(3, "class", "profile-items");
             builder.AddMarkupContent(4, "<div class=\"application-intro\"><h1>My Profile</h1>\r\n            <hr class=\"rounded-short\"></div>\r\n        ");
 
-            builder.OpenElement(5, "TalsaFen.Client.Pages.Core.Components.FlyoutProfile");
-            builder.CloseElement();
+            builder.OpenComponent<TalsaFen.Client.Shared.Components.FlyoutProfile>(5);
+            builder.CloseComponent();
             builder.AddMarkupContent(6, "\r\n        ");
 
             builder.OpenElement(7, "div");

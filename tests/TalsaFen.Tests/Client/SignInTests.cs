@@ -1,0 +1,166 @@
+using Bunit;
+using MauiLinux;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Maui.Networking;
+using TalsaFen.Client.Pages;
+using TalsaFen.Client.Pages.Account;
+using TalsaFen.Client.Pages.Components;
+using TalsaFen.Client.Shared.Components;
+using TalsaFen.Core.Models.Database;
+using TalsaFen.Core.Services.Interfaces;
+
+namespace TalsaFen.Tests.Client;
+
+public class SignInTests(HubFixture hub) : AppTest(hub)
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private string Uri => Get<NavigationManager>().Uri;
+
+    private IRenderedComponent<ClientLogin> SignIn(string login, string password, string articleId = null, string widgetId = null)
+    {
+        var cut = Render<ClientLogin>(p => p.Add(c => c.ArticleId, articleId).Add(c => c.WidgetId, widgetId));
+        cut.Find("input[placeholder=Username]").Change(login);
+        cut.Find("input[placeholder=Password]").Change(password);
+        cut.Find("button.login-button").Click();
+        return cut;
+    }
+
+    /// <summary>Waits for a condition that no render signals (navigation, storage, alerts).</summary>
+    internal static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+        Assert.True(condition());
+    }
+
+    private Task<AppUser> CurrentUser() => CurrentUser(Get<IContentRepository>());
+
+    /// <summary>SaveUserInfo does not wait for its write: the stored current user, once there.</summary>
+    internal static async Task<AppUser> CurrentUser(IContentRepository repository)
+    {
+        for (var i = 0; i < 50 && await repository.GetCurrentUser() == null; i++)
+            await Task.Delay(100);
+        return await repository.GetCurrentUser();
+    }
+
+    [Fact]
+    public async Task ClientLoginStoresTheUserAndReturnsToTheArticle()
+    {
+        SignIn("dana", "harbor-light-7", "a-1", "w-1");
+
+        await Until(() => Uri.EndsWith("content-carousel/StreamBased/w-1/a-1"));
+        var user = await CurrentUser();
+        Assert.True(user.IsAuthorized);
+        Assert.Equal("CMR,FND", user.PermissionList);
+        Assert.Contains("\"Dana\"", LocalStorage["Profile"]);
+    }
+
+    [Fact]
+    public async Task WrongPasswordAndEmptyFieldAreRefused()
+    {
+        var cut = SignIn("dana", "");
+        Assert.Contains("Please enter your username and password.", cut.Markup);
+
+        cut = SignIn("dana", "harbor-light-8");
+        cut.WaitForAssertion(() => Assert.Contains("Invalid Credentials", cut.Markup), Wait);
+        Assert.Null(await Get<IContentRepository>().GetCurrentUser());
+    }
+
+    [Fact]
+    public async Task AccountLoginStoresTheProfile()
+    {
+        var cut = Render<Login>();
+        cut.Find("form").Submit();
+        Assert.Contains("The username field is required.", cut.Markup);
+
+        cut.Find("input[placeholder=Username]").Change("sam");
+        cut.Find("input[placeholder=Password]").Change("tidepool-3");
+        cut.Find("form").Submit();
+
+        await Until(() => Uri.EndsWith("/account/profile2"));
+        Assert.Contains("\"Trial\"", LocalStorage["Profile"]);
+        Assert.True(LocalStorage.ContainsKey("AuthToken"));
+    }
+
+    [Fact]
+    public async Task ProfileShowsTheUserAndSignOutClearsIt()
+    {
+        SignIn("dana", "harbor-light-7");
+        await CurrentUser();
+        Assert.Contains("Dana Reader", Render<Profile>().WaitForElement(".flyout-profile h3", Wait).TextContent.Replace("  ", " "));
+
+        var settings = Render<SettingsPage>();
+        settings.WaitForAssertion(() => settings.FindAll("button.settings-button").Single(b => b.TextContent == "Log out"), Wait);
+        settings.FindAll("button.settings-button").Single(b => b.TextContent == "Log out").Click();
+
+        await Until(() => !LocalStorage.ContainsKey("Profile"));
+        Assert.Null(await Get<IContentRepository>().GetCurrentUser());
+        var profile = Render<FlyoutProfile>();
+        profile.WaitForAssertion(() => Assert.Contains("Anonymous", profile.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task MembershipCardShowsTheMembersCardElseTheInvitation()
+    {
+        Assert.Contains("JOIN THE SOCIETY", Render<MembershipCardPage>().Markup);
+
+        SignIn("lee", "reef-lantern-4");
+        await CurrentUser();
+
+        var card = Render<MembershipCardPage>();
+        card.WaitForAssertion(() => Assert.Contains("M-20417", card.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task SubscribeEndsWithNoPurchaseAndNoAccess()
+    {
+        var cut = Render<ClientLogin>();
+        cut.FindAll("button.login-button").Single(b => b.TextContent == "Subscribe").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("We could not find a subscription on your account.", cut.Markup), Wait);
+        Assert.Null(await Get<IContentRepository>().GetCurrentUser());
+        Assert.False(await Get<IContentRepository>().ValidateAuthentication());
+    }
+}
+
+public class SoapSignInTests(HubFixture hub) : AppTest(hub, ("UseSOAPAuthentication", "true"))
+{
+    [Fact]
+    public async Task SoapSignInStoresTheUserWithPermissions()
+    {
+        var cut = Render<ClientLogin>();
+        cut.Find("input[placeholder=Username]").Change("sam");
+        cut.Find("input[placeholder=Password]").Change("tidepool-3");
+        cut.Find("button.login-button").Click();
+
+        await SignInTests.Until(() => Get<NavigationManager>().Uri.EndsWith("/home"));
+        var user = await SignInTests.CurrentUser(Get<IContentRepository>());
+        Assert.Equal(("u-1002", "SOAP", true, "CMR"), (user.Id, user.LoginType, user.IsAuthorized, user.PermissionList));
+    }
+}
+
+public class PermissionGateTests(HubFixture hub) : AppTest(hub, ("NeedPermissionValidation", "true"))
+{
+    [Fact]
+    public async Task WidgetAndFlyoutSendToSignInThenCheckPermissionAndConnection()
+    {
+        await InstallContent();
+        Alerts.Install();
+        var repository = Get<IContentRepository>();
+        var widget = (await repository.GetAllWidgetsList()).Single(w => w.WidgetType == "TopStoryViewModel");
+        var story = Render<WidgetContainer>(p => p.Add(c => c.Widgets, [widget])).WaitForComponent<TopStoryWidget>(TimeSpan.FromSeconds(10));
+        story.Find("a.clickable-area").Click();
+        await SignInTests.Until(() => Get<NavigationManager>().Uri.EndsWith($"/ClientLogin/{story.Instance.Item.ArticleId}/{widget.Id}"));
+
+        repository.SaveUserInfo([new AppUser { Id = "u-9", IsAuthorized = true, IsCurrentUser = true, PermissionList = "FND" }]);
+        await SignInTests.CurrentUser(repository);
+        var flyout = Render<FlyoutMenuBody>(p => p.Add(c => c.PublicationId, "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01"));
+        flyout.WaitForElement(".flyout-menu-issue-name", TimeSpan.FromSeconds(10)).ParentElement.Click();
+        await SignInTests.Until(() => Alerts.Shown.Contains("No Permission: You do not have permission to view this article, please purchase subscription."));
+
+        LinuxEssentials.Connectivity.NetworkAccess = NetworkAccess.None;
+        story.Find("a.clickable-area").Click();
+        await SignInTests.Until(() => Alerts.Shown.Contains("Offline: You appear to be offline, please connect to the internet to login"));
+    }
+}
