@@ -121,6 +121,11 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         cut.WaitForAssertion(() => Assert.Contains("We could not find a subscription on your account.", cut.Markup), Wait);
         Assert.Null(await Get<IContentRepository>().GetCurrentUser());
         Assert.False(await Get<IContentRepository>().ValidateAuthentication());
+
+        var settings = Render<SettingsPage>();
+        settings.WaitForAssertion(() => settings.FindAll("button.settings-button").Single(b => b.TextContent == "Restore subscription").Click(), Wait);
+        settings.WaitForAssertion(() => Assert.Contains("We could not find a subscription on your account. Please go to the login page", settings.Markup), Wait);
+        Assert.Null(await Get<IContentRepository>().GetCurrentUser());
     }
 }
 
