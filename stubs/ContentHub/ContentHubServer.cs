@@ -76,6 +76,10 @@ public static class ContentHubServer
         var images = Path.Combine(store.DataFolder, "images");
         if (Directory.Exists(images))
             app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(images), RequestPath = "/images" });
+        // Assets the app names by their path on the hub, e.g. the header's menu icon.
+        var assets = Path.Combine(store.DataFolder, "DataStore");
+        if (Directory.Exists(assets))
+            app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(assets), RequestPath = "/DataStore" });
 
         app.MapGet("/", () => store.Publications().Select(p => new { p.Id, p.Name, p.ParentPublicationId }));
 

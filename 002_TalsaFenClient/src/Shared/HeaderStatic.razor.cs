@@ -368,7 +368,7 @@ namespace TalsaFen.Client.Shared
                 builder.OpenElement(8, "button");
                 builder.AddAttribute(9, "class", "header-button toggle-button");
                 builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ToggleFlyoutMenuAsync));
-                builder.AddMarkupContent(11, "<img src=\"https://assets.example/DataStore/News App-Template/Assets/04969a5c-f26c-492a-ae7b-110f391842fa.png\">");
+                builder.AddMarkupContent(11, "<img src=\"" + _appConfig.ReptileCMSDomain + "DataStore/News App-Template/Assets/04969a5c-f26c-492a-ae7b-110f391842fa.png\">");
                 builder.CloseElement();
             }
             else if (backButtonVisible)

@@ -252,6 +252,8 @@ namespace TalsaFen.Core.Services.Logic
             if (_appSettings.ContentType == ContentTypes.StreamBased)
             {
                 result = await GetMajorCacheContentAsync(true);
+                // The merged publications come only with the structure.
+                await GetAppStrctureCacheV2();
             }
             else if (_appSettings.ContentType == ContentTypes.StructureBased)
             {

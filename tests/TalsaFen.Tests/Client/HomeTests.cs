@@ -1,0 +1,105 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
+using TalsaFen.Client.Pages;
+using TalsaFen.Client.Pages.Components;
+using TalsaFen.Client.Shared;
+using TalsaFen.Core.Services.Interfaces;
+
+namespace TalsaFen.Tests.Client;
+
+public class HomeTests(HubFixture hub) : AppTest(hub)
+{
+    private const string Publication = "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01";
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public async Task HomeShowsEveryStoredWidgetWithItsStyle()
+    {
+        await InstallContent();
+
+        var home = Render<TemplateCarouselPage>();
+
+        home.WaitForAssertion(() => Assert.Single(home.FindComponents<ButtonWidget>()), Wait);
+        foreach (var type in new[] { typeof(LargeCarouselWidget), typeof(LargeCollectionWidget), typeof(SmallCarouselWidget), typeof(TopStoryWidget),
+            typeof(TwoColumnWidget), typeof(SingleColumnWidget), typeof(ImageWidget), typeof(RichTextWidget) })
+            Assert.Contains(home.FindComponents<IComponent>(), c => c.Instance.GetType() == type);
+        Assert.Equal("background-color: #fdf6e3; padding: 10px;", home.Find(".rt-text-editor").GetAttribute("style").Trim());
+        Assert.Contains("Welcome to Coastal Medicine Review", home.Markup);
+        Assert.Equal(hub.Domain + "images/banner.png", home.Find(".rt-image-widget img").GetAttribute("src"));
+    }
+
+    [Fact]
+    public async Task MoreContentShowsThePublicationsWidgetsAsColumns()
+    {
+        await InstallContent();
+
+        var page = Render<MoreContentPage>(p => p.Add(c => c.Id, Publication));
+
+        page.WaitForAssertion(() => Assert.Single(page.FindComponents<ButtonWidget>()), Wait);
+        Assert.Empty(page.FindComponents<SmallCarouselWidget>());
+        Assert.Equal(2, page.FindComponents<SingleColumnWidget>().Count);
+    }
+
+    [Fact]
+    public async Task PageShowsItsLayoutsWidgets()
+    {
+        await InstallContent();
+
+        var page = Render<TalsaFen.Client.Pages.Page>(p => p.Add(c => c.Name, "Main Layout"));
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".dynamic-container").Count), Wait);
+        Assert.Contains("Coastal Medicine Review", page.Find(".header-title").TextContent);
+        Assert.Contains("NavigationHelper.navigate('/settings', 'nav-link2'", page.Markup);
+    }
+
+    [Fact]
+    public async Task MenuButtonsOpenTheFlyout()
+    {
+        await InstallContent();
+        var header = Render<HeaderStatic>();
+        Assert.StartsWith(hub.Domain + "DataStore/", header.Find(".toggle-button img").GetAttribute("src"));
+
+        await header.Find(".toggle-button").ClickAsync(new());
+
+        header.WaitForAssertion(() => Assert.Contains("active", header.Find(".flyout-container").ClassName));
+        var layoutHeader = Render<Header>();
+        var widget = layoutHeader.WaitForComponent<DynamicWidget>(Wait);
+        layoutHeader.WaitForAssertion(() => Assert.Contains("FlyoutMenuHelper.toggleFlyoutMenu()", widget.Markup), Wait);
+        await layoutHeader.InvokeAsync(widget.Instance.ToggleFlyoutMenu);
+        layoutHeader.WaitForAssertion(() => Assert.Contains("active", layoutHeader.Find(".flyout-container").ClassName));
+    }
+
+    [Fact]
+    public async Task ThumbNavLinksGoToTheirPages()
+    {
+        await InstallContent();
+        var navigation = Get<NavigationManager>();
+        var fixedNav = Render<ThumbNavStatic>(p => p.Add(c => c.IsFlyout, false));
+        Assert.Contains("navigateStatic('/settings'", fixedNav.Markup);
+
+        await fixedNav.InvokeAsync(() => fixedNav.Instance.Navigate("/settings", "False"));
+
+        Assert.EndsWith("/settings", navigation.Uri);
+        var layoutNav = Render<ThumbNavV2>(p => p.Add(c => c.LayoutName, "Main Layout").Add(c => c.WidgetName, "Thumb Nav"));
+        layoutNav.WaitForAssertion(() => Assert.Contains("navigate('/home', 'nav-link1'", layoutNav.Markup), Wait);
+        await layoutNav.InvokeAsync(() => layoutNav.Instance.Navigate("/help", "False"));
+        Assert.EndsWith("/help", navigation.Uri);
+        var dynamicNav = Render<ThumbNav>();
+        dynamicNav.WaitForAssertion(() => Assert.Contains("navigate('/search2', 'nav-link4'", dynamicNav.Markup), Wait);
+    }
+}
+
+public class TabbedHomeTests(HubFixture hub) : AppTest(hub, ("TabbedHomePage", "true"))
+{
+    [Fact]
+    public async Task TabbedHomeShowsTheHomeTab()
+    {
+        await InstallContent();
+
+        var home = Render<TemplateCarouselPage>();
+
+        home.WaitForAssertion(() => Assert.Single(home.FindComponents<ButtonWidget>()), TimeSpan.FromSeconds(10));
+        Assert.Equal("Home", Assert.Single(home.FindComponents<MudTabPanel>()).Instance.Text);
+    }
+}
