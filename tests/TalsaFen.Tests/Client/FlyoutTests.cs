@@ -50,7 +50,10 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
         var repository = Get<IContentRepository>();
         Assert.True((await repository.CheckFolderAvailableAsync(Spring)).IsDownloaded);
         Assert.True((await repository.CheckFolderAvailableAsync(Summer)).IsDownloaded);
-        menu.WaitForAssertion(() => Assert.Equal(2, Analytics.Events.Count(e => e.Name == "download_issue")), Wait);
+        // Each download's event follows its last render.
+        for (var i = 0; i < 100 && Analytics.Events.Count(e => e.Name == "download_issue") < 2; i++)
+            await Task.Delay(100);
+        Assert.Equal(2, Analytics.Events.Count(e => e.Name == "download_issue"));
     }
 
     [Fact]

@@ -103,3 +103,15 @@ public class TabbedHomeTests(HubFixture hub) : AppTest(hub, ("TabbedHomePage", "
         Assert.Equal("Home", Assert.Single(home.FindComponents<MudTabPanel>()).Instance.Text);
     }
 }
+
+public class AlternateHomeTests(HubFixture hub) : AppTest(hub, ("PublicationId", "366d49e4-e8db-476a-b739-9168578bd452"))
+{
+    [Fact]
+    public void ItsPublicationGetsTheAlternateHome()
+    {
+        var home = Render<ClientApp.Pages.TemplateCarouselPage>();
+
+        Assert.True(home.HasComponent<TALRARENTemplateCarouselPage>());
+        Assert.False(home.HasComponent<TemplateCarouselPage>());
+    }
+}
