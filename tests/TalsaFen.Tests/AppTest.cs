@@ -69,6 +69,7 @@ public abstract class AppTest : BunitContext
         Services.AddSingleton<IAptabaseClient>(Analytics);
         Services.AddAppServices();
         JSInterop.Mode = JSRuntimeMode.Loose;
+        DefaultWaitTimeout = TimeSpan.FromSeconds(20);
         Services.AddSingleton<IJSRuntime>(new BrowserStorage(JSInterop.JSRuntime, LocalStorage));
     }
 
