@@ -18,6 +18,7 @@ public static class LinuxEssentials
     public static LinuxDispatcher Dispatcher { get; } = new();
     public static LinuxConnectivity Connectivity { get; private set; }
     public static LinuxClipboard Clipboard { get; private set; }
+    public static LinuxEmail Email { get; private set; }
 
     /// <summary>What Share, Browser and Launcher were asked to open, oldest first.</summary>
     public static IReadOnlyList<string> Opened { get { lock (Gate) return opened.ToArray(); } }
@@ -36,6 +37,7 @@ public static class LinuxEssentials
         Connectivity = new LinuxConnectivity();
         Clipboard = new LinuxClipboard();
         var launcher = new LinuxLauncher();
+        Email = new LinuxEmail();
         Set(typeof(Preferences), "SetDefault", new LinuxPreferences(Path.Combine(dir, "preferences.json")));
         Set(typeof(FileSystem), "SetCurrent", new LinuxFileSystem(dir));
         Set(typeof(Microsoft.Maui.Networking.Connectivity), "SetCurrent", Connectivity);
@@ -43,6 +45,7 @@ public static class LinuxEssentials
         Set(typeof(AppInfo), "SetCurrent", new LinuxAppInfo());
         Set(typeof(Microsoft.Maui.ApplicationModel.DataTransfer.Clipboard), "SetDefault", Clipboard);
         Set(typeof(Share), "SetDefault", new LinuxShare());
+        Set(typeof(Microsoft.Maui.ApplicationModel.Communication.Email), "SetDefault", Email);
         Set(typeof(Browser), "SetDefault", launcher);
         Set(typeof(Launcher), "SetDefault", launcher);
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.Static | BindingFlags.NonPublic)!

@@ -159,9 +159,17 @@ public class BrowserAlerts
         }
     }
 
-    public async Task<bool> ShowAsync(AlertArguments alert)
+    public Task<bool> ShowAsync(AlertArguments alert)
     {
         var text = string.IsNullOrEmpty(alert.Title) ? alert.Message : alert.Title + "\n\n" + alert.Message;
+        return InBrowser(root => root.AskAsync(text, alert.Accept is not null));
+    }
+
+    /// <summary>Asks for a line of text in the browser (prompt); null when cancelled.</summary>
+    public Task<string> PromptAsync(string text) => InBrowser(root => root.PromptAsync(text));
+
+    async Task<T> InBrowser<T>(Func<IBrowserRoot, Task<T>> ask)
+    {
         while (true)
         {
             IBrowserRoot root = null;
@@ -178,7 +186,7 @@ public class BrowserAlerts
             }
             try
             {
-                return await root.AskAsync(text, alert.Accept is not null);
+                return await ask(root);
             }
             catch (JSDisconnectedException)
             {
@@ -191,6 +199,7 @@ public class BrowserAlerts
 interface IBrowserRoot
 {
     Task<bool> AskAsync(string text, bool confirm);
+    Task<string> PromptAsync(string text);
 }
 
 /// <summary>Renders a root component in its browser and offers that browser to DisplayAlert while it lives.</summary>
@@ -215,6 +224,13 @@ sealed class BrowserRoot<TComponent> : ComponentBase, IBrowserRoot, IDisposable 
             if (confirm) answer = await JS.InvokeAsync<bool>("confirm", CancellationToken.None, text);
             else await JS.InvokeVoidAsync("alert", CancellationToken.None, text);
         });
+        return answer;
+    }
+
+    public async Task<string> PromptAsync(string text)
+    {
+        string answer = null;
+        await InvokeAsync(async () => answer = await JS.InvokeAsync<string>("prompt", CancellationToken.None, text));
         return answer;
     }
 

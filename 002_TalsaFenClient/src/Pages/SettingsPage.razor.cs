@@ -592,6 +592,18 @@ namespace TalsaFen.Client.Pages
                 builder.CloseElement();
                 builder.CloseElement();
 
+                if (_appConfig.IsPinApp)
+                {
+                    builder.OpenElement(139, "div");
+                    builder.AddAttribute(140, "class", "settings-border setting-div-gap d-flex flex-column align-items-center ");
+                    builder.OpenElement(141, "button");
+                    builder.AddAttribute(142, "class", "primary settings-button setting-div-gap fontsizecontent settingspage-font");
+                    builder.AddAttribute(143, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ConfirmNewPin));
+                    builder.AddContent(144, _myResource["ChangeContentPinButtonText"].Value);
+                    builder.CloseElement();
+                    builder.CloseElement();
+                }
+
                 if (loginRequire)
                 {
                     if (IsAuthenticated)

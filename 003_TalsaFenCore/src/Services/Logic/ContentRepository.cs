@@ -61,6 +61,7 @@ public class ContentRepository(IBaseRepositoryAsync baseRepoAsync, IRefreshInsta
     public async Task<bool> CleaDataAsyncForReset()
     {
         await ClearRestAppData();
+        await ExecuteSQLCommandAsync("DELETE FROM ContentVersion");
         var manager = new PreferencesStoreClone();
         manager.ClearAll();
 
