@@ -1,0 +1,98 @@
+using System.Text.Json;
+using Bunit;
+using MauiLinux;
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
+using TalsaFen.Client.Pages;
+using TalsaFen.Client.Pages.Components;
+using TalsaFen.Core.Models.Help;
+using TalsaFen.Core.Services.Interfaces;
+
+namespace TalsaFen.Tests.Client;
+
+public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetailsOnSettingsPage", "false"))
+{
+    static readonly string Outbox = Path.Combine(AppContext.BaseDirectory, "ContentHubData", "sent-messages.jsonl");
+
+    static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+    }
+
+    async Task<IRenderedComponent<HelpPage>> OpenHelp(string message)
+    {
+        await InstallContent();
+        LinuxEssentials.Email.Write = _ => Task.FromResult(message);
+        LinuxEssentials.Email.Send = (m, from) => ClientApp.Program.SendToSupport(Services, m, from);
+        var page = Render<HelpPage>();
+        page.WaitForElement(".privacytext");
+        return page;
+    }
+
+    [Fact]
+    public async Task HelpTopicsAndContactSupportReachTheHub()
+    {
+        var message = "Help needed " + Guid.NewGuid();
+        var page = await OpenHelp(message);
+        var topics = JsonSerializer.Deserialize<List<HelpText>>(await Get<IContentRepository>().GetHelpText());
+        Assert.All(topics, t => Assert.Contains(t.Title, page.Markup));
+
+        await page.InvokeAsync(() => page.Find("button.contactSupportText").Click());
+
+        await Until(() => File.Exists(Outbox) && File.ReadAllText(Outbox).Contains(message));
+        Assert.Contains(message, File.ReadAllText(Outbox));
+    }
+
+    [Fact]
+    public async Task AMessageTheHubRefusesIsReportedAsAComposeError()
+    {
+        var page = await OpenHelp("Refused " + Guid.NewGuid());
+        LinuxEssentials.Email.Account = "no-address";
+
+        await page.InvokeAsync(() => page.Find("button.contactSupportText").Click());
+
+        await Until(() => Get<ISnackbar>().ShownSnackbars.Any());
+        Assert.Contains(Get<ISnackbar>().ShownSnackbars, s => s.Message == "Error occurred while composing an email.");
+    }
+
+    [Fact]
+    public async Task FeatureTourShowsStoredSlidesAndFinishingMarksTheVisit()
+    {
+        var page = await OpenHelp("");
+        await page.InvokeAsync(() => page.Find("button.center-align.contect-button").Click());
+        Assert.EndsWith("/Onboarding", Get<NavigationManager>().Uri);
+        var tour = Render<Onboarding>();
+
+        tour.WaitForAssertion(() => Assert.Equal(3, tour.FindAll(".content-header").Count));
+        await tour.InvokeAsync(() => tour.FindAll(".next-button").Last().Click());
+
+        await Until(() => LocalStorage.ContainsKey("IsAppOpened"));
+        Assert.True(LocalStorage.ContainsKey("IsAppOpened"));
+        Assert.EndsWith("/home", Get<NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task PrivacyStatementOpensThePolicyAddress()
+    {
+        var page = await OpenHelp("");
+        var policy = JsonSerializer.Deserialize<Policy>(await Get<IContentRepository>().GetSettingsForKeyAsync("Policys"));
+
+        await page.InvokeAsync(() => page.Find("button.privacytext").Click());
+
+        await Until(() => LinuxEssentials.Opened.Any());
+        Assert.Contains("launcher: " + policy.PrivacyPolicyUrl, LinuxEssentials.Opened);
+    }
+
+    [Theory]
+    [InlineData("true", "privacy")]
+    [InlineData("terms", "terms")]
+    public async Task PolicyPageShowsTheConfiguredAddressInItsFrame(string isPolicy, string page)
+    {
+        await InstallContent();
+
+        var policy = Render<PrivacyPolicyPage>(p => p.Add(c => c.IsPolicy, isPolicy));
+
+        policy.WaitForAssertion(() => Assert.Equal(HubFixture.Domain + "pages/" + page, policy.Find("iframe").GetAttribute("src")), TimeSpan.FromSeconds(5));
+    }
+}
