@@ -7,10 +7,10 @@ namespace MauiLinux;
 public class LinuxEmail : IEmail
 {
     /// <summary>Asks the user for the message text (null when cancelled).</summary>
-    public Func<string, Task<string>> Write { get; set; }
+    public static Func<string, Task<string>> Write { get; set; }
 
     /// <summary>Sends the message from Account; false when it could not be sent.</summary>
-    public Func<EmailMessage, string, Task<bool>> Send { get; set; }
+    public static Func<EmailMessage, string, Task<bool>> Send { get; set; }
 
     public string Account { get; set; } = Environment.UserName + "@" + Environment.MachineName;
 

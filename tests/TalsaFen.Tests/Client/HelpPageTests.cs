@@ -23,8 +23,8 @@ public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetail
     async Task<IRenderedComponent<HelpPage>> OpenHelp(string message)
     {
         await InstallContent();
-        LinuxEssentials.Email.Write = _ => Task.FromResult(message);
-        LinuxEssentials.Email.Send = (m, from) => ClientApp.Program.SendToSupport(Services, m, from);
+        LinuxEmail.Write = _ => Task.FromResult(message);
+        LinuxEmail.Send = (m, from) => ClientApp.SupportMail.Send(Services, m, from);
         var page = Render<HelpPage>();
         page.WaitForElement(".privacytext");
         return page;
