@@ -10,6 +10,15 @@ namespace ClientApp;
 
 public static class Program
 {
+    static Program()
+    {
+        // The device's mail composer: the message is written in the browser and sent through the app's ContactService.
+        LinuxEmail.Write = text => Services.GetRequiredService<Microsoft.AspNetCore.Components.WebView.Maui.BrowserAlerts>().PromptAsync(text);
+        LinuxEmail.Send = (message, from) => SupportMail.Send(Services, message, from);
+    }
+
+    static IServiceProvider Services => Microsoft.Maui.Controls.Application.Current.Windows[0].Handler.MauiContext.Services;
+
     public static void Main(string[] args)
     {
         LinuxEssentials.Install(Environment.GetEnvironmentVariable("MauiLinux__AppData")
