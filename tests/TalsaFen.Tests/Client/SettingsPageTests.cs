@@ -55,7 +55,7 @@ public class PinCodePageTests(HubFixture hub) : AppTest(hub, ("IsPinApp", "true"
         var settings = Render<SettingsPage>();
         settings.FindAll("button.settings-button").Single(b => b.TextContent == "Change content PIN").Click();
         settings.Find(".confirmation-buttons button.primary").Click();
-        Assert.EndsWith("/settings/pincode", Get<NavigationManager>().Uri);
+        settings.WaitForAssertion(() => Assert.EndsWith("/settings/pincode", Get<NavigationManager>().Uri));
         var page = Render<PinCodePage>();
 
         page.Find(".pin-input").Change("9999");
