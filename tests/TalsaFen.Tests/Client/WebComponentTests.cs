@@ -47,7 +47,7 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
 
         cover.WaitForAssertion(() => Assert.Equal(["Research", "Practice"], cover.FindAll(".flyout-menu-panel p").Select(p => p.TextContent)), Wait);
         cover.FindAll(".flyout-menu-panel")[0].Click();
-        Assert.Contains("Heart Rhythm Monitors at Home", cover.Find(".flyout-submenu-body-article").TextContent);
+        cover.WaitForAssertion(() => Assert.Contains("Heart Rhythm Monitors at Home", cover.Find(".flyout-submenu-body-article").TextContent), Wait);
     }
 
     [Fact]
