@@ -76,6 +76,19 @@ public abstract class AppTest : BunitContext
     protected T Get<T>() => Services.GetRequiredService<T>();
 
     /// <summary>
+    /// Retries an assertion for up to 20 s: a page's async handlers navigate after their awaits.
+    /// </summary>
+    protected static void Eventually(Action assertion)
+    {
+        var end = DateTime.UtcNow.AddSeconds(20);
+        while (true)
+        {
+            try { assertion(); return; }
+            catch (Exception) when (DateTime.UtcNow < end) { Thread.Sleep(50); }
+        }
+    }
+
+    /// <summary>
     /// Installs the main publication from the hub, as the loader page does on first run.
     /// </summary>
     protected Task InstallContent() => Get<IContentService>().InstantiateContentAsync(true);

@@ -70,9 +70,9 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         var title = Render<Pages.EditBookmarkTitlePage>(p => p.Add(c => c.EditType, "Title").Add(c => c.EditTypeText, "Saved title"));
         title.Find("textarea").Change("Renamed?");
         title.Find("button").Click();
-        Assert.EndsWith("/editBookmark/Title/Renamed%3F", Navigation.Uri);
+        Eventually(() => Assert.EndsWith("/editBookmark/Title/Renamed%3F", Navigation.Uri));
         Render<Pages.EditBookmarkPage>(p => p.Add(c => c.EditType, "Title").Add(c => c.EditTypeText, "Renamed?"));
-        Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False", Navigation.Uri);
+        Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False", Navigation.Uri));
 
         edit = RenderEdit(Heart, "False");
         edit.WaitForAssertion(() => Assert.Equal("Renamed?", edit.Find("input").GetAttribute("value")));
@@ -96,7 +96,7 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         await Until(() => Navigation.Uri.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False"));
         Assert.Equal("\"Saved title\"", LocalStorage["BookmarkTitle"]);
         list.Find(".goto-article-text button").Click();
-        Assert.EndsWith("/bookmarkcarousal", Navigation.Uri);
+        Eventually(() => Assert.EndsWith("/bookmarkcarousal", Navigation.Uri));
     }
 
     [Fact]
@@ -143,7 +143,7 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         var carousel = Render<TalsaFen.Client.Pages.BookmarkCarousal>();
 
         carousel.WaitForAssertion(() => carousel.Find(".no-article-container button").Click());
-        Assert.EndsWith("/home", Navigation.Uri);
+        Eventually(() => Assert.EndsWith("/home", Navigation.Uri));
     }
 
     [Fact]

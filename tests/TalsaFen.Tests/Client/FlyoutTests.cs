@@ -147,6 +147,6 @@ public class SignedOutFlyoutTests(HubFixture hub) : AppTest(hub)
 
         await menu.Find(".flyout-menu-content-div").ClickAsync(new());
 
-        Assert.EndsWith("/ClientLogin/1a000000-0000-4000-8000-000000000001", Get<NavigationManager>().Uri);
+        Eventually(() => Assert.EndsWith("/ClientLogin/1a000000-0000-4000-8000-000000000001", Get<NavigationManager>().Uri));
     }
 }

@@ -61,7 +61,7 @@ public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetail
     {
         var page = await OpenHelp("");
         await page.InvokeAsync(() => page.Find("button.center-align.contect-button").Click());
-        Assert.EndsWith("/Onboarding", Get<NavigationManager>().Uri);
+        Eventually(() => Assert.EndsWith("/Onboarding", Get<NavigationManager>().Uri));
         var tour = Render<Onboarding>();
 
         tour.WaitForAssertion(() => Assert.Equal(3, tour.FindAll(".content-header").Count));
@@ -69,7 +69,7 @@ public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetail
 
         await Until(() => LocalStorage.ContainsKey("IsAppOpened"));
         Assert.True(LocalStorage.ContainsKey("IsAppOpened"));
-        Assert.EndsWith("/home", Get<NavigationManager>().Uri);
+        Eventually(() => Assert.EndsWith("/home", Get<NavigationManager>().Uri));
     }
 
     [Fact]

@@ -80,11 +80,11 @@ public class HomeTests(HubFixture hub) : AppTest(hub)
 
         await fixedNav.InvokeAsync(() => fixedNav.Instance.Navigate("/settings", "False"));
 
-        Assert.EndsWith("/settings", navigation.Uri);
+        Eventually(() => Assert.EndsWith("/settings", navigation.Uri));
         var layoutNav = Render<ThumbNavV2>(p => p.Add(c => c.LayoutName, "Main Layout").Add(c => c.WidgetName, "Thumb Nav"));
         layoutNav.WaitForAssertion(() => Assert.Contains("navigate('/home', 'nav-link1'", layoutNav.Markup), Wait);
         await layoutNav.InvokeAsync(() => layoutNav.Instance.Navigate("/help", "False"));
-        Assert.EndsWith("/help", navigation.Uri);
+        Eventually(() => Assert.EndsWith("/help", navigation.Uri));
         var dynamicNav = Render<ThumbNav>();
         dynamicNav.WaitForAssertion(() => Assert.Contains("navigate('/search2', 'nav-link4'", dynamicNav.Markup), Wait);
     }

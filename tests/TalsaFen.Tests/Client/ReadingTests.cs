@@ -44,9 +44,9 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         Assert.Contains("#e8eef7", sections[0].GetAttribute("style"));
         Assert.Contains("#f7efe4", sections[1].GetAttribute("style"));
         sections[0].Click();
-        Assert.Equal(["Heart Rhythm Monitors at Home", "Sleep and Recovery After Surgery"], page.FindAll(".flyout-menu-content p").Select(a => a.TextContent));
+        page.WaitForAssertion(() => Assert.Equal(["Heart Rhythm Monitors at Home", "Sleep and Recovery After Surgery"], page.FindAll(".flyout-menu-content p").Select(a => a.TextContent)), Wait);
         page.FindAll(".flyout-menu-content a")[1].Click();
-        Assert.EndsWith($"/content-carousel/Issue/{Sleep}/{Research}/{Spring}", Uri);
+        page.WaitForAssertion(() => Assert.EndsWith($"/content-carousel/Issue/{Sleep}/{Research}/{Spring}", Uri), Wait);
     }
 
     [Fact]
@@ -64,9 +64,9 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         page.WaitForAssertion(() => Assert.Contains("The median wait", page.Markup), Wait);
         header.WaitForAssertion(() => Assert.Equal("Practice", header.Find(".header-text").TextContent), Wait);
         header.Find(".bookmark-img").Click();
-        Assert.Contains($"/editBookmark/{Clinic}/", Uri);
+        Eventually(() => Assert.Contains($"/editBookmark/{Clinic}/", Uri));
         header.Find(".back-button").Click();
-        Assert.EndsWith("/home", Uri);
+        Eventually(() => Assert.EndsWith("/home", Uri));
     }
 
     [Fact]
@@ -126,7 +126,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         Assert.Contains(HubFixture.Domain + "images/heart-monitor.png", view.Markup);
 
         view.Find("#input_file").Click();
-        Assert.EndsWith($"/Gallery-Carousel/False/{Heart}/{Research}/{Spring}", Uri);
+        Eventually(() => Assert.EndsWith($"/Gallery-Carousel/False/{Heart}/{Research}/{Spring}", Uri));
     }
 
     [Fact]
@@ -139,7 +139,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
             page.FindAll(".gallery-carousel-image").Select(i => i.GetAttribute("src"))), Wait);
         page.WaitForAssertion(() => Assert.Equal(2, JSInterop.Invocations["hammerIt"].Count), Wait);
         page.Find(".close-section").Click();
-        Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Research}/{Spring}", Uri);
+        Eventually(() => Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Research}/{Spring}", Uri));
     }
 
     [Fact]

@@ -53,8 +53,8 @@ public class PinCodePageTests(HubFixture hub) : AppTest(hub, ("IsPinApp", "true"
     public async Task PinLoadsTheAppOfThatPinAndAWrongPinIsRefused()
     {
         var settings = Render<SettingsPage>();
-        settings.FindAll("button.settings-button").Single(b => b.TextContent == "Change content PIN").Click();
-        settings.Find(".confirmation-buttons button.primary").Click();
+        settings.WaitForAssertion(() => settings.FindAll("button.settings-button").Single(b => b.TextContent == "Change content PIN").Click());
+        settings.WaitForElement(".confirmation-buttons button.primary").Click();
         settings.WaitForAssertion(() => Assert.EndsWith("/settings/pincode", Get<NavigationManager>().Uri));
         var page = Render<PinCodePage>();
 
