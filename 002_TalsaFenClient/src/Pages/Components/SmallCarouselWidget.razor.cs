@@ -79,11 +79,10 @@ public class SmallCarouselWidget : BaseWidgetViewModel
         }
 
         var mergedPublications = await _contentRepository.GetMergedPublicationsAsync(_appConfig.PublicationId);
-        // This replaces the configured content type. The article opens stream-based only if a
-        // merged publication's id, as a string, equals Widget.ParentId and that publication has
-        // ContentType 0. A null list or no match compares null with 0, which is false, so the
-        // article opens issue-based.
-        contentType = mergedPublications?.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId)?.ContentType == 0 ? ContentTypes.StreamBased : ContentTypes.IssueBased;
+        // A merged publication whose id, as a string, equals Widget.ParentId replaces the
+        // configured content type: ContentType 0 opens stream-based, any other issue-based. A
+        // null list or no match keeps the configured content type.
+        contentType = mergedPublications?.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId)?.ContentType switch { null => contentType, 0 => ContentTypes.StreamBased, _ => ContentTypes.IssueBased };
 
         if (ContentTypes.StreamBased == contentType)
             navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);

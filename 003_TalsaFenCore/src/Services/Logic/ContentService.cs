@@ -241,8 +241,13 @@ namespace TalsaFen.Core.Services.Logic
                 return false;
             }
 
-            // When the app already has content nothing is downloaded here and the call counts as
-            // success. Only an empty app pulls the initial pack.
+            // The merged publications come only with the structure, so a stream-based app asks for
+            // it on every start, with the version it last stored, whether or not the app is empty.
+            if (_appSettings.ContentType == ContentTypes.StreamBased)
+                await GetAppStrctureCacheV2();
+
+            // When the app already has content nothing more is downloaded here and the call counts
+            // as success. Only an empty app pulls the initial pack.
             if (!isAppEmpty)
             {
                 return true;
@@ -254,8 +259,6 @@ namespace TalsaFen.Core.Services.Logic
             if (_appSettings.ContentType == ContentTypes.StreamBased)
             {
                 result = await GetMajorCacheContentAsync(true);
-                // The merged publications come only with the structure.
-                await GetAppStrctureCacheV2();
             }
             else if (_appSettings.ContentType == ContentTypes.StructureBased)
             {
