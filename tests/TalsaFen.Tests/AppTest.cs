@@ -5,6 +5,7 @@ using ClientApp;
 using ContentHub;
 using MauiLinux;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components.WebView.Maui;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
@@ -76,15 +77,44 @@ public abstract class AppTest : BunitContext
     protected T Get<T>() => Services.GetRequiredService<T>();
 
     /// <summary>
-    /// Retries an assertion for up to 20 s: a page's async handlers navigate after their awaits.
+    /// Retries an assertion for up to 20 s, for what no render signals (navigation, storage, alerts,
+    /// events): a page's async handlers go on after their awaits. When the time runs out, the last
+    /// failure is the test's.
     /// </summary>
-    protected static void Eventually(Action assertion)
+    protected static async Task Eventually(Func<Task> assertion)
     {
         var end = DateTime.UtcNow.AddSeconds(20);
         while (true)
         {
-            try { assertion(); return; }
-            catch (Exception) when (DateTime.UtcNow < end) { Thread.Sleep(50); }
+            try { await assertion(); return; }
+            catch (Exception) when (DateTime.UtcNow < end) { await Task.Delay(50); }
+        }
+    }
+
+    protected static Task Eventually(Action assertion) => Eventually(() => { assertion(); return Task.CompletedTask; });
+
+    /// <summary>
+    /// Starts the app as the Linux start does, on this test's data folder: MauiProgram builds it and its
+    /// window is created, so App's OnStart runs. The components rendered here are then joined to it as
+    /// the web view joins them: they share the app's own singletons.
+    /// </summary>
+    protected async Task<(MauiApp App, Microsoft.Maui.IWindow Window)> StartApp()
+    {
+        Environment.SetEnvironmentVariable("Domain", HubFixture.Domain);
+        Environment.SetEnvironmentVariable("MauiLinux__Port", "0");
+        try
+        {
+            var app = MauiProgram.CreateMauiApp();
+            var window = await LinuxEssentials.Dispatcher.DispatchAsync(() => LinuxApplication.CreateWindow(app));
+            foreach (var service in app.Services.GetRequiredService<BlazorWebViewServices>().Services)
+                if (service.Lifetime == ServiceLifetime.Singleton && service.ServiceType.Namespace?.StartsWith("TalsaFen") == true)
+                    Services.AddSingleton(service.ServiceType, app.Services.GetRequiredService(service.ServiceType));
+            return (app, window);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("Domain", null);
+            Environment.SetEnvironmentVariable("MauiLinux__Port", null);
         }
     }
 

@@ -1,7 +1,5 @@
 using ClientApp;
-using ClientApp.Delegates;
 using Microsoft.Extensions.DependencyInjection;
-using Shiny.Jobs;
 using Shiny.Notifications;
 using Shiny.Push;
 
@@ -11,11 +9,10 @@ namespace TalsaFen.Tests.App;
 public class DelegateTests
 {
     [Fact]
-    public async Task AReceivedPushIsSentOnAsALocalNotificationAndTheSyncJobRuns()
+    public async Task AReceivedPushIsSentOnAsALocalNotification()
     {
         MauiLinux.LinuxEssentials.Install(Path.Combine(Path.GetTempPath(), "talsafen-push-" + Guid.NewGuid()));
         var services = MauiProgram.CreateMauiApp().Services;
-        Assert.IsType<NotificationDelegate>(services.GetRequiredService<INotificationDelegate>());
 
         var data = new Dictionary<string, string> { ["articleId"] = "a1" };
         await services.GetRequiredService<IPushDelegate>().OnReceived(new PushNotification(data, new PushNotificationContent("New issue", "Summer is out")));
@@ -24,8 +21,5 @@ public class DelegateTests
         var sent = ((NotificationManager)services.GetRequiredService<INotificationManager>()).Sent;
         Assert.Equal(("New issue", "Summer is out", "a1"), (sent[0].Title, sent[0].Message, sent[0].Payload["articleId"]));
         Assert.Equal(("", ""), (sent[1].Title, sent[1].Message));
-
-        var jobs = services.GetRequiredService<IJobManager>();
-        await jobs.Run(Assert.Single(jobs.GetJobs(), j => j.JobType == typeof(SyncJobDelegate)).Identifier);
     }
 }

@@ -28,9 +28,12 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
 
         var flyout = Render<FlyoutMenu>();
 
-        flyout.WaitForAssertion(() => Assert.Contains("Field Notes, Autumn 2025", flyout.Markup), Wait);
+        flyout.WaitForAssertion(() =>
+        {
+            Assert.Contains("Field Notes, Autumn 2025", flyout.Markup);
+            Assert.Contains("Summer 2025", flyout.Markup);
+        }, Wait);
         Assert.Equal(["Coastal Medicine Review", "Field Notes Digest"], flyout.FindComponents<FlyoutMenuBody>().Select(b => b.Instance.Name));
-        Assert.Contains("Summer 2025", flyout.Markup);
         Assert.Equal(["My Bookmarks", "Membership Card"], flyout.FindAll(".flyout-menu-bookmark h2, .flyout-menu-membership h2").Select(h => h.TextContent));
     }
 
@@ -51,9 +54,7 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
         Assert.True((await repository.CheckFolderAvailableAsync(Spring)).IsDownloaded);
         Assert.True((await repository.CheckFolderAvailableAsync(Summer)).IsDownloaded);
         // Each download's event follows its last render.
-        for (var i = 0; i < 100 && Analytics.Events.Count(e => e.Name == "download_issue") < 2; i++)
-            await Task.Delay(100);
-        Assert.Equal(2, Analytics.Events.Count(e => e.Name == "download_issue"));
+        await Eventually(() => Assert.Equal(2, Analytics.Events.Count(e => e.Name == "download_issue")));
     }
 
     [Fact]
@@ -147,6 +148,6 @@ public class SignedOutFlyoutTests(HubFixture hub) : AppTest(hub)
 
         await menu.Find(".flyout-menu-content-div").ClickAsync(new());
 
-        Eventually(() => Assert.EndsWith("/ClientLogin/1a000000-0000-4000-8000-000000000001", Get<NavigationManager>().Uri));
+        await Eventually(() => Assert.EndsWith("/ClientLogin/1a000000-0000-4000-8000-000000000001", Get<NavigationManager>().Uri));
     }
 }

@@ -8,7 +8,7 @@ using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Tests.Client;
 
-public class HomeTests(HubFixture hub) : AppTest(hub)
+public class HomeTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "false"))
 {
     private const string Publication = "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01";
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
@@ -27,6 +27,18 @@ public class HomeTests(HubFixture hub) : AppTest(hub)
         Assert.Equal("background-color: #fdf6e3; padding: 10px;", home.Find(".rt-text-editor").GetAttribute("style").Trim());
         Assert.Contains("Welcome to Coastal Medicine Review", home.Markup);
         Assert.Equal(hub.Domain + "images/banner.png", home.Find(".rt-image-widget img").GetAttribute("src"));
+    }
+
+    [Fact]
+    public async Task ASmallCarouselItemOpensItsArticleInTheReader()
+    {
+        await InstallContent();
+        var home = Render<TemplateCarouselPage>();
+        var carousel = home.WaitForComponent<SmallCarouselWidget>(Wait);
+
+        await carousel.Find(".widget-item-container a").ClickAsync(new());
+
+        await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{carousel.Instance.Widget.Id}/{carousel.Instance.Items[0].ArticleId}", Get<NavigationManager>().Uri));
     }
 
     [Fact]
@@ -80,11 +92,11 @@ public class HomeTests(HubFixture hub) : AppTest(hub)
 
         await fixedNav.InvokeAsync(() => fixedNav.Instance.Navigate("/settings", "False"));
 
-        Eventually(() => Assert.EndsWith("/settings", navigation.Uri));
+        await Eventually(() => Assert.EndsWith("/settings", navigation.Uri));
         var layoutNav = Render<ThumbNavV2>(p => p.Add(c => c.LayoutName, "Main Layout").Add(c => c.WidgetName, "Thumb Nav"));
         layoutNav.WaitForAssertion(() => Assert.Contains("navigate('/home', 'nav-link1'", layoutNav.Markup), Wait);
         await layoutNav.InvokeAsync(() => layoutNav.Instance.Navigate("/help", "False"));
-        Eventually(() => Assert.EndsWith("/help", navigation.Uri));
+        await Eventually(() => Assert.EndsWith("/help", navigation.Uri));
         var dynamicNav = Render<ThumbNav>();
         dynamicNav.WaitForAssertion(() => Assert.Contains("navigate('/search2', 'nav-link4'", dynamicNav.Markup), Wait);
     }

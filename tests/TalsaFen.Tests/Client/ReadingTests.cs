@@ -64,9 +64,9 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         page.WaitForAssertion(() => Assert.Contains("The median wait", page.Markup), Wait);
         header.WaitForAssertion(() => Assert.Equal("Practice", header.Find(".header-text").TextContent), Wait);
         header.Find(".bookmark-img").Click();
-        Eventually(() => Assert.Contains($"/editBookmark/{Clinic}/", Uri));
+        await Eventually(() => Assert.Contains($"/editBookmark/{Clinic}/", Uri));
         header.Find(".back-button").Click();
-        Eventually(() => Assert.EndsWith("/home", Uri));
+        await Eventually(() => Assert.EndsWith("/home", Uri));
     }
 
     [Fact]
@@ -110,7 +110,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         view.WaitForAssertion(() => Assert.StartsWith("2. Lindqvist A", view.Find(".reference-popup-content").TextContent), Wait);
 
         view.FindAll(".reference-popup-buttons button")[0].Click();
-        await Until(() => LinuxEssentials.Clipboard.HasText);
+        await Eventually(() => Assert.True(LinuxEssentials.Clipboard.HasText));
         Assert.Equal("2. Lindqvist A, Moreau P. Quiet hours on surgical wards: a before and after study. Nursing Practice 2023;8:113-119.",
             await LinuxEssentials.Clipboard.GetTextAsync());
         view.FindAll(".reference-popup-buttons button")[1].Click();
@@ -126,7 +126,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         Assert.Contains(HubFixture.Domain + "images/heart-monitor.png", view.Markup);
 
         view.Find("#input_file").Click();
-        Eventually(() => Assert.EndsWith($"/Gallery-Carousel/False/{Heart}/{Research}/{Spring}", Uri));
+        await Eventually(() => Assert.EndsWith($"/Gallery-Carousel/False/{Heart}/{Research}/{Spring}", Uri));
     }
 
     [Fact]
@@ -139,7 +139,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
             page.FindAll(".gallery-carousel-image").Select(i => i.GetAttribute("src"))), Wait);
         page.WaitForAssertion(() => Assert.Equal(2, JSInterop.Invocations["hammerIt"].Count), Wait);
         page.Find(".close-section").Click();
-        Eventually(() => Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Research}/{Spring}", Uri));
+        await Eventually(() => Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Research}/{Spring}", Uri));
     }
 
     [Fact]
@@ -148,18 +148,12 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         await InstallContent();
         await Get<IContentService>().GetDownloadIssue(Spring);
         var copy = Path.Combine(DataDirectory, "ecg-strip.png");
-        await Until(() => File.Exists(copy));
+        await Eventually(() => Assert.True(File.Exists(copy)));
         LinuxEssentials.Connectivity.NetworkAccess = NetworkAccess.None;
 
         var page = Render<TalsaFen.Client.Pages.GalleryCarouselPage>(p => p.Add(g => g.ArticleId, Heart));
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".gallery-carousel-image").Count), Wait);
         Assert.Contains("data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes(copy)), page.Markup);
-    }
-
-    static async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++)
-            await Task.Delay(100);
     }
 }

@@ -64,7 +64,7 @@ public class SearchPageTests(HubFixture hub) : AppTest(hub, ("HasAuthentication"
         page.Find(".search-item").Click();
 
         page.WaitForAssertion(() => Assert.Equal(["Offline: You appear to be offline, please connect to the internet to login"], Alerts.Shown));
-        Eventually(() => Assert.DoesNotContain("content-carousel", Get<NavigationManager>().Uri));
+        await Eventually(() => Assert.DoesNotContain("content-carousel", Get<NavigationManager>().Uri));
     }
 
     [Fact]
@@ -90,8 +90,8 @@ public class SearchPageSignedOutTests(HubFixture hub) : AppTest(hub, ("AllowAIse
         page.Find(".searchbox").Input("ferry");
         await page.Find(".searchbtn").ClickAsync(new());
 
-        Eventually(() => Assert.EndsWith("/ClientLogin", Get<NavigationManager>().Uri));
-        Eventually(() => Assert.Equal("search2", Get<TalsaFen.Core.Models.AppStructure.GlobalModel>().CurrentUri));
+        await Eventually(() => Assert.EndsWith("/ClientLogin", Get<NavigationManager>().Uri));
+        await Eventually(() => Assert.Equal("search2", Get<TalsaFen.Core.Models.AppStructure.GlobalModel>().CurrentUri));
     }
 }
 

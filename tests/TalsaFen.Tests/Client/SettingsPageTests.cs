@@ -39,9 +39,7 @@ public class SettingsPageTests(HubFixture hub) : AppTest(hub)
 
         page.WaitForAssertion(() => Assert.Single(Alerts.Shown));
         Assert.StartsWith("Warning!", Alerts.Shown[0]);
-        for (var i = 0; i < 100 && accept && LocalStorage.ContainsKey("IsAppOpened"); i++)
-            await Task.Delay(100);
-        Assert.Equal(accept, !LocalStorage.ContainsKey("IsAppOpened"));
+        await Eventually(() => Assert.Equal(accept, !LocalStorage.ContainsKey("IsAppOpened")));
         Assert.Equal(accept, await repository.GetVersionDateByIdAsync() == null);
         Assert.Equal(accept, (await repository.GetDownloads()).Count == 0);
     }

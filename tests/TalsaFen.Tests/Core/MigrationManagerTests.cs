@@ -13,8 +13,7 @@ public class MigrationManagerTests(HubFixture hub) : AppTest(hub)
 
         Assert.False(await Get<MigrationManager>().ExecuteMigrationScripts());
 
-        for (var i = 0; i < 100 && LocalStorage["IsDataMigrationInProgress"] != "false"; i++)
-            await Task.Delay(100);
+        await Eventually(() => Assert.Equal("false", LocalStorage["IsDataMigrationInProgress"]));
         Assert.Equal(14, await Get<IContentRepository>().GetCurrentDBVersion());
         Assert.NotNull(await Get<IBaseRepositoryAsync>().GetQueryAsync<Settings>("SELECT Id FROM ErrorLog"));
     }
