@@ -1,5 +1,6 @@
 using System.Text.Json;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
@@ -129,5 +130,22 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         Get<IRefreshWebHeaderService>().CallRefreshAuthValidationRequested();
 
         header.WaitForAssertion(() => Assert.DoesNotContain(header.FindAll(".header-button"), b => b.TextContent == "Login"), Wait);
+    }
+
+    [Fact]
+    public void WebSignInRefusesAWrongPasswordThenStoresTheUserAndOpensTheIssue()
+    {
+        var login = Render<WebClientLogin>(p => p.Add(c => c.ArticleId, Spring));
+        login.Find("input[placeholder=Username]").Change("dana");
+        login.Find("input[placeholder=Password]").Change("harbor-light-8");
+        login.Find("button.login-button").Click();
+        login.WaitForAssertion(() => Assert.Contains("Invalid Credentials", login.Markup), Wait);
+        Assert.False(LocalStorage.ContainsKey("LoggedInUser"));
+
+        login.Find("input[placeholder=Password]").Change("harbor-light-7");
+        login.Find("button.login-button").Click();
+
+        Eventually(() => Assert.EndsWith("/SelectionDetails/" + Spring, Get<NavigationManager>().Uri));
+        Assert.True(JsonSerializer.Deserialize<AppUser>(LocalStorage["LoggedInUser"]).IsAuthorized);
     }
 }
