@@ -133,7 +133,7 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
     }
 
     [Fact]
-    public void WebSignInRefusesAWrongPasswordThenStoresTheUserAndOpensTheIssue()
+    public async Task WebSignInRefusesAWrongPasswordThenStoresTheUserAndOpensTheIssue()
     {
         var login = Render<WebClientLogin>(p => p.Add(c => c.ArticleId, Spring));
         login.Find("input[placeholder=Username]").Change("dana");
@@ -145,7 +145,7 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         login.Find("input[placeholder=Password]").Change("harbor-light-7");
         login.Find("button.login-button").Click();
 
-        Eventually(() => Assert.EndsWith("/SelectionDetails/" + Spring, Get<NavigationManager>().Uri));
+        await Eventually(() => Assert.EndsWith("/SelectionDetails/" + Spring, Get<NavigationManager>().Uri));
         Assert.True(JsonSerializer.Deserialize<AppUser>(LocalStorage["LoggedInUser"]).IsAuthorized);
     }
 }
