@@ -1,4 +1,5 @@
 using Bunit;
+using Microsoft.Extensions.Configuration;
 using MauiLinux;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Maui.Networking;
@@ -54,6 +55,19 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         Assert.True(user.IsAuthorized);
         Assert.Equal("CMR,FND", user.PermissionList);
         Assert.Contains("\"Dana\"", LocalStorage["Profile"]);
+    }
+
+    [Fact]
+    public async Task ReturnToTheIssueChecksThePermissionAsTheFlyoutDoes()
+    {
+        Get<IConfiguration>()["NeedPermissionValidation"] = "true";
+        await InstallContent();
+        Alerts.Install();
+
+        SignIn("lee", "reef-lantern-4", "1a000000-0000-4000-8000-000000000002");
+
+        Eventually(() => Assert.EndsWith("/home", Uri));
+        Assert.Equal(["No Permission: You do not have permission to view this article, please purchase subscription."], Alerts.Shown);
     }
 
     [Fact]

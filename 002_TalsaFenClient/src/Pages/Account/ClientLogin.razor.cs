@@ -24,6 +24,7 @@ namespace TalsaFen.Client.Pages.Account
         [Inject] private IAuthService _authService { get; set; }
         [Inject] private IInAppPurchaseService _inAppPurchaseService { get; set; }
         [Inject] private IContentRepository _contentRepository { get; set; }
+        [Inject] private IContentService _contentService { get; set; }
         [Inject] private IAppConfig _appConfig { get; set; }
         [Inject] private IHelper _iHelper { get; set; }
         [Inject] private GlobalModel _global { get; set; }
@@ -169,17 +170,20 @@ namespace TalsaFen.Client.Pages.Account
             await _localStorage.SetItemAsync("Profile", new ProfileModel { FirstName = names[0], LastName = names.ElementAtOrDefault(1) });
             _refreshProfileService.CallRequestRefresh();
             _aptabaseAnalyticsService.TrackEventObject("login", "successful_login");
-            _navigationManager.NavigateTo(GetNextPage(), false, false);
+            _navigationManager.NavigateTo(await GetNextPage(), false, false);
             _global.CurrentUri = null;
         }
 
         /// <summary>
-        /// The article that asked for the login opens the way the widgets open it; otherwise the
-        /// page stored in CurrentUri, or home.
+        /// The article that asked for the login opens the way the widgets open it, once the user's
+        /// permission for its publication holds (else the No Permission alert); otherwise the page
+        /// stored in CurrentUri, or home.
         /// </summary>
-        private string GetNextPage()
+        private async Task<string> GetNextPage()
         {
-            if (!string.IsNullOrEmpty(ArticleId))
+            if (!string.IsNullOrEmpty(ArticleId) && !await _contentService.ValidatePermission((await _contentRepository.GetFolderAsync(ArticleId))?.ParentId))
+                await Microsoft.Maui.Controls.Application.Current!.MainPage!.DisplayAlert(TalsaFen.Core.Services.Constants.NoPermissionTitle, TalsaFen.Core.Services.Constants.NoPermissionMessage, "Close");
+            else if (!string.IsNullOrEmpty(ArticleId))
             {
                 return _appConfig.GetContentType == ContentTypes.StreamBased && !string.IsNullOrEmpty(WidgetId)
                     ? $"content-carousel/StreamBased/{WidgetId}/{ArticleId}"
