@@ -52,6 +52,8 @@ namespace TalsaFen.Client.Pages
         private IRefreshCustomWidgetsService _refreshCustomWidgetService { get; set; }
         [Inject]
         private IRefreshInstallProgressService _refreshService { get; set; }
+        [Inject]
+        private IRefreshProfileService _refreshProfileService { get; set; }
 
 
         [Inject]
@@ -323,6 +325,7 @@ namespace TalsaFen.Client.Pages
                 _contentRepository.SaveUserInfo(users);
             }
             await RemoveLoginLocalStorage();
+            _refreshProfileService.CallRequestRefresh();
             await ValidateAuthentication();
             _snackbar.Add("Logged out successfully", Severity.Success);
             await InvokeAsync(StateHasChanged);

@@ -1,5 +1,9 @@
 using Bunit;
+using ClientApp;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using MauiLinux;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Maui.Networking;
@@ -68,6 +72,29 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
 
         Eventually(() => Assert.EndsWith("/home", Uri));
         Assert.Equal(["No Permission: You do not have permission to view this article, please purchase subscription."], Alerts.Shown);
+    }
+
+    [Fact]
+    public void RouterSeesTheSignInAndTheLogOut()
+    {
+        Services.RemoveAll<IAuthorizationService>();
+        Services.AddAuthorizationCore();
+        var navigation = Get<NavigationManager>();
+        navigation.NavigateTo("/bookmarkcarousal");
+        var main = Render<Main>();
+        main.WaitForElement("input[placeholder=Username]").Change("dana");
+        main.Find("input[placeholder=Password]").Change("harbor-light-7");
+        main.Find("button.login-button").Click();
+        Eventually(() => Assert.EndsWith("/home", Uri));
+
+        navigation.NavigateTo("/bookmarkcarousal");
+        main.WaitForAssertion(() => Assert.Contains("please purchase subscription", main.Markup));
+
+        navigation.NavigateTo("/settings");
+        main.WaitForAssertion(() => main.FindAll("button.settings-button").Single(b => b.TextContent == "Log out").Click());
+        Eventually(() => Assert.DoesNotContain("/settings", Uri));
+        navigation.NavigateTo("/bookmarkcarousal");
+        Eventually(() => Assert.EndsWith("/ClientLogin", Uri));
     }
 
     [Fact]
