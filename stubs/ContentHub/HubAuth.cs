@@ -21,8 +21,6 @@ public static class HubAuth
     /// <summary>The app reads these answers with System.Text.Json's defaults, so names stay as written.</summary>
     private static readonly JsonSerializerOptions AsWritten = new();
 
-    private static HubUser lastSignedIn;
-
     private static List<HubUser> Users(HubStore store) =>
         JsonSerializer.Deserialize<List<HubUser>>(File.ReadAllText(Path.Combine(store.DataFolder, "users.json")), Options);
 
@@ -78,15 +76,14 @@ public static class HubAuth
             var user = SignIn(store, form.GetValueOrDefault("username"), form.GetValueOrDefault("password"));
             if (user == null)
                 return Results.BadRequest(new { error = "invalid_grant" });
-            lastSignedIn = user;
             return Results.Json(new { access_token = Token(user), token_type = "bearer" }, AsWritten);
         });
 
-        // The profile of the bearer token's user; the app sends no token here, so the last user given one.
+        // The profile of the bearer token's user.
         app.MapGet("/api/UserManagement/getCurrentUser", (HttpRequest request) =>
         {
             var bearer = request.Headers.Authorization.ToString().Replace("Bearer ", "");
-            var user = Users(store).FirstOrDefault(u => Token(u) == bearer) ?? lastSignedIn;
+            var user = Users(store).FirstOrDefault(u => Token(u) == bearer);
             if (user == null)
                 return Results.Unauthorized();
             var names = user.Name.Split(' ', 2);

@@ -42,6 +42,13 @@ namespace TalsaFen.Core.Services.Logic
 
 		public async Task<T> Get<T>(string url)
 		{
+			try
+			{
+				if (await _localStorage.GetItemAsync<AuthenticationModel>("AuthToken") is { } tokenInfo)
+					ApiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", tokenInfo.access_token);
+			}
+			// The app's start and resume call this outside any page, where local storage cannot be read.
+			catch (InvalidOperationException) { }
 			HttpResponseMessage httpResponse = await ApiClient.GetAsync(url);
 			if (httpResponse != null)
 			{
