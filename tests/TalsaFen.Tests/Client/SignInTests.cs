@@ -31,22 +31,14 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         return cut;
     }
 
-    /// <summary>Waits for a condition that no render signals (navigation, storage, alerts).</summary>
-    internal static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-        Assert.True(condition());
-    }
-
     private Task<AppUser> CurrentUser() => CurrentUser(Get<IContentRepository>());
 
     /// <summary>SaveUserInfo does not wait for its write: the stored current user, once there.</summary>
     internal static async Task<AppUser> CurrentUser(IContentRepository repository)
     {
-        for (var i = 0; i < 50 && await repository.GetCurrentUser() == null; i++)
-            await Task.Delay(100);
-        return await repository.GetCurrentUser();
+        AppUser user = null;
+        await Eventually(async () => Assert.NotNull(user = await repository.GetCurrentUser()));
+        return user;
     }
 
     [Fact]
@@ -54,7 +46,7 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
     {
         SignIn("dana", "harbor-light-7", "a-1", "w-1");
 
-        await Until(() => Uri.EndsWith("content-carousel/StreamBased/w-1/a-1"));
+        await Eventually(() => Assert.EndsWith("content-carousel/StreamBased/w-1/a-1", Uri));
         var user = await CurrentUser();
         Assert.True(user.IsAuthorized);
         Assert.Equal("CMR,FND", user.PermissionList);
@@ -70,12 +62,12 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
 
         SignIn("lee", "reef-lantern-4", "1a000000-0000-4000-8000-000000000002");
 
-        Eventually(() => Assert.EndsWith("/home", Uri));
+        await Eventually(() => Assert.EndsWith("/home", Uri));
         Assert.Equal(["No Permission: You do not have permission to view this article, please purchase subscription."], Alerts.Shown);
     }
 
     [Fact]
-    public void RouterSeesTheSignInAndTheLogOut()
+    public async Task RouterSeesTheSignInAndTheLogOut()
     {
         Services.RemoveAll<IAuthorizationService>();
         Services.AddAuthorizationCore();
@@ -85,16 +77,16 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         main.WaitForElement("input[placeholder=Username]").Change("dana");
         main.Find("input[placeholder=Password]").Change("harbor-light-7");
         main.Find("button.login-button").Click();
-        Eventually(() => Assert.EndsWith("/home", Uri));
+        await Eventually(() => Assert.EndsWith("/home", Uri));
 
         navigation.NavigateTo("/bookmarkcarousal");
         main.WaitForAssertion(() => Assert.Contains("please purchase subscription", main.Markup));
 
         navigation.NavigateTo("/settings");
         main.WaitForAssertion(() => main.FindAll("button.settings-button").Single(b => b.TextContent == "Log out").Click());
-        Eventually(() => Assert.DoesNotContain("/settings", Uri));
+        await Eventually(() => Assert.DoesNotContain("/settings", Uri));
         navigation.NavigateTo("/bookmarkcarousal");
-        Eventually(() => Assert.EndsWith("/ClientLogin", Uri));
+        await Eventually(() => Assert.EndsWith("/ClientLogin", Uri));
     }
 
     [Fact]
@@ -119,7 +111,7 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         cut.Find("input[placeholder=Password]").Change("tidepool-3");
         cut.Find("form").Submit();
 
-        await Until(() => Uri.EndsWith("/account/profile2"));
+        await Eventually(() => Assert.EndsWith("/account/profile2", Uri));
         Assert.Contains("\"Trial\"", LocalStorage["Profile"]);
         Assert.True(LocalStorage.ContainsKey("AuthToken"));
     }
@@ -135,7 +127,7 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         settings.WaitForAssertion(() => settings.FindAll("button.settings-button").Single(b => b.TextContent == "Log out"), Wait);
         settings.FindAll("button.settings-button").Single(b => b.TextContent == "Log out").Click();
 
-        await Until(() => !LocalStorage.ContainsKey("Profile"));
+        await Eventually(() => Assert.False(LocalStorage.ContainsKey("Profile")));
         Assert.Null(await Get<IContentRepository>().GetCurrentUser());
         var profile = Render<FlyoutProfile>();
         profile.WaitForAssertion(() => Assert.Contains("Anonymous", profile.Markup), Wait);
@@ -180,7 +172,7 @@ public class SoapSignInTests(HubFixture hub) : AppTest(hub, ("UseSOAPAuthenticat
         cut.Find("input[placeholder=Password]").Change("tidepool-3");
         cut.Find("button.login-button").Click();
 
-        await SignInTests.Until(() => Get<NavigationManager>().Uri.EndsWith("/home"));
+        await Eventually(() => Assert.EndsWith("/home", Get<NavigationManager>().Uri));
         var user = await SignInTests.CurrentUser(Get<IContentRepository>());
         Assert.Equal(("u-1002", "SOAP", true, "CMR"), (user.Id, user.LoginType, user.IsAuthorized, user.PermissionList));
     }
@@ -197,16 +189,16 @@ public class PermissionGateTests(HubFixture hub) : AppTest(hub, ("NeedPermission
         var widget = (await repository.GetAllWidgetsList()).Single(w => w.WidgetType == "TopStoryViewModel");
         var story = Render<WidgetContainer>(p => p.Add(c => c.Widgets, [widget])).WaitForComponent<TopStoryWidget>(TimeSpan.FromSeconds(10));
         story.Find("a.clickable-area").Click();
-        await SignInTests.Until(() => Get<NavigationManager>().Uri.EndsWith($"/ClientLogin/{story.Instance.Item.ArticleId}/{widget.Id}"));
+        await Eventually(() => Assert.EndsWith($"/ClientLogin/{story.Instance.Item.ArticleId}/{widget.Id}", Get<NavigationManager>().Uri));
 
         repository.SaveUserInfo([new AppUser { Id = "u-9", IsAuthorized = true, IsCurrentUser = true, PermissionList = "FND" }]);
         await SignInTests.CurrentUser(repository);
         var flyout = Render<FlyoutMenuBody>(p => p.Add(c => c.PublicationId, "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01"));
         flyout.WaitForElement(".flyout-menu-issue-name", TimeSpan.FromSeconds(10)).ParentElement.Click();
-        await SignInTests.Until(() => Alerts.Shown.Contains("No Permission: You do not have permission to view this article, please purchase subscription."));
+        await Eventually(() => Assert.Contains("No Permission: You do not have permission to view this article, please purchase subscription.", Alerts.Shown));
 
         LinuxEssentials.Connectivity.NetworkAccess = NetworkAccess.None;
         story.Find("a.clickable-area").Click();
-        await SignInTests.Until(() => Alerts.Shown.Contains("Offline: You appear to be offline, please connect to the internet to login"));
+        await Eventually(() => Assert.Contains("Offline: You appear to be offline, please connect to the internet to login", Alerts.Shown));
     }
 }

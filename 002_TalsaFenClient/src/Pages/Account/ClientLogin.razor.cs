@@ -175,13 +175,14 @@ namespace TalsaFen.Client.Pages.Account
         }
 
         /// <summary>
-        /// The article that asked for the login opens the way the widgets open it, once the user's
-        /// permission for its publication holds (else the No Permission alert); otherwise the page
-        /// stored in CurrentUri, or home.
+        /// The item that asked for the login opens the way the widgets open it, once the user's
+        /// permission for its folder's parent holds (else the No Permission alert); an item that is
+        /// no folder skips the check, as in the widgets. Otherwise the page stored in CurrentUri, or home.
         /// </summary>
         private async Task<string> GetNextPage()
         {
-            if (!string.IsNullOrEmpty(ArticleId) && !await _contentService.ValidatePermission((await _contentRepository.GetFolderAsync(ArticleId))?.ParentId))
+            var folder = string.IsNullOrEmpty(ArticleId) ? null : await _contentRepository.GetFolderAsync(ArticleId);
+            if (folder != null && !await _contentService.ValidatePermission(folder.ParentId))
                 await Microsoft.Maui.Controls.Application.Current!.MainPage!.DisplayAlert(TalsaFen.Core.Services.Constants.NoPermissionTitle, TalsaFen.Core.Services.Constants.NoPermissionMessage, "Close");
             else if (!string.IsNullOrEmpty(ArticleId))
             {
