@@ -126,9 +126,9 @@ namespace TalsaFen.Client.Pages
                 }
                 if (this.SelectedArticle != null)
                 {
-                    _contentService.UpdateBookmark(SelectedArticle.Id, SelectedArticle.ParentId, Id, SelectedArticle.Name);
                     if (_appConfig.GetConfigurationValue<bool>("UpdateHeaderWithSectionName"))
                         _contentService.UpdateHeader("ContentCarousel", SelectedArticle.Id, SelectedArticle.ParentId, Id, await _contentRepository.GetFolderName(SelectedArticle.ParentId));
+                    _contentService.UpdateBookmark(SelectedArticle.Id, SelectedArticle.ParentId, SelectedArticle.ParentId, SelectedArticle.Name);
                     if (!string.IsNullOrEmpty(WidgetId))
                     {
                         _global.CurrentUri = $"/content-carousel/{this.ContentType}/{this.WidgetId}/{this.Id}";
@@ -299,7 +299,7 @@ namespace TalsaFen.Client.Pages
             }
             SelectedIndex = newIndex;
             SelectedArticle = articles[SelectedIndex];
-            _contentService.UpdateBookmark(SelectedArticle.Id, SelectedArticle.ParentId, Id, SelectedArticle.Name);
+            _contentService.UpdateBookmark(SelectedArticle.Id, SelectedArticle.ParentId, ContentType == ContentTypes.Article.ToString() ? SelectedArticle.ParentId : Id, SelectedArticle.Name);
             string issueName = await _contentRepository.GetFolderName(SelectedArticle.ParentId);
             if (_appConfig.GetConfigurationValue<bool>("UpdateHeaderWithSectionName"))
             {

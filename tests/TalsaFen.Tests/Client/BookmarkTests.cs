@@ -55,6 +55,24 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
     }
 
     [Fact]
+    public async Task SavingFromAWidgetArticleReturnsToThatArticle()
+    {
+        await InstallContent();
+        var header = Render<HeaderStatic>();
+        Render<Pages.ContentCarouselPage>(p => p.Add(c => c.ContentType, "StreamBased").Add(c => c.WidgetId, "4d000000-0000-4000-8000-000000000003").Add(c => c.Id, Heart));
+        header.WaitForAssertion(() => Assert.Equal(Heart, header.Instance.articleId));
+        header.Find("img.bookmark-img").Click();
+        Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Section}/True", Navigation.Uri));
+
+        var edit = Render<Pages.EditBookmarkPage>(p => p.Add(c => c.ArticleId, Heart).Add(c => c.IssueId, Section).Add(c => c.SectionId, Section).Add(c => c.FromArticle, "True"));
+        edit.WaitForAssertion(() => Assert.Equal("Save", edit.Find("button.save-bookmark").TextContent));
+        edit.Find("button.save-bookmark").Click();
+        Eventually(() => Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Section}/{Section}", Navigation.Uri));
+        var back = Render<Pages.ContentCarouselPage>(p => p.Add(c => c.ContentType, "Issue").Add(c => c.ArticleId, Heart).Add(c => c.ParentId, Section).Add(c => c.Id, Section));
+        back.WaitForAssertion(() => Assert.Contains("Adhesive patch monitors", back.Markup));
+    }
+
+    [Fact]
     public async Task TitleAndNoteEditedThroughTheTitlePageAreSavedAndShownAgain()
     {
         await Bookmark(Heart);

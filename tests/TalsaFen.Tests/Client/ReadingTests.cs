@@ -18,7 +18,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
 {
     const string Spring = "1a000000-0000-4000-8000-000000000001", Research = "2b000000-0000-4000-8000-000000000001",
         Heart = "3c000000-0000-4000-8000-000000000001", Sleep = "3c000000-0000-4000-8000-000000000002",
-        Clinic = "3c000000-0000-4000-8000-000000000003", Hygiene = "3c000000-0000-4000-8000-000000000004";
+        Clinic = "3c000000-0000-4000-8000-000000000003", Hygiene = "3c000000-0000-4000-8000-000000000004", Practice = "2b000000-0000-4000-8000-000000000002";
     static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
     string Uri => Get<NavigationManager>().Uri;
@@ -64,7 +64,7 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         page.WaitForAssertion(() => Assert.Contains("The median wait", page.Markup), Wait);
         header.WaitForAssertion(() => Assert.Equal("Practice", header.Find(".header-text").TextContent), Wait);
         header.Find(".bookmark-img").Click();
-        Eventually(() => Assert.Contains($"/editBookmark/{Clinic}/", Uri));
+        Eventually(() => Assert.EndsWith($"/editBookmark/{Clinic}/{Practice}/{Practice}/True", Uri));
         header.Find(".back-button").Click();
         Eventually(() => Assert.EndsWith("/home", Uri));
     }
