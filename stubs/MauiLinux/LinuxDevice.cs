@@ -1,5 +1,6 @@
 // Stands in for MAUI's platform FileSystem, Connectivity, DeviceInfo, AppInfo, Clipboard, Share,
-// Browser and Launcher on Linux. Share/Browser/Launcher record what they were asked to open.
+// Browser and Launcher on Linux. Share/Browser/Launcher record what they were asked to open, Clipboard
+// what was copied.
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -79,6 +80,7 @@ public class LinuxClipboard : IClipboard
     public Task SetTextAsync(string text)
     {
         this.text = text;
+        LinuxEssentials.RecordOpened("clipboard: " + text);
         ClipboardContentChanged?.Invoke(this, EventArgs.Empty);
         return Task.CompletedTask;
     }

@@ -1,5 +1,6 @@
-// Stands in for the phone's mail composer on Linux: the user writes the message (Write, the browser's
-// prompt) and it is sent from the device's mail account (Send, set by the app's Linux start).
+// Stands in for the phone's mail composer on Linux: the composed message (recipients, subject, body) is
+// recorded on the console, as the mail app would be handed it; the user writes a body the app gives none of
+// (Write, the browser's prompt, set by the app's Linux start).
 using Microsoft.Maui.ApplicationModel.Communication;
 
 namespace MauiLinux;
@@ -9,12 +10,7 @@ public class LinuxEmail : IEmail
     /// <summary>Asks the user for the message text (null when cancelled).</summary>
     public static Func<string, Task<string>> Write { get; set; }
 
-    /// <summary>Sends the message from Account; false when it could not be sent.</summary>
-    public static Func<EmailMessage, string, Task<bool>> Send { get; set; }
-
-    public string Account { get; set; } = Environment.UserName + "@" + Environment.MachineName;
-
-    public bool IsComposeSupported => Write != null && Send != null;
+    public bool IsComposeSupported => Write != null;
 
     public Task ComposeAsync() => ComposeAsync(new EmailMessage());
 
@@ -27,8 +23,6 @@ public class LinuxEmail : IEmail
             message.Body = await Write("Message to " + to + ":");
         if (string.IsNullOrWhiteSpace(message.Body))
             return;
-        LinuxEssentials.RecordOpened("email: " + to);
-        if (!await Send(message, Account))
-            throw new InvalidOperationException("The message to " + to + " could not be sent.");
+        LinuxEssentials.RecordOpened("email: to " + to + " | subject " + message.Subject + " | " + message.Body);
     }
 }

@@ -12,9 +12,8 @@ public static class Program
 {
     static Program()
     {
-        // The device's mail composer: the message is written in the browser and sent through the app's ContactService.
+        // The device's mail composer: a message the app gives no body is written in the browser.
         LinuxEmail.Write = text => Services.GetRequiredService<Microsoft.AspNetCore.Components.WebView.Maui.BrowserAlerts>().PromptAsync(text);
-        LinuxEmail.Send = (message, from) => SupportMail.Send(Services, message, from);
     }
 
     static IServiceProvider Services => Microsoft.Maui.Controls.Application.Current.Windows[0].Handler.MauiContext.Services;

@@ -12,8 +12,6 @@ namespace TalsaFen.Tests.Client;
 
 public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetailsOnSettingsPage", "false"))
 {
-    static readonly string Outbox = Path.Combine(AppContext.BaseDirectory, "ContentHubData", "sent-messages.jsonl");
-
     static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)
@@ -24,31 +22,30 @@ public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetail
     {
         await InstallContent();
         LinuxEmail.Write = _ => Task.FromResult(message);
-        LinuxEmail.Send = (m, from) => ClientApp.SupportMail.Send(Services, m, from);
         var page = Render<HelpPage>();
         page.WaitForElement(".privacytext");
         return page;
     }
 
     [Fact]
-    public async Task HelpTopicsAndContactSupportReachTheHub()
+    public async Task HelpTopicsAndContactSupportComposeToTheStoredAddress()
     {
         var message = "Help needed " + Guid.NewGuid();
         var page = await OpenHelp(message);
         var topics = JsonSerializer.Deserialize<List<HelpText>>(await Get<IContentRepository>().GetHelpText());
         Assert.All(topics, t => Assert.Contains(t.Title, page.Markup));
+        var support = JsonSerializer.Deserialize<SupportDetails>(await Get<IContentRepository>().GetSettingsForKeyAsync("SupportDetails"));
 
         await page.InvokeAsync(() => page.Find("button.contactSupportText").Click());
 
-        await Until(() => File.Exists(Outbox) && File.ReadAllText(Outbox).Contains(message));
-        Assert.Contains(message, File.ReadAllText(Outbox));
+        Eventually(() => Assert.Contains($"email: to {support.Email} | subject  | {message}", LinuxEssentials.Opened));
     }
 
     [Fact]
-    public async Task AMessageTheHubRefusesIsReportedAsAComposeError()
+    public async Task AComposerFailureIsReportedAsAComposeError()
     {
-        var page = await OpenHelp("Refused " + Guid.NewGuid());
-        LinuxEssentials.Email.Account = "no-address";
+        var page = await OpenHelp("");
+        LinuxEmail.Write = _ => Task.FromException<string>(new IOException("The browser is gone."));
 
         await page.InvokeAsync(() => page.Find("button.contactSupportText").Click());
 

@@ -1,3 +1,4 @@
+using TalsaFen.Core.Models.ContactForm;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Tests.Core;
@@ -18,5 +19,14 @@ public class ContentInstallTests(HubFixture hub) : AppTest(hub)
         Assert.NotEmpty(articles);
         Assert.All(articles, a => Assert.Contains("<", a.Content));
         Assert.NotEmpty(await repository.GetAllWidgetsList());
+    }
+
+    [Fact]
+    public async Task ContactServiceDeliversTheMessageToTheHub()
+    {
+        var message = "Help needed " + Guid.NewGuid();
+
+        Assert.True(await Get<IContactService>().SendEmailAsync(new ContactFormModel { Name = "Dana Reader", Email = "dana.reader@example.org", Message = message }));
+        Assert.Contains(message, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ContentHubData", "sent-messages.jsonl")));
     }
 }
