@@ -27,12 +27,6 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
     IRenderedComponent<Pages.EditBookmarkPage> RenderEdit(string articleId, string fromArticle) => Render<Pages.EditBookmarkPage>(p => p
         .Add(c => c.ArticleId, articleId).Add(c => c.IssueId, Section).Add(c => c.SectionId, Issue).Add(c => c.FromArticle, fromArticle));
 
-    async Task Until(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++)
-            await Task.Delay(100);
-        Assert.True(done(), Navigation.Uri);
-    }
 
     [Fact]
     public async Task HeaderButtonBookmarksTheArticleAndShowsItFilled()
@@ -43,15 +37,33 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         Assert.EndsWith("bookmark.svg", header.Find("img.bookmark-img").GetAttribute("src"));
 
         header.Find("img.bookmark-img").Click();
-        await Until(() => Navigation.Uri.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/True"));
+        await Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/True", Navigation.Uri));
         var edit = RenderEdit(Heart, "True");
         edit.WaitForAssertion(() => Assert.Equal("Heart Rhythm Monitors at Home", edit.Find("input").GetAttribute("value")));
         edit.Find("button.save-bookmark").Click();
 
-        await Until(() => Navigation.Uri.EndsWith($"/content-carousel/Issue/{Heart}/{Section}/{Issue}"));
+        await Eventually(() => Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Section}/{Issue}", Navigation.Uri));
         Assert.Equal("Heart Rhythm Monitors at Home", (await Repository.GetBookmarksByArticleId(Heart)).ArticleTitle);
         Get<IContentService>().UpdateBookmark(Heart, Section, Issue, "Heart Rhythm Monitors at Home");
         header.WaitForAssertion(() => Assert.EndsWith("bookmark-filled.svg", header.Find("img.bookmark-img").GetAttribute("src")));
+    }
+
+    [Fact]
+    public async Task SavingFromAWidgetArticleReturnsToThatArticle()
+    {
+        await InstallContent();
+        var header = Render<HeaderStatic>();
+        Render<Pages.ContentCarouselPage>(p => p.Add(c => c.ContentType, "StreamBased").Add(c => c.WidgetId, "4d000000-0000-4000-8000-000000000003").Add(c => c.Id, Heart));
+        header.WaitForAssertion(() => Assert.Equal(Heart, header.Instance.articleId));
+        header.Find("img.bookmark-img").Click();
+        await Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Section}/True", Navigation.Uri));
+
+        var edit = Render<Pages.EditBookmarkPage>(p => p.Add(c => c.ArticleId, Heart).Add(c => c.IssueId, Section).Add(c => c.SectionId, Section).Add(c => c.FromArticle, "True"));
+        edit.WaitForAssertion(() => Assert.Equal("Save", edit.Find("button.save-bookmark").TextContent));
+        edit.Find("button.save-bookmark").Click();
+        await Eventually(() => Assert.EndsWith($"/content-carousel/Issue/{Heart}/{Section}/{Section}", Navigation.Uri));
+        var back = Render<Pages.ContentCarouselPage>(p => p.Add(c => c.ContentType, "Issue").Add(c => c.ArticleId, Heart).Add(c => c.ParentId, Section).Add(c => c.Id, Section));
+        back.WaitForAssertion(() => Assert.Contains("Adhesive patch monitors", back.Markup));
     }
 
     [Fact]
@@ -66,19 +78,19 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         Assert.Equal("first\nsecond", edit.Find("textarea").GetAttribute("value"));
 
         edit.FindAll("label")[0].Click();
-        await Until(() => Navigation.Uri.EndsWith("/editBookmarkTitle/Title/Saved%20title"));
+        await Eventually(() => Assert.EndsWith("/editBookmarkTitle/Title/Saved%20title", Navigation.Uri));
         var title = Render<Pages.EditBookmarkTitlePage>(p => p.Add(c => c.EditType, "Title").Add(c => c.EditTypeText, "Saved title"));
         title.Find("textarea").Change("Renamed?");
         title.Find("button").Click();
-        Eventually(() => Assert.EndsWith("/editBookmark/Title/Renamed%3F", Navigation.Uri));
+        await Eventually(() => Assert.EndsWith("/editBookmark/Title/Renamed%3F", Navigation.Uri));
         Render<Pages.EditBookmarkPage>(p => p.Add(c => c.EditType, "Title").Add(c => c.EditTypeText, "Renamed?"));
-        Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False", Navigation.Uri));
+        await Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False", Navigation.Uri));
 
         edit = RenderEdit(Heart, "False");
         edit.WaitForAssertion(() => Assert.Equal("Renamed?", edit.Find("input").GetAttribute("value")));
         edit.Find("textarea").Change("new note");
         edit.Find("button.save-bookmark").Click();
-        await Until(() => Navigation.Uri.EndsWith("/bookmarks"));
+        await Eventually(() => Assert.EndsWith("/bookmarks", Navigation.Uri));
         var saved = await Repository.GetBookmarksByArticleId(Heart);
         Assert.Equal(("Renamed?", "new note"), (saved.ArticleTitle, saved.Note));
     }
@@ -93,10 +105,10 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         var list = Render<Pages.BookmarksPage>();
         list.WaitForAssertion(() => Assert.Contains("Saved title", list.Find(".bookmark-container").TextContent));
         list.Find(".bookmark-container").Click();
-        await Until(() => Navigation.Uri.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False"));
+        await Eventually(() => Assert.EndsWith($"/editBookmark/{Heart}/{Section}/{Issue}/False", Navigation.Uri));
         Assert.Equal("\"Saved title\"", LocalStorage["BookmarkTitle"]);
         list.Find(".goto-article-text button").Click();
-        Eventually(() => Assert.EndsWith("/bookmarkcarousal", Navigation.Uri));
+        await Eventually(() => Assert.EndsWith("/bookmarkcarousal", Navigation.Uri));
     }
 
     [Fact]
@@ -143,7 +155,7 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         var carousel = Render<TalsaFen.Client.Pages.BookmarkCarousal>();
 
         carousel.WaitForAssertion(() => carousel.Find(".no-article-container button").Click());
-        Eventually(() => Assert.EndsWith("/home", Navigation.Uri));
+        await Eventually(() => Assert.EndsWith("/home", Navigation.Uri));
     }
 
     [Fact]
@@ -163,11 +175,11 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
 
         Alerts.Answers.Enqueue(false);
         edit.Find(".delete-bookmark").Click();
-        await Until(() => Alerts.Shown.Count == 1);
+        await Eventually(() => Assert.Single(Alerts.Shown));
         Assert.NotNull(await Repository.GetAllBookmarks());
 
         edit.Find(".delete-bookmark").Click();
-        await Until(() => Navigation.Uri.EndsWith("/bookmarks"));
+        await Eventually(() => Assert.EndsWith("/bookmarks", Navigation.Uri));
         Assert.StartsWith("Delete: ", Alerts.Shown[1]);
         Assert.Null(await Repository.GetAllBookmarks());
     }

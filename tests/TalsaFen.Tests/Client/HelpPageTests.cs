@@ -12,47 +12,38 @@ namespace TalsaFen.Tests.Client;
 
 public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetailsOnSettingsPage", "false"))
 {
-    static readonly string Outbox = Path.Combine(AppContext.BaseDirectory, "ContentHubData", "sent-messages.jsonl");
-
-    static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-    }
-
     async Task<IRenderedComponent<HelpPage>> OpenHelp(string message)
     {
         await InstallContent();
         LinuxEmail.Write = _ => Task.FromResult(message);
-        LinuxEmail.Send = (m, from) => ClientApp.SupportMail.Send(Services, m, from);
         var page = Render<HelpPage>();
         page.WaitForElement(".privacytext");
         return page;
     }
 
     [Fact]
-    public async Task HelpTopicsAndContactSupportReachTheHub()
+    public async Task HelpTopicsAndContactSupportComposeToTheStoredAddress()
     {
         var message = "Help needed " + Guid.NewGuid();
         var page = await OpenHelp(message);
         var topics = JsonSerializer.Deserialize<List<HelpText>>(await Get<IContentRepository>().GetHelpText());
         Assert.All(topics, t => Assert.Contains(t.Title, page.Markup));
+        var support = JsonSerializer.Deserialize<SupportDetails>(await Get<IContentRepository>().GetSettingsForKeyAsync("SupportDetails"));
 
         await page.InvokeAsync(() => page.Find("button.contactSupportText").Click());
 
-        await Until(() => File.Exists(Outbox) && File.ReadAllText(Outbox).Contains(message));
-        Assert.Contains(message, File.ReadAllText(Outbox));
+        await Eventually(() => Assert.Contains($"email: to {support.Email} | subject  | {message}", LinuxEssentials.Opened));
     }
 
     [Fact]
-    public async Task AMessageTheHubRefusesIsReportedAsAComposeError()
+    public async Task AComposerFailureIsReportedAsAComposeError()
     {
-        var page = await OpenHelp("Refused " + Guid.NewGuid());
-        LinuxEssentials.Email.Account = "no-address";
+        var page = await OpenHelp("");
+        LinuxEmail.Write = _ => Task.FromException<string>(new IOException("The browser is gone."));
 
         await page.InvokeAsync(() => page.Find("button.contactSupportText").Click());
 
-        await Until(() => Get<ISnackbar>().ShownSnackbars.Any());
+        await Eventually(() => Assert.NotEmpty(Get<ISnackbar>().ShownSnackbars));
         Assert.Contains(Get<ISnackbar>().ShownSnackbars, s => s.Message == "Error occurred while composing an email.");
     }
 
@@ -61,15 +52,15 @@ public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetail
     {
         var page = await OpenHelp("");
         await page.InvokeAsync(() => page.Find("button.center-align.contect-button").Click());
-        Eventually(() => Assert.EndsWith("/Onboarding", Get<NavigationManager>().Uri));
+        await Eventually(() => Assert.EndsWith("/Onboarding", Get<NavigationManager>().Uri));
         var tour = Render<Onboarding>();
 
         tour.WaitForAssertion(() => Assert.Equal(3, tour.FindAll(".content-header").Count));
         await tour.InvokeAsync(() => tour.FindAll(".next-button").Last().Click());
 
-        await Until(() => LocalStorage.ContainsKey("IsAppOpened"));
+        await Eventually(() => Assert.True(LocalStorage.ContainsKey("IsAppOpened")));
         Assert.True(LocalStorage.ContainsKey("IsAppOpened"));
-        Eventually(() => Assert.EndsWith("/home", Get<NavigationManager>().Uri));
+        await Eventually(() => Assert.EndsWith("/home", Get<NavigationManager>().Uri));
     }
 
     [Fact]
@@ -80,7 +71,7 @@ public class HelpPageTests(HubFixture hub) : AppTest(hub, ("ContactSupportDetail
 
         await page.InvokeAsync(() => page.Find("button.privacytext").Click());
 
-        await Until(() => LinuxEssentials.Opened.Any());
+        await Eventually(() => Assert.NotEmpty(LinuxEssentials.Opened));
         Assert.Contains("launcher: " + policy.PrivacyPolicyUrl, LinuxEssentials.Opened);
     }
 
