@@ -225,7 +225,7 @@ namespace TalsaFen.Client.Pages
                     UserToken = result.UserToken
                 };
                 users.Add(user);
-                _contentRepository.SaveUserInfo(users);
+                await _contentRepository.SaveUserInfo(users);
             }
         }
         private async Task GetFontSelection()
@@ -322,7 +322,7 @@ namespace TalsaFen.Client.Pages
                 user.IsCurrentUser = false;
                 var users = new List<AppUser>();
                 users.Add(user);
-                _contentRepository.SaveUserInfo(users);
+                await _contentRepository.SaveUserInfo(users);
             }
             await RemoveLoginLocalStorage();
             _refreshProfileService.CallRequestRefresh();

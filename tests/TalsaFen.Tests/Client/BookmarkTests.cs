@@ -137,7 +137,7 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         Services.AddAuthorizationCore();
         await InstallContent();
         await Bookmark(Heart);
-        Repository.SaveUserInfo([new AppUser { Id = "u-1001", IsAuthorized = true, IsCurrentUser = true }]);
+        await Repository.SaveUserInfo([new AppUser { Id = "u-1001", IsAuthorized = true, IsCurrentUser = true }]);
 
         foreach (var route in new[] { "/bookmarkcarousal", $"/bookmarkcarousal/{Heart}", $"/Bookmark/{Heart}" })
         {

@@ -34,9 +34,10 @@ public class HomeTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "fal
     {
         await InstallContent();
         var home = Render<TemplateCarouselPage>();
-        var carousel = home.WaitForComponent<SmallCarouselWidget>(Wait);
+        home.WaitForAssertion(() => Assert.Single(home.FindComponents<ButtonWidget>()), Wait);
+        var carousel = home.FindComponent<SmallCarouselWidget>();
 
-        await carousel.Find(".widget-item-container a").ClickAsync(new());
+        await carousel.InvokeAsync(() => carousel.Find(".widget-item-container a").Click());
 
         await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{carousel.Instance.Widget.Id}/{carousel.Instance.Items[0].ArticleId}", Get<NavigationManager>().Uri));
     }

@@ -25,6 +25,7 @@ public class PickerPageTests(HubFixture hub) : AppTest(hub)
 
         await page.InvokeAsync(() => page.FindAll(".topic-name-container img")[0].Click());
         await Stored(names[0]);
+        page.WaitForAssertion(() => Assert.Equal(names[1], page.Find(".topic-name-container .topic-name-text").TextContent));
         await page.InvokeAsync(() => page.FindAll(".topic-name-container img")[0].Click());
         await Stored(names[0], names[1]);
         await page.InvokeAsync(() => page.Find(".picker-checkbox").Change(false));

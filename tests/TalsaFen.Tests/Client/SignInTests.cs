@@ -33,7 +33,7 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
 
     private Task<AppUser> CurrentUser() => CurrentUser(Get<IContentRepository>());
 
-    /// <summary>SaveUserInfo does not wait for its write: the stored current user, once there.</summary>
+    /// <summary>The stored current user, once the sign-in page has stored one.</summary>
     internal static async Task<AppUser> CurrentUser(IContentRepository repository)
     {
         AppUser user = null;
@@ -191,8 +191,7 @@ public class PermissionGateTests(HubFixture hub) : AppTest(hub, ("NeedPermission
         story.Find("a.clickable-area").Click();
         await Eventually(() => Assert.EndsWith($"/ClientLogin/{story.Instance.Item.ArticleId}/{widget.Id}", Get<NavigationManager>().Uri));
 
-        repository.SaveUserInfo([new AppUser { Id = "u-9", IsAuthorized = true, IsCurrentUser = true, PermissionList = "FND" }]);
-        await SignInTests.CurrentUser(repository);
+        await repository.SaveUserInfo([new AppUser { Id = "u-9", IsAuthorized = true, IsCurrentUser = true, PermissionList = "FND" }]);
         var flyout = Render<FlyoutMenuBody>(p => p.Add(c => c.PublicationId, "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01"));
         flyout.WaitForElement(".flyout-menu-issue-name", TimeSpan.FromSeconds(10)).ParentElement.Click();
         await Eventually(() => Assert.Contains("No Permission: You do not have permission to view this article, please purchase subscription.", Alerts.Shown));

@@ -153,7 +153,7 @@ namespace TalsaFen.Client.Pages.Account
                 return;
             }
 
-            _contentRepository.SaveUserInfo(
+            await _contentRepository.SaveUserInfo(
             [
                 new AppUser
                 {

@@ -174,7 +174,7 @@ public interface IContentRepository
     /// <summary>
     /// Synchronous, so callers cannot await the write finishing.
     /// </summary>
-    void SaveUserInfo(List<AppUser> result);
+    Task SaveUserInfo(List<AppUser> result);
 
     Task<AppUser> GetCurrentUser();
     Task<string> GetCurrentUserId();

@@ -1349,7 +1349,7 @@ FROM Themes ";
         }
     }
 
-    public async void SaveUserInfo(List<AppUser> result)
+    public async Task SaveUserInfo(List<AppUser> result)
     {
         await _baseRepoAsync.InsertOrReplaceAllValuesAsync(result);
     }
