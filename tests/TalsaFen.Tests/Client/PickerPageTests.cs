@@ -18,8 +18,9 @@ public class PickerPageTests(HubFixture hub) : AppTest(hub)
         page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "eval"));
         var renders = page.RenderCount;
         await page.InvokeAsync(() => page.Find(".picker-checkbox").Change(true));
-        // The toggle's render, then the one after the available topics are rebuilt.
-        page.WaitForState(() => page.RenderCount >= renders + 2);
+        // The toggle's render, the one after the available topics are rebuilt, then the toggle
+        // handler's own: a click before the rebuild ends finds no topic to add.
+        page.WaitForState(() => page.RenderCount >= renders + 3);
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".topic-header-text").Count));
         var names = page.FindAll(".topic-name-container .topic-name-text").Select(e => e.TextContent).ToList();
 
