@@ -54,6 +54,7 @@ public abstract class AppTest : BunitContext
     protected readonly string DataDirectory = Path.Combine(Path.GetTempPath(), "talsafen-app-" + Guid.NewGuid());
     protected readonly Dictionary<string, string> LocalStorage = new();
     protected readonly AptabaseClient Analytics = new();
+    private bool appStarted;
 
     protected AppTest(HubFixture hub, params (string Key, string Value)[] settings)
     {
@@ -105,6 +106,7 @@ public abstract class AppTest : BunitContext
         try
         {
             var app = MauiProgram.CreateMauiApp();
+            appStarted = true;
             var window = await LinuxEssentials.Dispatcher.DispatchAsync(() => LinuxApplication.CreateWindow(app));
             foreach (var service in app.Services.GetRequiredService<BlazorWebViewServices>().Services)
                 if (service.Lifetime == ServiceLifetime.Singleton && service.ServiceType.Namespace?.StartsWith("TalsaFen") == true)
@@ -125,10 +127,12 @@ public abstract class AppTest : BunitContext
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing)
+        // A started app's own work (its start, its network handler) goes on after the test, so its
+        // store and data folder stay.
+        if (disposing && !appStarted)
             (Services.GetService<IBaseRepositoryAsync>() as TalsaFen.Core.Services.Logic.BaseRepositoryAsync)?.Conn.CloseAsync().Wait();
         base.Dispose(disposing);
-        if (disposing)
+        if (disposing && !appStarted)
             try { Directory.Delete(DataDirectory, true); } catch (IOException) { }
     }
 }

@@ -44,16 +44,15 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
         var menu = RenderIssues();
         menu.WaitForAssertion(() => Assert.Equal(2, menu.FindAll(".flyout-menu-content-div").Count), Wait);
 
-        _ = menu.Find(".flyout-menu-content-div").ClickAsync(new());
+        await menu.InvokeAsync(() => menu.Find(".flyout-menu-content-div").Click());
         menu.WaitForAssertion(() => Assert.NotNull(Issue(menu, 0).QuerySelector(".download-flyout .mud-progress-linear")), Wait);
-        await menu.FindAll(".flyout-menu-content-div")[1].ClickAsync(new());
+        await menu.InvokeAsync(() => menu.FindAll(".flyout-menu-content-div")[1].Click());
 
-        Assert.Contains("close.svg", Issue(menu, 1).InnerHtml);
+        menu.WaitForAssertion(() => Assert.Contains("close.svg", Issue(menu, 1).InnerHtml), Wait);
         menu.WaitForAssertion(() => Assert.Equal(2, menu.FindAll("img[src='Images/Default/downloaded.png']").Count), Wait);
         var repository = Get<IContentRepository>();
-        Assert.True((await repository.CheckFolderAvailableAsync(Spring)).IsDownloaded);
-        Assert.True((await repository.CheckFolderAvailableAsync(Summer)).IsDownloaded);
-        // Each download's event follows its last render.
+        // Each download is stored, and its event sent, after its last render.
+        await Eventually(async () => Assert.True((await repository.CheckFolderAvailableAsync(Spring)).IsDownloaded && (await repository.CheckFolderAvailableAsync(Summer)).IsDownloaded));
         await Eventually(() => Assert.Equal(2, Analytics.Events.Count(e => e.Name == "download_issue")));
     }
 
@@ -63,7 +62,7 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
         await InstallContent();
         var menu = RenderIssues();
         menu.WaitForAssertion(() => Assert.Equal(2, menu.FindAll(".flyout-menu-content-div").Count), Wait);
-        _ = menu.Find(".flyout-menu-content-div").ClickAsync(new());
+        await menu.InvokeAsync(() => menu.Find(".flyout-menu-content-div").Click());
         menu.WaitForAssertion(() => Assert.NotNull(Issue(menu, 0).QuerySelector(".download-flyout")), Wait);
         await menu.FindAll(".flyout-menu-content-div")[1].ClickAsync(new());
 
@@ -81,7 +80,7 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
         var flyout = Render<FlyoutMenu>();
         flyout.WaitForAssertion(() => Assert.Contains("Spring 2025", flyout.Markup), Wait);
 
-        await flyout.Find(".flyout-menu-content a").ClickAsync(new());
+        await flyout.InvokeAsync(() => flyout.Find(".flyout-menu-content a").Click());
 
         flyout.WaitForAssertion(() => Assert.EndsWith("/SelectionDetails/" + Spring, Get<NavigationManager>().Uri), Wait);
         var submenu = flyout.WaitForComponent<FlyoutSubmenuBody>(Wait);
