@@ -27,7 +27,6 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
     IRenderedComponent<Pages.EditBookmarkPage> RenderEdit(string articleId, string fromArticle) => Render<Pages.EditBookmarkPage>(p => p
         .Add(c => c.ArticleId, articleId).Add(c => c.IssueId, Section).Add(c => c.SectionId, Issue).Add(c => c.FromArticle, fromArticle));
 
-
     [Fact]
     public async Task HeaderButtonBookmarksTheArticleAndShowsItFilled()
     {
