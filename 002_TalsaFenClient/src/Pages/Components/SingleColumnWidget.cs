@@ -71,7 +71,7 @@ namespace TalsaFen.Client.Pages.Components
             if (mergedModel != null && mergedModel.Count() > 0)
             {
                 var currentModel = mergedModel.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId);
-                contentType = (ContentTypes?)currentModel?.ContentType == ContentTypes.Issue_Based_Content ? ContentTypes.Non_Issue_Based_Content : ContentTypes.Issue_Based_Content;
+                contentType = currentModel == null ? contentType : (ContentTypes?)currentModel?.ContentType == ContentTypes.Issue_Based_Content ? ContentTypes.Non_Issue_Based_Content : ContentTypes.Issue_Based_Content;
             }
             if (ContentTypes.Non_Issue_Based_Content == contentType)
             {

@@ -171,9 +171,6 @@ public interface IContentRepository
 
     Task<int> GetCurrentDBVersion();
 
-    /// <summary>
-    /// Synchronous, so callers cannot await the write finishing.
-    /// </summary>
     Task SaveUserInfo(List<AppUser> result);
 
     Task<AppUser> GetCurrentUser();
