@@ -40,6 +40,7 @@ public class HomeTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "fal
         await carousel.InvokeAsync(() => carousel.Find(".widget-item-container a").Click());
 
         await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{carousel.Instance.Widget.Id}/{carousel.Instance.Items[0].ArticleId}", Get<NavigationManager>().Uri));
+
         var column = home.FindComponent<SingleColumnWidget>();
 
         await column.InvokeAsync(() => column.Find(".widget-item-container-sc a").Click());
