@@ -127,10 +127,8 @@ public abstract class AppTest : BunitContext
 
     protected override void Dispose(bool disposing)
     {
-        // A started app's own work (its start, its network handler) goes on after the test, so its
-        // store and data folder stay.
-        if (disposing && !appStarted)
-            (Services.GetService<IBaseRepositoryAsync>() as TalsaFen.Core.Services.Logic.BaseRepositoryAsync)?.Conn.CloseAsync().Wait();
+        // A page's or a started app's work can go on after the test, so the store stays open: closing
+        // it under a running query crashed the test host. A started app's data folder stays too.
         base.Dispose(disposing);
         if (disposing && !appStarted)
             try { Directory.Delete(DataDirectory, true); } catch (IOException) { }

@@ -72,8 +72,7 @@ public class LifecycleTests(HubFixture hub) : AppTest(hub)
         LinuxEssentials.Connectivity.NetworkAccess = NetworkAccess.None;
         LinuxEssentials.Connectivity.NetworkAccess = NetworkAccess.Internet;
 
-        await Eventually(() => Assert.True(File.Exists(Path.Combine(DataDirectory, "heart-monitor.png"))));
-        Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "ContentHubData", "images", "heart-monitor.png")), File.ReadAllBytes(Path.Combine(DataDirectory, "heart-monitor.png")));
+        await Eventually(() => Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "ContentHubData", "images", "heart-monitor.png")), File.ReadAllBytes(Path.Combine(DataDirectory, "heart-monitor.png"))));
         Assert.Equal("saved", File.ReadAllText(Path.Combine(DataDirectory, "ecg-strip.png")));
     }
 

@@ -74,9 +74,13 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         var navigation = Get<NavigationManager>();
         navigation.NavigateTo("/bookmarkcarousal");
         var main = Render<Main>();
-        main.WaitForElement("input[placeholder=Username]").Change("dana");
-        main.Find("input[placeholder=Password]").Change("harbor-light-7");
-        main.Find("button.login-button").Click();
+        main.WaitForElement("input[placeholder=Username]");
+        await main.InvokeAsync(() =>
+        {
+            main.Find("input[placeholder=Username]").Change("dana");
+            main.Find("input[placeholder=Password]").Change("harbor-light-7");
+            main.Find("button.login-button").Click();
+        });
         await Eventually(() => Assert.EndsWith("/home", Uri));
 
         navigation.NavigateTo("/bookmarkcarousal");
