@@ -41,10 +41,10 @@ namespace TalsaFen.Client.Shared
         IContentRepository _contentRepository { get; set; }
 
         /// <summary>
-        /// The menu starts collapsed. ToggleNavMenu flips this flag and NavMenuStyle turns it into
-        /// the nav's CSS display value.
+        /// The menu starts shown, since nothing on it calls ToggleNavMenu. ToggleNavMenu flips this
+        /// flag and NavMenuStyle turns it into the nav's CSS display value.
         /// </summary>
-        private bool collapseNavMenu = true;
+        private bool collapseNavMenu = false;
         private readonly string appName = "Elvanor";
         private List<Folder> issues = new List<Folder>();
         private List<Folder> sections = new List<Folder>();
