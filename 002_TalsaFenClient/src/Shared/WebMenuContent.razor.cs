@@ -106,6 +106,9 @@ namespace TalsaFen.Client.Shared
                             selectedItem.IsArticalSelected = true;
                         }
                     }
+
+                    // The message can arrive off the renderer, so the re-render goes through InvokeAsync.
+                    await InvokeAsync(StateHasChanged);
                 });
             }
         }

@@ -1,11 +1,13 @@
 using System.Text.Json;
 using Bunit;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
 using TalsaFen.Client.Shared;
 using TalsaFen.Core.Models.Database;
+using TalsaFen.Core.Models.WeakReferenceMessenger;
 using TalsaFen.Core.RefreshServices.Interfaces;
 using TalsaFen.Core.Services.Interfaces;
 
@@ -79,6 +81,21 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         search.Find(".searchbox").Input("How long is the heart patch worn?");
         search.Find(".searchbtn").Click();
         search.WaitForAssertion(() => Assert.Contains("Heart Rhythm Monitors at Home", search.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task TheMenuShowsTheSectionThatAMessageLoadsWithItsArticleSelected()
+    {
+        await InstallStructure();
+        await Get<IContentService>().GetDownloadIssue(Spring);
+        var menu = Render<WebMenuContent>(p => p.Add(c => c.Active, "active"));
+        menu.WaitForAssertion(() => Assert.True(WeakReferenceMessenger.Default.IsRegistered<WeakReferenceMessage>(menu.Instance)), Wait);
+
+        WeakReferenceMessenger.Default.Send(new WeakReferenceMessage(new WeakReferenceModel { OpenSubMenuPanel = true, NeedToLoadContainAgain = true,
+            ParentId = "2b000000-0000-4000-8000-000000000001", SectionParentId = Spring, ArticalId = "3c000000-0000-4000-8000-000000000001" }));
+
+        menu.WaitForAssertion(() => Assert.Equal("Heart Rhythm Monitors at Home", menu.Find(".indicator").ParentElement.TextContent), Wait);
+        Assert.Equal(["Research", "Practice"], menu.FindAll(".flyout-menu-panel p").Select(p => p.TextContent));
     }
 
     [Fact]
