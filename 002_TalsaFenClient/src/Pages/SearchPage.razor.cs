@@ -243,13 +243,13 @@ namespace TalsaFen.Client.Pages
                 return;
             }
             // The folder lookup's ParentId is used as the section id, both in the messages and in
-            // the route below.
+            // the route below; with no folder it is left empty.
             var checkFolderAvailable = await _contentRepository.CheckFolderAvailableAsync(articalName.ParentId);
             var weakModel = new WeakReferenceModel
             {
                 ShowSubMenu = true,
                 OpenSubMenuPanel = false,
-                ParentId = checkFolderAvailable.ParentId
+                ParentId = checkFolderAvailable?.ParentId
             };
             // The first message opens the section's submenu. The second, sent after it, loads the
             // article's container and selects the article.
@@ -260,12 +260,13 @@ namespace TalsaFen.Client.Pages
                 OpenSubMenuPanel = true,
                 NeedToLoadContainAgain = true,
                 ParentId = articalName.ParentId,
-                SectionParentId = checkFolderAvailable.ParentId,
+                SectionParentId = checkFolderAvailable?.ParentId,
                 ArticalId = articalName.Id
             };
             WeakReferenceMessenger.Default.Send(new WeakReferenceMessage(weakReferenceModel));
-            // Route segments are article id, parent id, section id and then the current query.
-            navigation.NavigateTo($"content-carousel/Issue/{articalName.Id}/{articalName.ParentId}/{checkFolderAvailable.ParentId}/{_search}", false);
+            // Route segments are article id, parent id, section id and then the current query,
+            // escaped so that a slash, question mark or hash stays in its segment.
+            navigation.NavigateTo($"content-carousel/Issue/{articalName.Id}/{articalName.ParentId}/{checkFolderAvailable?.ParentId}/{Uri.EscapeDataString(_search)}", false);
         }
 
         private async void HandleCheck(ChangeEventArgs e)

@@ -82,10 +82,11 @@ namespace TalsaFen.Client.Pages
             }
             if (isAISearch)
             {
-                // The AI answer is rebuilt from empty on every search, so text from an earlier
-                // query never prefixes the new one.
+                // The AI answer and any earlier error are rebuilt from empty on every search, so text
+                // from an earlier query never prefixes or hides the new one.
                 searchResultModel = null;
                 responseMessage = string.Empty;
+                errorMessage = string.Empty;
                 try
                 {
                     if (AzureSearchService != null)
@@ -173,7 +174,7 @@ namespace TalsaFen.Client.Pages
         public async void OnArticleClick(SearchResultItem articalName)
         {
             // The article's parent folder supplies its own ParentId, which serves as the section
-            // id in both messages and in the route.
+            // id in both messages and in the route; with no folder the section id is left empty.
             Folder? sectionFolder = await _contentRepository.CheckFolderAvailableAsync(articalName.ParentId);
 
             // The first message is sent before the second one. It updates the sub menu for the
@@ -182,7 +183,7 @@ namespace TalsaFen.Client.Pages
             {
                 ShowSubMenu = true,
                 OpenSubMenuPanel = false,
-                ParentId = sectionFolder.ParentId,
+                ParentId = sectionFolder?.ParentId,
             };
             WeakReferenceMessenger.Default.Send(new WeakReferenceMessage(sectionHideMessage));
 
@@ -194,17 +195,17 @@ namespace TalsaFen.Client.Pages
                 OpenSubMenuPanel = true,
                 NeedToLoadContainAgain = true,
                 ParentId = articalName.ParentId,
-                SectionParentId = sectionFolder.ParentId,
+                SectionParentId = sectionFolder?.ParentId,
                 ArticalId = articalName.Id
             };
 
             // Closes the search panel before the app navigates to the article.
             _refreshWebHeaderService.CallRefreshSearchRequested(false);
             WeakReferenceMessenger.Default.Send(new WeakReferenceMessage(message));
-            // Route segments are article id, folder id, section id, then the raw query text. For
+            // Route segments are article id, folder id, section id, then the escaped query text. For
             // example, article 7 in folder 3 of section 1, searched as "gecko", gives
-            // content-carousel/Issue/7/3/1/gecko.
-            navigation.NavigateTo($"content-carousel/Issue/{articalName.Id}/{articalName.ParentId}/{sectionFolder.ParentId}/{_search}", false, false);
+            // content-carousel/Issue/7/3/1/gecko; the router unescapes the text.
+            navigation.NavigateTo($"content-carousel/Issue/{articalName.Id}/{articalName.ParentId}/{sectionFolder?.ParentId}/{Uri.EscapeDataString(_search)}", false, false);
         }
 
         private async void HandleCheck(ChangeEventArgs e)

@@ -9,6 +9,7 @@ using TalsaFen.Client.Shared;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Models.WeakReferenceMessenger;
 using TalsaFen.Core.RefreshServices.Interfaces;
+using TalsaFen.Core.Services.Logic;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Tests.Client;
@@ -81,6 +82,28 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         search.Find(".searchbox").Input("How long is the heart patch worn?");
         search.Find(".searchbtn").Click();
         search.WaitForAssertion(() => Assert.Contains("Heart Rhythm Monitors at Home", search.Markup), Wait);
+    }
+
+    [Fact]
+    public async Task AnAISearchAfterARefusedOneShowsItsAnswer()
+    {
+        await InstallStructure();
+        var ai = Get<IAzureSearchService>();
+        var client = ai.OpenAIClient;
+        Get<IConfiguration>()["AI-Search:Azure_OpenAI_API_Key"] = "wrong";
+        ai.OpenAIClient = new AzureSearchService(Get<IConfiguration>()).OpenAIClient;
+        var search = Render<WebSearchPage>(p => p.Add(c => c.Active, "active"));
+        search.Find(".search-switch input").Change(true);
+        search.Find(".searchbox").Input("sleep");
+        search.Find(".searchbtn").Click();
+        search.WaitForAssertion(() => Assert.Contains("Status: 401", search.Markup), Wait);
+
+        ai.OpenAIClient = client;
+        search.Find(".searchbox").Input("How long is the heart patch worn?");
+        search.Find(".searchbtn").Click();
+
+        search.WaitForAssertion(() => Assert.Contains("Heart Rhythm Monitors at Home", search.Markup), Wait);
+        Assert.DoesNotContain("Status: 401", search.Markup);
     }
 
     [Fact]
