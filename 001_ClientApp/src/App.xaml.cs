@@ -122,9 +122,10 @@ public partial class App : Microsoft.Maui.Controls.Application
                             continue;
                         }
                         string ImageUrl = srcAttribute.Value;
-                        // A src that contains none of the known hosts is treated as relative and
-                        // prefixed with the content hub base address.
-                        if (!ImageUrl.Contains("https://imagedatastore.example") &&
+                        // A src that is no full link and contains none of the known hosts is
+                        // treated as relative and prefixed with the content hub base address.
+                        if (!ImageUrl.StartsWith("http://") && !ImageUrl.StartsWith("https://") &&
+                            !ImageUrl.Contains("https://imagedatastore.example") &&
                             !ImageUrl.Contains("https://app.contenthub.example/") && 
                             !ImageUrl.Contains("https://admin.contenthub.example/") && 
                             !ImageUrl.Contains("https://adminstaging.contenthub.example") && 

@@ -34,8 +34,10 @@ public class MembershipCardPage : ComponentBase
     {
         if (firstRender)
         {
-            Initialize();
+            await Initialize();
             membershipIcon = _appConfig.GetConfigurationValue<string>("MembershipIcon");
+            // Initialize renders only for a member, so the icon needs its own render.
+            StateHasChanged();
         }
     }
 

@@ -152,30 +152,36 @@ namespace TalsaFen.Client.Pages.Account
         {
             UpdatingContent = true;
 
-            // The progress callback runs alongside the content work. Without a registered
-            // MyServices.RefreshService, Refresh is called once on the thread pool, so the bar
-            // shows a single snapshot of _refreshService.Percentage.
-            Task refreshTask = MyServices.RefreshService != null ? MyServices.RefreshService.RefreshAsync(_refreshService, Refresh, default) : Task.Run(() => Refresh());
-
-            List<Task> tasks = new()
+            try
             {
-                Task.Run(_refreshCustomWidgetService.RefreshCustomWidgetsAsync),
-                Task.Run(async () => await _contentService.InstantiateContentAsync(true))
-            };
+                // The progress callback runs alongside the content work. Without a registered
+                // MyServices.RefreshService, Refresh is called once on the thread pool, so the bar
+                // shows a single snapshot of _refreshService.Percentage.
+                Task refreshTask = MyServices.RefreshService != null ? MyServices.RefreshService.RefreshAsync(_refreshService, Refresh, default) : Task.Run(() => Refresh());
 
-            // The widget and content refreshes must both finish before the progress task is
-            // awaited and the final refresh below starts.
-            await Task.WhenAll(tasks);
-            await refreshTask;
+                List<Task> tasks = new()
+                {
+                    Task.Run(_refreshCustomWidgetService.RefreshCustomWidgetsAsync),
+                    Task.Run(async () => await _contentService.InstantiateContentAsync(true))
+                };
 
-            // This runs only after all refresh tasks complete, so it acts on freshly instantiated
-            // content and reports progress through the same Refresh callback.
-            _contentService.Refresh(true, Refresh);
+                // The widget and content refreshes must both finish before the progress task is
+                // awaited and the final refresh below starts.
+                await Task.WhenAll(tasks);
+                await refreshTask;
 
-            _snackbar.Add("Content updated.", Severity.Info);
-            // The overlay disappears on the render Blazor performs after the click handler's task
-            // completes.
-            UpdatingContent = false;
+                // This runs only after all refresh tasks complete, so it acts on freshly instantiated
+                // content and reports progress through the same Refresh callback.
+                _contentService.Refresh(true, Refresh);
+
+                _snackbar.Add("Content updated.", Severity.Info);
+            }
+            finally
+            {
+                // The overlay disappears on the render Blazor performs after the click handler's
+                // task completes, and a failed refresh still clears the flag.
+                UpdatingContent = false;
+            }
         }
         private async Task Refresh()
         {
