@@ -4,6 +4,8 @@ using MudBlazor;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
 using TalsaFen.Client.Shared;
+using TalsaFen.Core.Models;
+using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Tests.Client;
@@ -46,6 +48,30 @@ public class HomeTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "fal
         await column.InvokeAsync(() => column.Find(".widget-item-container-sc a").Click());
 
         await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{column.Instance.Widget.Id}/{column.Instance.Items[0].ArticleId}", Get<NavigationManager>().Uri));
+    }
+
+    [Fact]
+    public async Task ALargeCollectionItemOpensInTheWidgetItCameFrom()
+    {
+        await InstallContent();
+        var widgets = await Get<IContentRepository>().GetAllWidgetsList();
+        var item = new WidgetContentModel { WidgetId = widgets[1].Id, ArticleId = "3c000000-0000-4000-8000-000000000001", ArticleName = "Heart Rhythm Monitors at Home" };
+        var collection = Render<LargeCollectionWidget>(p => p.Add(c => c.Widgets, widgets).Add(c => c.Widget, widgets[0]).Add(c => c.Items, [item]));
+
+        await collection.InvokeAsync(() => collection.Find(".widget-item-container-lc a").Click());
+
+        await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{widgets[1].Id}/{item.ArticleId}", Get<NavigationManager>().Uri));
+    }
+
+    [Fact]
+    public async Task AContainerWithNoWidgetsLoadsWithoutFailing()
+    {
+        await InstallContent();
+
+        Render<WidgetContainer>(p => p.Add(c => c.Widgets, new List<Widget>()));
+
+        var failure = Renderer.UnhandledException;
+        Assert.NotSame(failure, await Task.WhenAny(failure, Task.Delay(TimeSpan.FromSeconds(5))));
     }
 
     [Fact]

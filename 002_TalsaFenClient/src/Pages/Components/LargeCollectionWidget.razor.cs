@@ -158,9 +158,9 @@ namespace TalsaFen.Client.Pages.Components
                 builder.AddAttribute(7, "style", GenerateStyleSheet(GetCurrentComponentStyle(currentItem)[0]));
 
                 builder.OpenElement(8, "a");
-                // The click always passes the Widget parameter's id, so Widget must be non-null
-                // even when Widgets is supplied.
-                builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadIssue(currentItem.ArticleId, Widget.Id)));
+                // An item that names its widget opens in that widget's context; otherwise the
+                // Widget parameter's id is passed.
+                builder.AddAttribute(9, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadIssue(currentItem.ArticleId, currentItem.WidgetId ?? Widget.Id)));
 
                 builder.OpenElement(10, "div");
                 builder.AddAttribute(11, "style", GenerateStyleSheet(GetCurrentComponentStyle(currentItem)[1]));

@@ -56,10 +56,10 @@ namespace TalsaFen.Client.Pages.Components
 				});
 			}
 			// A single large collection is built only when no parameter is set, merged
-			// publications exist and every widget is an article collection.
+			// publications exist and there are widgets, every one an article collection.
 			if (String.IsNullOrEmpty(this.PublicationId.ToString()) && mergedPublication?.Count() > 0)
 			{
-				if (Widgets.All(x => x.WidgetType == "ArticleCollectionViewModel"))
+				if (Widgets.Any() && Widgets.All(x => x.WidgetType == "ArticleCollectionViewModel"))
 				{
 					// Must be set before generating, because LoadIssues reads it to decide whether
 					// to scope folders by the widget's ParentId.
@@ -141,7 +141,7 @@ namespace TalsaFen.Client.Pages.Components
 			// image location is still hidden from later widgets.
 			_deplicationService.UpdateDuplicationList(articles.Select(x => x.Id));
 
-			articles.Where(x => x.PublishedDate > DateTime.MinValue);
+			articles = articles.Where(x => x.PublishedDate > DateTime.MinValue).ToList();
 
 			foreach (var article in articles)
 			{
@@ -210,7 +210,7 @@ namespace TalsaFen.Client.Pages.Components
 
 			_deplicationService.UpdateDuplicationList(articles.Select(x => x.Id));
 
-			articles.Where(x => x.PublishedDate > DateTime.MinValue);
+			articles = articles.Where(x => x.PublishedDate > DateTime.MinValue).ToList();
 
 			foreach (var article in articles)
 			{
