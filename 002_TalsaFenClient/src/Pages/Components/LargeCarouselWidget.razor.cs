@@ -50,68 +50,75 @@ namespace TalsaFen.Client.Pages.Components
         private WidgetGeneralPropertiesModel componentProperties;
 
         /// <summary>
-        /// async void, so exceptions thrown after the first await are not observed by the caller.
+        /// async void, so a failure of a call below is caught here and shown in an alert.
         /// Checks run in order: connectivity, sign-in, permission; each failure stops before any
         /// navigation.
         /// </summary>
         protected async void DownloadIssue(string aticleId, string widgetId)
         {
-            // Offline is only fatal when CheckOfflineBehaviour reports failure for this article;
-            // otherwise the flow continues to the sign-in and permission checks.
-            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+            try
             {
-                var isSuccess = await _helper.CheckOfflineBehaviour(aticleId);
-                if (!isSuccess)
+                // Offline is only fatal when CheckOfflineBehaviour reports failure for this article;
+                // otherwise the flow continues to the sign-in and permission checks.
+                if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                 {
-                    await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
-                    return;
+                    var isSuccess = await _helper.CheckOfflineBehaviour(aticleId);
+                    if (!isSuccess)
+                    {
+                        await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
+                        return;
 
+                    }
                 }
-            }
-            var contentType = _appConfig.GetContentType;
+                var contentType = _appConfig.GetContentType;
 
 
-            if (_appConfig.LoginRequire)
-            {
-                // The article and widget ids are passed in the login route so the sign-in page has
-                // both ids for this tap.
-                var result = await _contentRepository.ValidateAuthentication();
-                if (result == false)
+                if (_appConfig.LoginRequire)
                 {
-                    navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}");
-                    return;
-                }
-            }
-
-            if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
-            {
-                // Permission is checked against the folder's parent, not the article itself; when
-                // no folder is found the check is skipped and navigation proceeds.
-                var folder = await _contentRepository.GetFolderAsync(aticleId);
-
-                if (folder is not null)
-                {
-                    var result = await _contentService.ValidatePermission(folder.ParentId);
-
+                    // The article and widget ids are passed in the login route so the sign-in page has
+                    // both ids for this tap.
+                    var result = await _contentRepository.ValidateAuthentication();
                     if (result == false)
                     {
-                        await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                        navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}");
                         return;
                     }
                 }
-            }
 
-            // Stream-based content opens the carousel route with widget id before article id;
-            // every other content type goes to the details page with only the article id.
-            if (ContentTypes.StreamBased == contentType)
-            {
-                navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}");
-            }
-            else
-            {
-                navigation.NavigateTo($"SelectionDetails/{aticleId}");
-            }
+                if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
+                {
+                    // Permission is checked against the folder's parent, not the article itself; when
+                    // no folder is found the check is skipped and navigation proceeds.
+                    var folder = await _contentRepository.GetFolderAsync(aticleId);
 
+                    if (folder is not null)
+                    {
+                        var result = await _contentService.ValidatePermission(folder.ParentId);
+
+                        if (result == false)
+                        {
+                            await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                            return;
+                        }
+                    }
+                }
+
+                // Stream-based content opens the carousel route with widget id before article id;
+                // every other content type goes to the details page with only the article id.
+                if (ContentTypes.StreamBased == contentType)
+                {
+                    navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}");
+                }
+                else
+                {
+                    navigation.NavigateTo($"SelectionDetails/{aticleId}");
+                }
+
+            }
+            catch (Exception ex)
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Close");
+            }
         }
 
 
