@@ -236,7 +236,7 @@ namespace TalsaFen.Client.Pages
                         // append on a null PublicationId.
                         widgets = new List<Widget>();
                         await InvokeAsync(() => StateHasChanged());
-                        await LoadTemplatesAsync();
+                        templateData = await LoadTemplatesAsync();
                         await InvokeAsync(() => StateHasChanged());
                     }
                 });
@@ -460,7 +460,7 @@ namespace TalsaFen.Client.Pages
                         var appSettings = await localStorage.GetItemAsync<AppSettingsModel>("AppSettings");
                         // Without AppSettings the widgets stay as they were, but the refresh
                         // indicator is still stopped.
-                        widgets = (await GetWidgets(string.IsNullOrEmpty(PublicationId.ToString()) ? appSettings.PublicationId : PublicationId.ToString()));
+                        widgets = (PublicationId == null ? await contentRepository.GetAllWidgetsList() : await GetWidgets(string.IsNullOrEmpty(PublicationId.ToString()) ? appSettings.PublicationId : PublicationId.ToString().ToLower())).OrderByDescending(x => x.Order).ToList();
                     }
 
                     RefreshViewState.SetIsRefreshing(false);

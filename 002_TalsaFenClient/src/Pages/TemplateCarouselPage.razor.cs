@@ -187,7 +187,7 @@ namespace TalsaFen.Client.Pages
                         // it is rebuilt from scratch once the reload finishes.
                         widgets = new List<Widget>();
                         await InvokeAsync(StateHasChanged);
-                        await LoadTemplatesAsync();
+                        templateData = await LoadTemplatesAsync();
                         await InvokeAsync(StateHasChanged);
                     }
                 });
@@ -442,7 +442,7 @@ namespace TalsaFen.Client.Pages
 
                     // Pull-to-refresh reloads only the flat widgets list; the tab templates stay
                     // as they are.
-                    widgets = await GetWidgets(string.IsNullOrEmpty(PublicationId.ToString()) ? appSettings.PublicationId : PublicationId.ToString());
+                    widgets = PublicationId is null ? await this.contentRepository.GetAllWidgetsList() : await GetWidgets(string.IsNullOrEmpty(PublicationId.ToString()) ? appSettings.PublicationId : PublicationId.ToString().ToLower());
                 }
                 
                 // Stop Refresh Action

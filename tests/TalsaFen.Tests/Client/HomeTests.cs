@@ -1,4 +1,5 @@
 using Bunit;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using TalsaFen.Client.Pages;
@@ -7,6 +8,7 @@ using TalsaFen.Client.Shared;
 using TalsaFen.Core.Models;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Services.Interfaces;
+using TalsaFen.Core.States;
 
 namespace TalsaFen.Tests.Client;
 
@@ -146,6 +148,43 @@ public class TabbedHomeTests(HubFixture hub) : AppTest(hub, ("TabbedHomePage", "
 
         home.WaitForAssertion(() => Assert.Single(home.FindComponents<ButtonWidget>()), TimeSpan.FromSeconds(10));
         Assert.Equal("Home", Assert.Single(home.FindComponents<MudTabPanel>()).Instance.Text);
+    }
+
+    [Fact]
+    public async Task TheRefreshMessageBringsTheAlternateHomesTabs()
+    {
+        var home = Render<TALRARENTemplateCarouselPage>();
+        await Eventually(() => Assert.True(WeakReferenceMessenger.Default.IsRegistered<string>(home.Instance)));
+        await InstallContent();
+
+        await home.InvokeAsync(() => WeakReferenceMessenger.Default.Send("RefreshHomeContent"));
+
+        home.WaitForAssertion(() => Assert.Equal("Home", Assert.Single(home.FindComponents<MudTabPanel>()).Instance.Text));
+    }
+}
+
+public class StaticHomeWidgetTests(HubFixture hub) : AppTest(hub, ("UseStaticHomeWidget", "true"))
+{
+    [Fact]
+    public async Task PullToRefreshKeepsTheWidgetsTheHomeShows()
+    {
+        await InstallContent();
+        JSInterop.Setup<bool>("isTopOfPage").SetResult(true);
+
+        await PullToRefresh(Render<TemplateCarouselPage>());
+        await DisposeComponentsAsync();
+        await PullToRefresh(Render<TALRARENTemplateCarouselPage>());
+    }
+
+    private async Task PullToRefresh(IRenderedComponent<IComponent> home)
+    {
+        var shown = home.WaitForComponent<WidgetContainer>().Instance.Widgets;
+
+        await home.Find(".drag-section").TouchStartAsync(new());
+        Get<RefreshViewState>().SetIsRefreshing(true);
+
+        home.WaitForAssertion(() => Assert.NotSame(shown, home.FindComponent<WidgetContainer>().Instance.Widgets));
+        Assert.Equal(shown.Select(w => w.Id), home.FindComponent<WidgetContainer>().Instance.Widgets.Select(w => w.Id));
     }
 }
 
