@@ -50,61 +50,68 @@ namespace TalsaFen.Client.Pages.Components
         /// </summary>
         protected async void DownloadIssue(string aticleId, string widgetId)
         {
-            // Without internet access the tap goes on only if the helper reports the article can
-            // be opened offline. Otherwise an alert is shown.
-            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+            try
             {
-                var offlineDownloadResult = await _helper.CheckOfflineBehaviour(aticleId);
-                if (!offlineDownloadResult)
+                // Without internet access the tap goes on only if the helper reports the article can
+                // be opened offline. Otherwise an alert is shown.
+                if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                 {
-                    await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
-                    return;
-                }
-            }
-
-            var contentType = _appConfig.GetContentType;
-
-            if (_appConfig.LoginRequire)
-            {
-                var authToken = await _contentRepository.ValidateAuthentication();
-
-                if (!authToken)
-                {
-                    // Both ids are put in the login route so the same article and widget can be
-                    // reached again after signing in.
-                    navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
-                    return;
-                }
-            }
-            
-            if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
-            {
-                // Permission is checked against the folder's parent. When no folder is found for
-                // the article, the check is skipped and the article opens.
-                var folder = await _contentRepository.GetFolderAsync(aticleId);
-
-                if (folder != null)
-                {
-                    var isValid = await _contentService.ValidatePermission(folder.ParentId);
-
-                    if (!isValid)
+                    var offlineDownloadResult = await _helper.CheckOfflineBehaviour(aticleId);
+                    if (!offlineDownloadResult)
                     {
-                        await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                        await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
                         return;
                     }
                 }
-            }
 
-            // Stream-based content opens in the carousel within this widget's context. All other
-            // content types open the detail page by article id alone.
-            if (contentType == ContentTypes.StreamBased)
-            {
-                navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
-                return;
+                var contentType = _appConfig.GetContentType;
+
+                if (_appConfig.LoginRequire)
+                {
+                    var authToken = await _contentRepository.ValidateAuthentication();
+
+                    if (!authToken)
+                    {
+                        // Both ids are put in the login route so the same article and widget can be
+                        // reached again after signing in.
+                        navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
+                        return;
+                    }
+                }
+            
+                if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
+                {
+                    // Permission is checked against the folder's parent. When no folder is found for
+                    // the article, the check is skipped and the article opens.
+                    var folder = await _contentRepository.GetFolderAsync(aticleId);
+
+                    if (folder != null)
+                    {
+                        var isValid = await _contentService.ValidatePermission(folder.ParentId);
+
+                        if (!isValid)
+                        {
+                            await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                            return;
+                        }
+                    }
+                }
+
+                // Stream-based content opens in the carousel within this widget's context. All other
+                // content types open the detail page by article id alone.
+                if (contentType == ContentTypes.StreamBased)
+                {
+                    navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
+                    return;
+                }
+                else
+                {
+                    navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+                await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Close");
             }
         }
 

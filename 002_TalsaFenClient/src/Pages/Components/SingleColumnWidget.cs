@@ -35,51 +35,58 @@ namespace TalsaFen.Client.Pages.Components
         }
         protected async void DownloadIssue(string aticleId, string widgetId)
         {
-            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+            try
             {
-                if (!await _helper.CheckOfflineBehaviour(aticleId))
+                if (Connectivity.NetworkAccess != NetworkAccess.Internet)
                 {
-                    await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
-                    return;
-                }
-            }
-
-            var contentType = _appConfig.GetContentType;
-
-            if (_appConfig.LoginRequire)
-            {
-                if (!await _contentRepository.ValidateAuthentication())
-                {
-                    navigation.NavigateTo("/ClientLogin/" + aticleId + "/" + widgetId);
-                    return;
-                }
-            }
-            if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
-            {
-                var selectedFolder = await _contentRepository.GetFolderAsync(aticleId);
-                if (selectedFolder != null)
-                {
-                    var isValidated = await _contentService.ValidatePermission(selectedFolder.ParentId);
-                    if (!isValidated)
+                    if (!await _helper.CheckOfflineBehaviour(aticleId))
                     {
-                        await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(NoPermissionTitle, NoPermissionMessage, "Close");
+                        await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
                         return;
                     }
                 }
+
+                var contentType = _appConfig.GetContentType;
+
+                if (_appConfig.LoginRequire)
+                {
+                    if (!await _contentRepository.ValidateAuthentication())
+                    {
+                        navigation.NavigateTo("/ClientLogin/" + aticleId + "/" + widgetId);
+                        return;
+                    }
+                }
+                if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
+                {
+                    var selectedFolder = await _contentRepository.GetFolderAsync(aticleId);
+                    if (selectedFolder != null)
+                    {
+                        var isValidated = await _contentService.ValidatePermission(selectedFolder.ParentId);
+                        if (!isValidated)
+                        {
+                            await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert(NoPermissionTitle, NoPermissionMessage, "Close");
+                            return;
+                        }
+                    }
+                }
+                var mergedModel = await _contentRepository.GetMergedPublicationsAsync(_appConfig.PublicationId);
+                if (mergedModel != null && mergedModel.Count() > 0)
+                {
+                    var currentModel = mergedModel.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId);
+                    contentType = currentModel == null ? contentType : (ContentTypes?)currentModel?.ContentType == ContentTypes.Issue_Based_Content ? ContentTypes.Non_Issue_Based_Content : ContentTypes.Issue_Based_Content;
+                }
+                if (ContentTypes.Non_Issue_Based_Content == contentType)
+                {
+                    navigation.NavigateTo("content-carousel/StreamBased/" + widgetId + "/" + aticleId);
+                }
+                else
+                {
+                    navigation.NavigateTo("SelectionDetails/" + aticleId);
+                }
             }
-            var mergedModel = await _contentRepository.GetMergedPublicationsAsync(_appConfig.PublicationId);
-            if (mergedModel != null && mergedModel.Count() > 0)
+            catch (Exception ex)
             {
-                var currentModel = mergedModel.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId);
-                contentType = currentModel == null ? contentType : (ContentTypes?)currentModel?.ContentType == ContentTypes.Issue_Based_Content ? ContentTypes.Non_Issue_Based_Content : ContentTypes.Issue_Based_Content;
-            }
-            if (ContentTypes.Non_Issue_Based_Content == contentType)
-            {
-                navigation.NavigateTo("content-carousel/StreamBased/" + widgetId + "/" + aticleId);
-            }
-            else
-            {
-                navigation.NavigateTo("SelectionDetails/" + aticleId);
+                await Microsoft.Maui.Controls.Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Close");
             }
         }
 
