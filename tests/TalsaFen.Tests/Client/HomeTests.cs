@@ -1,10 +1,14 @@
 using Bunit;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
 using TalsaFen.Client.Shared;
+using TalsaFen.Core.Models;
+using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Services.Interfaces;
+using TalsaFen.Core.States;
 
 namespace TalsaFen.Tests.Client;
 
@@ -46,6 +50,30 @@ public class HomeTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "fal
         await column.InvokeAsync(() => column.Find(".widget-item-container-sc a").Click());
 
         await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{column.Instance.Widget.Id}/{column.Instance.Items[0].ArticleId}", Get<NavigationManager>().Uri));
+    }
+
+    [Fact]
+    public async Task ALargeCollectionItemOpensInTheWidgetItCameFrom()
+    {
+        await InstallContent();
+        var widgets = await Get<IContentRepository>().GetAllWidgetsList();
+        var item = new WidgetContentModel { WidgetId = widgets[1].Id, ArticleId = "3c000000-0000-4000-8000-000000000001", ArticleName = "Heart Rhythm Monitors at Home" };
+        var collection = Render<LargeCollectionWidget>(p => p.Add(c => c.Widgets, widgets).Add(c => c.Widget, widgets[0]).Add(c => c.Items, [item]));
+
+        await collection.InvokeAsync(() => collection.Find(".widget-item-container-lc a").Click());
+
+        await Eventually(() => Assert.EndsWith($"/content-carousel/StreamBased/{widgets[1].Id}/{item.ArticleId}", Get<NavigationManager>().Uri));
+    }
+
+    [Fact]
+    public async Task AContainerWithNoWidgetsLoadsWithoutFailing()
+    {
+        await InstallContent();
+
+        Render<WidgetContainer>(p => p.Add(c => c.Widgets, new List<Widget>()));
+
+        var failure = Renderer.UnhandledException;
+        Assert.NotSame(failure, await Task.WhenAny(failure, Task.Delay(TimeSpan.FromSeconds(5))));
     }
 
     [Fact]
@@ -120,6 +148,43 @@ public class TabbedHomeTests(HubFixture hub) : AppTest(hub, ("TabbedHomePage", "
 
         home.WaitForAssertion(() => Assert.Single(home.FindComponents<ButtonWidget>()), TimeSpan.FromSeconds(10));
         Assert.Equal("Home", Assert.Single(home.FindComponents<MudTabPanel>()).Instance.Text);
+    }
+
+    [Fact]
+    public async Task TheRefreshMessageBringsTheAlternateHomesTabs()
+    {
+        var home = Render<TALRARENTemplateCarouselPage>();
+        await Eventually(() => Assert.True(WeakReferenceMessenger.Default.IsRegistered<string>(home.Instance)));
+        await InstallContent();
+
+        await home.InvokeAsync(() => WeakReferenceMessenger.Default.Send("RefreshHomeContent"));
+
+        home.WaitForAssertion(() => Assert.Equal("Home", Assert.Single(home.FindComponents<MudTabPanel>()).Instance.Text));
+    }
+}
+
+public class StaticHomeWidgetTests(HubFixture hub) : AppTest(hub, ("UseStaticHomeWidget", "true"))
+{
+    [Fact]
+    public async Task PullToRefreshKeepsTheWidgetsTheHomeShows()
+    {
+        await InstallContent();
+        JSInterop.Setup<bool>("isTopOfPage").SetResult(true);
+
+        await PullToRefresh(Render<TemplateCarouselPage>());
+        await DisposeComponentsAsync();
+        await PullToRefresh(Render<TALRARENTemplateCarouselPage>());
+    }
+
+    private async Task PullToRefresh(IRenderedComponent<IComponent> home)
+    {
+        var shown = home.WaitForComponent<WidgetContainer>().Instance.Widgets;
+
+        await home.Find(".drag-section").TouchStartAsync(new());
+        Get<RefreshViewState>().SetIsRefreshing(true);
+
+        home.WaitForAssertion(() => Assert.NotSame(shown, home.FindComponent<WidgetContainer>().Instance.Widgets));
+        Assert.Equal(shown.Select(w => w.Id), home.FindComponent<WidgetContainer>().Instance.Widgets.Select(w => w.Id));
     }
 }
 
