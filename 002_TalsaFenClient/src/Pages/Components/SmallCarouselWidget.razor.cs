@@ -38,56 +38,63 @@ public class SmallCarouselWidget : BaseWidgetViewModel
     #endregion
 
     /// <summary>
-    /// Runs as an async void click handler, so exceptions here do not reach the caller. The checks
+    /// Runs as an async void click handler, so a failure here is caught and shown in an alert. The checks
     /// run in order: login, connectivity, permission. Any failure stops before navigation. The
     /// login route carries the article and widget ids so the login page gets them.
     /// </summary>
     protected async void DownloadIssue(string aticleId, string widgetId)
     {
-        var contentType = _appConfig.GetContentType;
-        if (_appConfig.LoginRequire)
+        try
         {
-            var loggedIn = await _contentRepository.ValidateAuthentication();
-            if (!loggedIn)
+            var contentType = _appConfig.GetContentType;
+            if (_appConfig.LoginRequire)
             {
-                navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
-                return;
-            }
-        }
-
-        if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
-        {
-            var allow = await _helper.CheckOfflineBehaviour(aticleId);
-            if (!allow)
-            {
-                await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
-
-                return;
-            }
-        }
-
-        if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
-        {
-            var folder = await _contentRepository.GetFolderAsync(aticleId);
-            // A missing folder skips the permission check and the article still opens.
-            if (folder != null)
-                if (!await _contentService.ValidatePermission(folder.ParentId))
+                var loggedIn = await _contentRepository.ValidateAuthentication();
+                if (!loggedIn)
                 {
-                    await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                    navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
                     return;
                 }
+            }
+
+            if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
+            {
+                var allow = await _helper.CheckOfflineBehaviour(aticleId);
+                if (!allow)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
+
+                    return;
+                }
+            }
+
+            if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
+            {
+                var folder = await _contentRepository.GetFolderAsync(aticleId);
+                // A missing folder skips the permission check and the article still opens.
+                if (folder != null)
+                    if (!await _contentService.ValidatePermission(folder.ParentId))
+                    {
+                        await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                        return;
+                    }
+            }
+
+            var mergedPublications = await _contentRepository.GetMergedPublicationsAsync(_appConfig.PublicationId);
+            // A merged publication whose id, as a string, equals Widget.ParentId replaces the
+            // configured content type: ContentType 0 opens stream-based, any other issue-based. A
+            // null list or no match keeps the configured content type.
+            contentType = mergedPublications?.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId)?.ContentType switch { null => contentType, 0 => ContentTypes.StreamBased, _ => ContentTypes.IssueBased };
+
+            if (ContentTypes.StreamBased == contentType)
+                navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
+            else
+                navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
         }
-
-        var mergedPublications = await _contentRepository.GetMergedPublicationsAsync(_appConfig.PublicationId);
-        // A merged publication whose id, as a string, equals Widget.ParentId replaces the
-        // configured content type: ContentType 0 opens stream-based, any other issue-based. A
-        // null list or no match keeps the configured content type.
-        contentType = mergedPublications?.FirstOrDefault(x => x.PublicationId.ToString() == Widget.ParentId)?.ContentType switch { null => contentType, 0 => ContentTypes.StreamBased, _ => ContentTypes.IssueBased };
-
-        if (ContentTypes.StreamBased == contentType)
-            navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
-        else
-            navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+        catch (Exception ex)
+        {
+            await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Close");
+        }
     }
 
     /// <summary>

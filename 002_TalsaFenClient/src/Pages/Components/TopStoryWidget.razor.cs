@@ -51,43 +51,50 @@ public class TopStoryWidget : BaseWidgetViewModel
     /// </summary>
     protected async void DownloadIssue(string aticleId, string widgetId)
     {
-        var contentType = _appConfig.GetContentType;
-        if (_appConfig.LoginRequire)
+        try
         {
-            var loggedIn = await _contentRepository.ValidateAuthentication();
-            if (!loggedIn)
+            var contentType = _appConfig.GetContentType;
+            if (_appConfig.LoginRequire)
             {
-                navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
-                return;
-            }
-        }
-
-        if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
-        {
-            var allow = await _helper.CheckOfflineBehaviour(aticleId);
-            if (!allow)
-            {
-                await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
-
-                return;
-            }
-        }
-
-        if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
-        {
-            var folder = await _contentRepository.GetFolderAsync(aticleId);
-            if (folder != null)
-                if (!await _contentService.ValidatePermission(folder.ParentId))
+                var loggedIn = await _contentRepository.ValidateAuthentication();
+                if (!loggedIn)
                 {
-                    await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                    navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
                     return;
                 }
-        }
+            }
 
-        if (contentType == ContentTypes.StreamBased)
-            navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
-        else
-            navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+            if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
+            {
+                var allow = await _helper.CheckOfflineBehaviour(aticleId);
+                if (!allow)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
+
+                    return;
+                }
+            }
+
+            if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
+            {
+                var folder = await _contentRepository.GetFolderAsync(aticleId);
+                if (folder != null)
+                    if (!await _contentService.ValidatePermission(folder.ParentId))
+                    {
+                        await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                        return;
+                    }
+            }
+
+            if (contentType == ContentTypes.StreamBased)
+                navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
+            else
+                navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+        }
+        catch (Exception ex)
+        {
+            await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Close");
+        }
     }
 
     /// <summary>

@@ -53,43 +53,50 @@ public class TwoColumnWidget : BaseWidgetViewModel
     /// </summary>
     protected async void DownloadIssue(string aticleId, string widgetId)
     {
-        if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
+        try
         {
-            var allow = await _helper.CheckOfflineBehaviour(aticleId);
-            if (!allow)
+            if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
-                await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
-
-                return;
-            }
-        }
-        var contentType = _appConfig.GetContentType;
-        if (_appConfig.LoginRequire)
-        {
-            var loggedIn = await _contentRepository.ValidateAuthentication();
-            if (!loggedIn)
-            {
-                navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
-                return;
-            }
-        }
-
-        if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
-        {
-            var folder = await _contentRepository.GetFolderAsync(aticleId);
-            // A missing folder skips the permission check and the article still opens.
-            if (folder != null)
-                if (!await _contentService.ValidatePermission(folder.ParentId))
+                var allow = await _helper.CheckOfflineBehaviour(aticleId);
+                if (!allow)
                 {
-                    await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                    await Application.Current.MainPage.DisplayAlert("Offline", "You appear to be offline, please connect to the internet to login", "Close");
+
                     return;
                 }
-        }
+            }
+            var contentType = _appConfig.GetContentType;
+            if (_appConfig.LoginRequire)
+            {
+                var loggedIn = await _contentRepository.ValidateAuthentication();
+                if (!loggedIn)
+                {
+                    navigation.NavigateTo($"/ClientLogin/{aticleId}/{widgetId}", false, false);
+                    return;
+                }
+            }
 
-        if (ContentTypes.StreamBased == contentType)
-            navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
-        else
-            navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+            if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
+            {
+                var folder = await _contentRepository.GetFolderAsync(aticleId);
+                // A missing folder skips the permission check and the article still opens.
+                if (folder != null)
+                    if (!await _contentService.ValidatePermission(folder.ParentId))
+                    {
+                        await Application.Current.MainPage.DisplayAlert(Constants.NoPermissionTitle, Constants.NoPermissionMessage, "Close");
+                        return;
+                    }
+            }
+
+            if (ContentTypes.StreamBased == contentType)
+                navigation.NavigateTo($"content-carousel/StreamBased/{widgetId}/{aticleId}", false, false);
+            else
+                navigation.NavigateTo($"SelectionDetails/{aticleId}", false, false);
+        }
+        catch (Exception ex)
+        {
+            await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "Close");
+        }
     }
     
     /// <summary>
