@@ -42,14 +42,15 @@ namespace TalsaFen.Core.Services.Logic
 
 		public async Task<T> Get<T>(string url)
 		{
+			var request = new HttpRequestMessage(HttpMethod.Get, url);
 			try
 			{
 				if (await _localStorage.GetItemAsync<AuthenticationModel>("AuthToken") is { } tokenInfo)
-					ApiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", tokenInfo.access_token);
+					request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", tokenInfo.access_token);
 			}
 			// The app's start and resume call this outside any page, where local storage cannot be read.
 			catch (InvalidOperationException) { }
-			HttpResponseMessage httpResponse = await ApiClient.GetAsync(url);
+			HttpResponseMessage httpResponse = await ApiClient.SendAsync(request);
 			if (httpResponse != null)
 			{
 				if (httpResponse.StatusCode == HttpStatusCode.OK)
@@ -80,14 +81,14 @@ namespace TalsaFen.Core.Services.Logic
 
 		public async Task<HttpStatusCode> Delete(string url)
 		{
+			var request = new HttpRequestMessage(HttpMethod.Delete, url);
 			var tokenInfo = await _localStorage.GetItemAsync<AuthenticationModel>("AuthToken");
 			if (tokenInfo != null)
 			{
-				// The bearer token is stored in the shared default headers, so it also goes out on
-				// every later request from any instance, and stays there until replaced.
-				ApiClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", tokenInfo.access_token);
+				// The bearer token goes on this request only, not on the shared client.
+				request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", tokenInfo.access_token);
 			}
-			var response = await ApiClient.DeleteAsync(url);
+			var response = await ApiClient.SendAsync(request);
 			return response.StatusCode;
 		}
 
@@ -100,10 +101,8 @@ namespace TalsaFen.Core.Services.Logic
 			FormUrlEncodedContent content = new FormUrlEncodedContent(postData);
 			try
 			{
-				// Clearing the headers removes the form Content-Type that FormUrlEncodedContent
-				// sets, so the body is form-encoded but labelled application/json.
 				content.Headers.Clear();
-				content.Headers.Add("Content-Type", "application/json");
+				content.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
 				HttpResponseMessage response = await ApiClient.PostAsync(url, content);
 				switch (response.StatusCode)
 				{
