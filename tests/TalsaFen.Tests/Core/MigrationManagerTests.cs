@@ -13,7 +13,7 @@ public class MigrationManagerTests(HubFixture hub) : AppTest(hub)
 
         Assert.False(await Get<MigrationManager>().ExecuteMigrationScripts());
 
-        await Eventually(() => Assert.Equal("false", LocalStorage["IsDataMigrationInProgress"]));
+        Assert.Equal("false", LocalStorage["IsDataMigrationInProgress"]);
         Assert.Equal(14, await Get<IContentRepository>().GetCurrentDBVersion());
         Assert.NotNull(await Get<IBaseRepositoryAsync>().GetQueryAsync<Settings>("SELECT Id FROM ErrorLog"));
     }

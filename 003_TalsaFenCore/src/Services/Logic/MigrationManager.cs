@@ -68,7 +68,7 @@ namespace TalsaFen.Core.Services.Logic
                 catch (Exception ex)
                 {
                 }
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return true;
             } 
             else if(dbVersion == 3)
@@ -98,7 +98,7 @@ namespace TalsaFen.Core.Services.Logic
                 {
 
                 }
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             } 
@@ -114,7 +114,7 @@ namespace TalsaFen.Core.Services.Logic
                 FormbitsScript = @"UPDATE Settings SET Value = 5 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
 
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -138,7 +138,7 @@ namespace TalsaFen.Core.Services.Logic
 
                 FormbitsScript = @"ALTER TABLE Folder ADD [Group] TEXT";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -174,7 +174,7 @@ namespace TalsaFen.Core.Services.Logic
                 FormbitsScript = @"UPDATE Settings SET Value = 7 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
 
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             } 
@@ -191,7 +191,7 @@ namespace TalsaFen.Core.Services.Logic
                 FormbitsScript = @"UPDATE Settings SET Value = 8 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
 
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -221,7 +221,7 @@ namespace TalsaFen.Core.Services.Logic
                 FormbitsScript = @"UPDATE Settings SET Value = 9 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
 
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -241,7 +241,7 @@ namespace TalsaFen.Core.Services.Logic
                 FormbitsScript = @"UPDATE Settings SET Value = 10 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
 
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -249,7 +249,7 @@ namespace TalsaFen.Core.Services.Logic
             {
                 string FormbitsScript = @"UPDATE Settings SET Value = 11 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -261,7 +261,7 @@ namespace TalsaFen.Core.Services.Logic
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
                 FormbitsScript = @"UPDATE Settings SET Value = 12 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -271,7 +271,7 @@ namespace TalsaFen.Core.Services.Logic
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
                 FormbitsScript = @"UPDATE Settings SET Value = 13 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
@@ -281,7 +281,7 @@ namespace TalsaFen.Core.Services.Logic
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
                 FormbitsScript = @"UPDATE Settings SET Value = 14 WHERE Key = 'DataBaseVersion'";
                 await _contentRepository.ExecuteSQLCommandAsync(FormbitsScript);
-                ExecuteMigrationScripts();
+                await ExecuteMigrationScripts();
                 return false;
 
             }
