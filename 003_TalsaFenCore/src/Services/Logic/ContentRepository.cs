@@ -28,7 +28,7 @@ public class ContentRepository(IBaseRepositoryAsync baseRepoAsync, IRefreshInsta
 
     public async Task ClearRestAppData()
     {
-        var sqlCommands = new List<string> {"DELETE FROM Folder where IsMasterFolder = 0", "DELETE FROM Bookmark", "DELETE FROM ArticleHTML", "DELETE FROM Tags", "UPDATE Folder SET IsDownloading = 0, IsDownloaded=0, IsDownloadInQueue=0", "DELETE FROM Image IInner Join Folder F on I.ParentId = F.Idwhere F.IsMasterFolder = 0" };
+        var sqlCommands = new List<string> {"DELETE FROM Folder where IsMasterFolder = 0", "DELETE FROM Bookmark", "DELETE FROM ArticleHTML", "DELETE FROM Tags", "UPDATE Folder SET IsDownloading = 0, IsDownloaded=0, IsDownloadInQueue=0", "DELETE FROM Image WHERE ParentId NOT IN (SELECT Id FROM Folder WHERE IsMasterFolder = 1)" };
         foreach (var item in sqlCommands)
         {
             await ExecuteSQLCommandAsync(item);
@@ -186,11 +186,7 @@ WHERE a.Key = 'RelatedEntityId'";
             }
             return referenceLinksUnikList.Select(x => Regex.Replace(x.ReferenceId, "[^\\d]", "") + ". " + x.Text).ToList();
         }
-        return new List<string>() { "1. <div class=\"cit ref-cit ref-journal\"><div class=\"cit-metadata\"><cite>" +
-                "Chown\u00A0S,\u00A0Volkmer\u00A0A,\u00A0Looi\u00A0MK. What is it like for doctors working under assisted dying laws?" +
-                "<abbr class=\"cit-jnl-abbrev\">BMJ</abbr><span class=\"cit-pub-date\">2024</span>;<span class=\"cit-vol\">387</span>:<span class=\"cit-fpage\">q2355</span>." +
-                " <a href=\"http://dx.doi.org/10.1136/bmj.q2355\">10.1136/bmj.q2355</a>\u00A0\u00A0" +
-                "<a href=\"http://www.ncbi.nlm.nih.gov/pubmed/?term=39477374\">pmid:39477374</a>.</cite></div></div>" };
+        return new List<string>();
     }
 
     public async Task<List<Widget>?> GetAllWidgetsList()
@@ -389,7 +385,7 @@ END ASC,";
                             FROM Folder
                             WHERE IsMasterFolder = 1
                         ) t
-                        WHERE RowNum > {skip}";
+                        WHERE RowNum > {skip} AND RowNum <= {skip + take}";
 
         return await _baseRepoAsync.GetQueryAsync<Folder>(sqlQuery);
     }
@@ -428,7 +424,7 @@ END ASC,";
                             WHERE IsMasterFolder = 1 AND 
                             ParentId = '{EscapeSqlValue(publicationId)}'
                         ) t
-                        WHERE RowNum > {skip}";
+                        WHERE RowNum > {skip} AND RowNum <= {skip + take}";
         return await _baseRepoAsync.GetQueryAsync<Folder>(sqlQuery);
     }
 
@@ -1246,14 +1242,14 @@ FROM Themes ";
     public async Task<List<Folder>?> GetDownloads()
     {
         var settings = await GetBasicAppInfoAsync();
-        var sqlQuery = "SELECT * FROM Folder WHERE IsDownloaded=1 OR IsDownloading=1 OR IsDownloadInQueue=1 AND ParentId = '" + EscapeSqlValue(settings?.RootParentId) + "'";
+        var sqlQuery = "SELECT * FROM Folder WHERE (IsDownloaded=1 OR IsDownloading=1 OR IsDownloadInQueue=1) AND ParentId = '" + EscapeSqlValue(settings?.RootParentId) + "'";
         return await _baseRepoAsync.GetQueryAsync<Folder>(sqlQuery);
     }
 
     public async Task DeleteDownload(string id)
     {
         var folderId = EscapeSqlValue(id);
-        var sqlCommands = new List<string> { "DELETE FROM ArticleHTML WHERE ParentId='" + folderId + "'", "DELETE FROM Folder WHERE ParentId='" + folderId + "'", "DELETE FROM Image I Inner Join Folder F on I.ParentId = F.Id WHERE F.IsMasterFolder = 0 and ParentId='" + folderId + "'", "DELETE FROM Tags WHERE ParentId='" + folderId + "'", "UPDATE Folder SET IsDownloading = 0,IsDownloaded=0,IsDownloadInQueue=0  WHERE Id = '" + folderId + "'" };
+        var sqlCommands = new List<string> { "DELETE FROM ArticleHTML WHERE ParentId='" + folderId + "'", "DELETE FROM Folder WHERE ParentId='" + folderId + "'", "DELETE FROM Image WHERE ParentId NOT IN (SELECT Id FROM Folder UNION SELECT Id FROM ArticleHTML)", "DELETE FROM Tags WHERE ArticleId NOT IN (SELECT Id FROM ArticleHTML)", "UPDATE Folder SET IsDownloading = 0,IsDownloaded=0,IsDownloadInQueue=0  WHERE Id = '" + folderId + "'" };
         foreach (var item in sqlCommands)
         {
             await ExecuteSQLCommandAsync(item);
