@@ -1,10 +1,14 @@
+using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Models.ContactForm;
+using TalsaFen.Core.Models.Enums;
 using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Tests.Core;
 
 public class ContentInstallTests(HubFixture hub) : AppTest(hub)
 {
+    private const string Publication = "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01";
+
     [Fact]
     public async Task FirstRunInstallsThePublicationFromTheHub()
     {
@@ -28,5 +32,16 @@ public class ContentInstallTests(HubFixture hub) : AppTest(hub)
 
         Assert.True(await Get<IContactService>().SendEmailAsync(new ContactFormModel { Name = "Dana Reader", Email = "dana.reader@example.org", Message = message }));
         Assert.Contains(message, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ContentHubData", "sent-messages.jsonl")));
+    }
+
+    [Fact]
+    public async Task AFailedInstallIsReportedAsFailed()
+    {
+        var repository = Get<IContentRepository>();
+
+        // A packet without a content version, an article without an image: a step throws.
+        Assert.False(await repository.BulkInsertUpdateMajorCache(new CacheModel { CacheType = CacheType.Major }, Publication));
+        Assert.False(await repository.BulkInsertUpdateContentCache(new IssuePacketModel { Articles = [new ArticleModel { Id = Guid.NewGuid(), Name = "Note" }] }, Publication));
+        Assert.True(await Get<IContentService>().InstantiateContentAsync(true));
     }
 }

@@ -15,15 +15,15 @@ public interface IContentRepository
     /// <summary>
     /// clearAllData wipes stored content before inserting, so a major cache can replace everything.
     /// </summary>
-    Task BulkInsertUpdateMajorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true, bool clearAllData = false);
+    Task<bool> BulkInsertUpdateMajorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true, bool clearAllData = false);
 
-    Task BulkInsertUpdateMinorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true);
+    Task<bool> BulkInsertUpdateMinorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true);
 
-    Task BulkInsertUpdateStructureCache(AppStructureModel item, string rootParentId, bool raiseProgressChangedEvents = true);
+    Task<bool> BulkInsertUpdateStructureCache(AppStructureModel item, string rootParentId, bool raiseProgressChangedEvents = true);
 
-    Task BulkInsertUpdateContentCache(IssuePacketModel item, string rootParentId, bool raiseProgressChangedEvents = true);
+    Task<bool> BulkInsertUpdateContentCache(IssuePacketModel item, string rootParentId, bool raiseProgressChangedEvents = true);
 
-    Task BulkInsertUpdateArticleCache(Models.Account.UpdateArticleModel item, string rootParentId, bool raiseProgressChangedEvents = true);
+    Task<bool> BulkInsertUpdateArticleCache(Models.Account.UpdateArticleModel item, string rootParentId, bool raiseProgressChangedEvents = true);
 
     /// <summary>
     /// index and total are for progress reporting while clearing.

@@ -656,7 +656,7 @@ FROM Themes ";
 
     #region  BulkInsertUpdate
 
-    public async Task BulkInsertUpdateMajorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true, bool clearAllData = false)
+    public async Task<bool> BulkInsertUpdateMajorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true, bool clearAllData = false)
     {
         try
         {
@@ -683,13 +683,15 @@ FROM Themes ";
             await InsertLayoutWidgets(item.Layouts, 16, total, raiseProgressChangedEvents);
 
             _refreshInstallProgressService.CallRequestRefresh(1);
+            return true;
         }
         catch (Exception)
         {
+            return false;
         }
     }
 
-    public async Task BulkInsertUpdateMinorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true)
+    public async Task<bool> BulkInsertUpdateMinorCache(CacheModel item, string rootParentId, bool raiseProgressChangedEvents = true)
     {
         try
         {
@@ -707,13 +709,15 @@ FROM Themes ";
             await InsertContentVersion(item.ContentVersion, rootParentId, 10, total, raiseProgressChangedEvents);
             await InsertArticleExceptionOrder(item, 11, total, raiseProgressChangedEvents, Enums.CacheType.Minor);
             _refreshInstallProgressService.CallRequestRefresh(1);
+            return true;
         }
         catch (Exception)
         {
+            return false;
         }
     }
 
-    public async Task BulkInsertUpdateStructureCache(AppStructureModel item, string rootParentId, bool raiseProgressChangedEvents = true)
+    public async Task<bool> BulkInsertUpdateStructureCache(AppStructureModel item, string rootParentId, bool raiseProgressChangedEvents = true)
     {
         try
         {
@@ -765,13 +769,15 @@ FROM Themes ";
             }
 
             _refreshInstallProgressService.CallRequestRefresh(1);
+            return true;
         }
         catch (Exception)
         {
+            return false;
         }
     }
 
-    public async Task BulkInsertUpdateContentCache(IssuePacketModel item, string rootParentId, bool raiseProgressChangedEvents = true)
+    public async Task<bool> BulkInsertUpdateContentCache(IssuePacketModel item, string rootParentId, bool raiseProgressChangedEvents = true)
     {
         try
         {
@@ -783,13 +789,15 @@ FROM Themes ";
             await InsertArticleImages(item.Articles, 4, total, raiseProgressChangedEvents);
             await InsertTags(item.Tags, 5, total, raiseProgressChangedEvents);
             _refreshInstallProgressService.CallRequestRefresh(1);
+            return true;
         }
         catch (Exception)
         {
+            return false;
         }
     }
 
-    public async Task BulkInsertUpdateArticleCache(UpdateArticleModel item, string rootParentId, bool raiseProgressChangedEvents = true)
+    public async Task<bool> BulkInsertUpdateArticleCache(UpdateArticleModel item, string rootParentId, bool raiseProgressChangedEvents = true)
     {
         try
         {
@@ -809,9 +817,11 @@ FROM Themes ";
             {
                 WeakReferenceMessenger.Default.Send("RefreshIssueContent");
             }
+            return true;
         }
         catch (Exception)
         {
+            return false;
         }
     }
 

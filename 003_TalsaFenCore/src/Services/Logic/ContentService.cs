@@ -613,32 +613,34 @@ namespace TalsaFen.Core.Services.Logic
             }
 
             // Major and Minor share one installer, and InstallCache chooses by the CacheType
-            // inside the payload, not by this argument. An unknown type throws.
+            // inside the payload, not by this argument. An unknown type throws. A failed install
+            // returns false.
+            bool installed;
             switch (appContentInstallType)
             {
                 case CacheType.Major:
-                    await InstallCache(extractedFile);
+                    installed = await InstallCache(extractedFile);
                     break;
                 case CacheType.Minor:
-                    await InstallCache(extractedFile);
+                    installed = await InstallCache(extractedFile);
                     break;
                 case CacheType.Structure:
-                    await InstallCacheStructure(extractedFile);
+                    installed = await InstallCacheStructure(extractedFile);
                     break;
                 case CacheType.Content:
-                    await InstallCacheContent(extractedFile);
+                    installed = await InstallCacheContent(extractedFile);
                     break;
                 case CacheType.Article:
-                    await InstallArticleContent(extractedFile);
+                    installed = await InstallArticleContent(extractedFile);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(appContentInstallType), appContentInstallType, null);
             }
 
-            return true;
+            return installed;
         }
 
-        private async Task InstallCache(byte[] extractedFilePath)
+        private async Task<bool> InstallCache(byte[] extractedFilePath)
         {
             var retrievedData = JsonSerializer.Deserialize<CacheModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
 
@@ -646,14 +648,14 @@ namespace TalsaFen.Core.Services.Logic
             // written as a minor cache.
             if (retrievedData.CacheType == CacheType.Major)
             {
-                await _contentRepository.BulkInsertUpdateMajorCache(retrievedData, _appSettings.PublicationId, _appConfig.GetContentType == ContentTypes.StreamBased);
+                return await _contentRepository.BulkInsertUpdateMajorCache(retrievedData, _appSettings.PublicationId, _appConfig.GetContentType == ContentTypes.StreamBased);
             }
             else
             {
-                await _contentRepository.BulkInsertUpdateMinorCache(retrievedData, _appSettings.PublicationId,true);
+                return await _contentRepository.BulkInsertUpdateMinorCache(retrievedData, _appSettings.PublicationId,true);
             }
         }
-        private async Task InstallCacheStructure(byte[] extractedFilePath)
+        private async Task<bool> InstallCacheStructure(byte[] extractedFilePath)
         {
             var getTextContent = _fileManager.ReadTextFromBytes(extractedFilePath);
             var cache = JsonSerializer.Deserialize<AppStructureModel>(getTextContent);
@@ -693,10 +695,10 @@ namespace TalsaFen.Core.Services.Logic
 				}
             }
 
-			await _contentRepository.BulkInsertUpdateStructureCache(cache, _appSettings.PublicationId,true);
+			return await _contentRepository.BulkInsertUpdateStructureCache(cache, _appSettings.PublicationId,true);
 		}
 
-        private async Task InstallCacheContent(byte[] extractedFilePath)
+        private async Task<bool> InstallCacheContent(byte[] extractedFilePath)
         {
             var retrievedData = JsonSerializer.Deserialize<IssuePacketModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
 
@@ -704,10 +706,10 @@ namespace TalsaFen.Core.Services.Logic
             // the database insert runs. Any error in it is swallowed inside the method.
             SaveArticleContentImage(retrievedData.Articles);
             
-            await _contentRepository.BulkInsertUpdateContentCache(retrievedData, _appSettings.PublicationId,true);
+            return await _contentRepository.BulkInsertUpdateContentCache(retrievedData, _appSettings.PublicationId,true);
         }
 
-        private async Task InstallArticleContent(byte[] extractedFilePath)
+        private async Task<bool> InstallArticleContent(byte[] extractedFilePath)
         {
             var retrievedData = JsonSerializer.Deserialize<UpdateArticleModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
 
@@ -715,10 +717,10 @@ namespace TalsaFen.Core.Services.Logic
             // still reports success.
             if (retrievedData == null)
             {
-                return;
+                return true;
             }
             
-            await _contentRepository.BulkInsertUpdateArticleCache(retrievedData, _appSettings.PublicationId,true);
+            return await _contentRepository.BulkInsertUpdateArticleCache(retrievedData, _appSettings.PublicationId,true);
         }
         
         public async Task SaveArticleContentImage(IEnumerable<ArticleModel> items)
