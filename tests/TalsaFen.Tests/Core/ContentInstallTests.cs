@@ -1,5 +1,7 @@
+using Microsoft.Extensions.Configuration;
 using TalsaFen.Core.Models.AppStructure;
 using TalsaFen.Core.Models.ContactForm;
+using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Models.Enums;
 using TalsaFen.Core.Services.Interfaces;
 
@@ -8,6 +10,7 @@ namespace TalsaFen.Tests.Core;
 public class ContentInstallTests(HubFixture hub) : AppTest(hub)
 {
     private const string Publication = "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01";
+    private const string Spring = "1a000000-0000-4000-8000-000000000001", Summer = "1a000000-0000-4000-8000-000000000002";
 
     [Fact]
     public async Task FirstRunInstallsThePublicationFromTheHub()
@@ -43,5 +46,34 @@ public class ContentInstallTests(HubFixture hub) : AppTest(hub)
         Assert.False(await repository.BulkInsertUpdateMajorCache(new CacheModel { CacheType = CacheType.Major }, Publication));
         Assert.False(await repository.BulkInsertUpdateContentCache(new IssuePacketModel { Articles = [new ArticleModel { Id = Guid.NewGuid(), Name = "Note" }] }, Publication));
         Assert.True(await Get<IContentService>().InstantiateContentAsync(true));
+    }
+
+    [Fact]
+    public async Task TwoTemplateDownloadsReportTheirOwnIds()
+    {
+        await InstallContent();
+        var content = Get<IContentService>();
+        var reported = new List<string>();
+        content.CompleteRequested += (id, _) => { lock (reported) reported.Add(id); };
+
+        await content.GetDownloadTemplate(Spring);
+        await content.GetDownloadTemplate(Summer);
+
+        await Eventually(() => { lock (reported) Assert.Equal([Spring, Summer], reported.Order()); });
+    }
+
+    [Fact]
+    public async Task PermissionNeedsThePublicationsAbbreviationAsAnEntryOfTheList()
+    {
+        Get<IConfiguration>()["NeedPermissionValidation"] = "true";
+        var repository = Get<IContentRepository>();
+        var content = Get<IContentService>();
+        await repository.SaveUserInfo([new AppUser { Id = "u-9", IsAuthorized = true, IsCurrentUser = true, PermissionList = "CMRX" }]);
+
+        Assert.False(await content.ValidatePermission(Publication));
+        await InstallContent();
+        Assert.False(await content.ValidatePermission(Publication));
+        await repository.SaveUserInfo([new AppUser { Id = "u-9", IsAuthorized = true, IsCurrentUser = true, PermissionList = "FND,CMR" }]);
+        Assert.True(await content.ValidatePermission(Publication));
     }
 }

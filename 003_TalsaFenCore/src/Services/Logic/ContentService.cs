@@ -525,9 +525,8 @@ namespace TalsaFen.Core.Services.Logic
         public async Task<bool> GetDownloadTemplate(string templateId)
         {
             var getAppInfoUrl = new Uri(_configuration.GetValue<string>("Domain") + "api/App/getIssueById/" + templateId);
-            // The template id is kept in a field because the completion handler has no other way
-            // to know which template it is reporting. A second call before the first one finishes
-            // replaces it, so both completions report the later id.
+            // The field keeps the latest template id; each download carries its own id as the
+            // WebClient's user state, which its completion reports.
             this.templateId = templateId;
 
             // The download runs on its own thread through WebClient events. Progress and
@@ -539,7 +538,7 @@ namespace TalsaFen.Core.Services.Logic
 
                 webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
                 webClient.DownloadDataCompleted += Client_DownloadDataCompleted;
-                webClient.DownloadDataAsync(getAppInfoUrl);
+                webClient.DownloadDataAsync(getAppInfoUrl, templateId);
             });
             thread.Start();
             // This returns at once, before the thread has downloaded anything, so the value is
@@ -575,6 +574,7 @@ namespace TalsaFen.Core.Services.Logic
         public bool isDownloadTemplateComplated = false;
         private async void Client_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
+            var templateId = (string)e.UserState;
             // Any error with a message ends the download as failed. In that case e.Result is never
             // read and nothing is stored.
             if (!string.IsNullOrEmpty(e.Error?.Message))
@@ -586,7 +586,7 @@ namespace TalsaFen.Core.Services.Logic
 
             var bytes = e.Result;
             // The stored bytes go through the same extract and install path as a Content download.
-            // The flag reads false when the zip holds nothing.
+            // The flag reads false when the zip holds nothing or its install fails.
             isDownloadTemplateComplated = await PersistData(bytes, CacheType.Content);
             CompleteRequested?.Invoke(templateId, true);
         }
@@ -870,10 +870,10 @@ namespace TalsaFen.Core.Services.Logic
 						publicationName = settingsObj.configuration.publicationName;
 					}
 				}
-				// This is a substring match on the abbreviation, so a short abbreviation also
-				// matches inside a longer entry. An empty name gives an empty abbreviation, and
-				// Contains returns true for that.
-				isAuthenticated = currentUser.PermissionLists.Contains(CreateAbbreviation(publicationName));
+				// The abbreviation must be one entry of the comma-separated list; an empty name
+				// gives an empty abbreviation, which is never granted.
+				var abbreviation = CreateAbbreviation(publicationName);
+				isAuthenticated = abbreviation != "" && currentUser.PermissionLists.Split(',').Contains(abbreviation);
 			}
 
 			return isAuthenticated;
