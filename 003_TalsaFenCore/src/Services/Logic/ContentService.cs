@@ -525,9 +525,8 @@ namespace TalsaFen.Core.Services.Logic
         public async Task<bool> GetDownloadTemplate(string templateId)
         {
             var getAppInfoUrl = new Uri(_configuration.GetValue<string>("Domain") + "api/App/getIssueById/" + templateId);
-            // The template id is kept in a field because the completion handler has no other way
-            // to know which template it is reporting. A second call before the first one finishes
-            // replaces it, so both completions report the later id.
+            // The field keeps the latest template id; each download carries its own id as the
+            // WebClient's user state, which its completion reports.
             this.templateId = templateId;
 
             // The download runs on its own thread through WebClient events. Progress and
@@ -539,7 +538,7 @@ namespace TalsaFen.Core.Services.Logic
 
                 webClient.DownloadProgressChanged += Client_DownloadProgressChanged;
                 webClient.DownloadDataCompleted += Client_DownloadDataCompleted;
-                webClient.DownloadDataAsync(getAppInfoUrl);
+                webClient.DownloadDataAsync(getAppInfoUrl, templateId);
             });
             thread.Start();
             // This returns at once, before the thread has downloaded anything, so the value is
@@ -575,6 +574,7 @@ namespace TalsaFen.Core.Services.Logic
         public bool isDownloadTemplateComplated = false;
         private async void Client_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
+            var templateId = (string)e.UserState;
             // Any error with a message ends the download as failed. In that case e.Result is never
             // read and nothing is stored.
             if (!string.IsNullOrEmpty(e.Error?.Message))
@@ -586,7 +586,7 @@ namespace TalsaFen.Core.Services.Logic
 
             var bytes = e.Result;
             // The stored bytes go through the same extract and install path as a Content download.
-            // The flag reads false when the zip holds nothing.
+            // The flag reads false when the zip holds nothing or its install fails.
             isDownloadTemplateComplated = await PersistData(bytes, CacheType.Content);
             CompleteRequested?.Invoke(templateId, true);
         }
@@ -613,32 +613,34 @@ namespace TalsaFen.Core.Services.Logic
             }
 
             // Major and Minor share one installer, and InstallCache chooses by the CacheType
-            // inside the payload, not by this argument. An unknown type throws.
+            // inside the payload, not by this argument. An unknown type throws. A failed install
+            // returns false.
+            bool installed;
             switch (appContentInstallType)
             {
                 case CacheType.Major:
-                    await InstallCache(extractedFile);
+                    installed = await InstallCache(extractedFile);
                     break;
                 case CacheType.Minor:
-                    await InstallCache(extractedFile);
+                    installed = await InstallCache(extractedFile);
                     break;
                 case CacheType.Structure:
-                    await InstallCacheStructure(extractedFile);
+                    installed = await InstallCacheStructure(extractedFile);
                     break;
                 case CacheType.Content:
-                    await InstallCacheContent(extractedFile);
+                    installed = await InstallCacheContent(extractedFile);
                     break;
                 case CacheType.Article:
-                    await InstallArticleContent(extractedFile);
+                    installed = await InstallArticleContent(extractedFile);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(appContentInstallType), appContentInstallType, null);
             }
 
-            return true;
+            return installed;
         }
 
-        private async Task InstallCache(byte[] extractedFilePath)
+        private async Task<bool> InstallCache(byte[] extractedFilePath)
         {
             var retrievedData = JsonSerializer.Deserialize<CacheModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
 
@@ -646,14 +648,14 @@ namespace TalsaFen.Core.Services.Logic
             // written as a minor cache.
             if (retrievedData.CacheType == CacheType.Major)
             {
-                await _contentRepository.BulkInsertUpdateMajorCache(retrievedData, _appSettings.PublicationId, _appConfig.GetContentType == ContentTypes.StreamBased);
+                return await _contentRepository.BulkInsertUpdateMajorCache(retrievedData, _appSettings.PublicationId, _appConfig.GetContentType == ContentTypes.StreamBased);
             }
             else
             {
-                await _contentRepository.BulkInsertUpdateMinorCache(retrievedData, _appSettings.PublicationId,true);
+                return await _contentRepository.BulkInsertUpdateMinorCache(retrievedData, _appSettings.PublicationId,true);
             }
         }
-        private async Task InstallCacheStructure(byte[] extractedFilePath)
+        private async Task<bool> InstallCacheStructure(byte[] extractedFilePath)
         {
             var getTextContent = _fileManager.ReadTextFromBytes(extractedFilePath);
             var cache = JsonSerializer.Deserialize<AppStructureModel>(getTextContent);
@@ -693,10 +695,10 @@ namespace TalsaFen.Core.Services.Logic
 				}
             }
 
-			await _contentRepository.BulkInsertUpdateStructureCache(cache, _appSettings.PublicationId,true);
+			return await _contentRepository.BulkInsertUpdateStructureCache(cache, _appSettings.PublicationId,true);
 		}
 
-        private async Task InstallCacheContent(byte[] extractedFilePath)
+        private async Task<bool> InstallCacheContent(byte[] extractedFilePath)
         {
             var retrievedData = JsonSerializer.Deserialize<IssuePacketModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
 
@@ -704,10 +706,10 @@ namespace TalsaFen.Core.Services.Logic
             // the database insert runs. Any error in it is swallowed inside the method.
             SaveArticleContentImage(retrievedData.Articles);
             
-            await _contentRepository.BulkInsertUpdateContentCache(retrievedData, _appSettings.PublicationId,true);
+            return await _contentRepository.BulkInsertUpdateContentCache(retrievedData, _appSettings.PublicationId,true);
         }
 
-        private async Task InstallArticleContent(byte[] extractedFilePath)
+        private async Task<bool> InstallArticleContent(byte[] extractedFilePath)
         {
             var retrievedData = JsonSerializer.Deserialize<UpdateArticleModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
 
@@ -715,10 +717,10 @@ namespace TalsaFen.Core.Services.Logic
             // still reports success.
             if (retrievedData == null)
             {
-                return;
+                return true;
             }
             
-            await _contentRepository.BulkInsertUpdateArticleCache(retrievedData, _appSettings.PublicationId,true);
+            return await _contentRepository.BulkInsertUpdateArticleCache(retrievedData, _appSettings.PublicationId,true);
         }
         
         public async Task SaveArticleContentImage(IEnumerable<ArticleModel> items)
@@ -868,10 +870,10 @@ namespace TalsaFen.Core.Services.Logic
 						publicationName = settingsObj.configuration.publicationName;
 					}
 				}
-				// This is a substring match on the abbreviation, so a short abbreviation also
-				// matches inside a longer entry. An empty name gives an empty abbreviation, and
-				// Contains returns true for that.
-				isAuthenticated = currentUser.PermissionLists.Contains(CreateAbbreviation(publicationName));
+				// The abbreviation must be one entry of the comma-separated list; an empty name
+				// gives an empty abbreviation, which is never granted.
+				var abbreviation = CreateAbbreviation(publicationName);
+				isAuthenticated = abbreviation != "" && currentUser.PermissionLists.Split(',').Contains(abbreviation);
 			}
 
 			return isAuthenticated;
