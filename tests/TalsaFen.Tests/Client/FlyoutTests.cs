@@ -2,6 +2,7 @@ using AngleSharp.Dom;
 using Bunit;
 using MauiLinux;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Networking;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Shared;
@@ -71,6 +72,43 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
         menu.WaitForAssertion(() => Assert.Single(menu.FindAll("img[src='Images/Default/downloaded.png']")), Wait);
         Assert.False((await Get<IContentRepository>().CheckFolderAvailableAsync(Summer)).IsDownloaded);
         Assert.Contains("download.svg", Issue(menu, 1).InnerHtml);
+    }
+
+    [Fact]
+    public async Task AQueuedDownloadThatFailsEndsAndTheOneBeforeItIsStored()
+    {
+        await InstallContent();
+        var menu = RenderIssues();
+        menu.WaitForAssertion(() => Assert.Equal(2, menu.FindAll(".flyout-menu-content-div").Count), Wait);
+        var first = menu.Find(".flyout-menu-content-div").ClickAsync(new());
+        menu.WaitForAssertion(() => Assert.NotNull(Issue(menu, 0).QuerySelector(".download-flyout")), Wait);
+        await menu.FindAll(".flyout-menu-content-div")[1].ClickAsync(new());
+        // The queued download then asks a port that nothing answers.
+        Get<IConfiguration>()["Domain"] = "http://127.0.0.1:1/";
+
+        await first.WaitAsync(Wait);
+
+        menu.WaitForAssertion(() => Assert.Contains("download.svg", Issue(menu, 1).InnerHtml), Wait);
+        Assert.Contains("downloaded.png", Issue(menu, 0).InnerHtml);
+        Assert.Single(Analytics.Events, e => e.Name == "download_issue");
+    }
+
+    [Fact]
+    public async Task AnArticlePublicationListsTheArticlesOfEveryIssue()
+    {
+        await InstallContent();
+        await Get<IContentService>().GetDownloadIssue(Spring);
+        await Get<IContentService>().GetDownloadIssue(Summer);
+        // The publication lists articles, and each issue's Research articles sit right under the issue.
+        var repository = Get<IContentRepository>();
+        await repository.ExecuteSQLCommandAsync($"INSERT INTO MergedPublications (Id, ParentPublicationId, PublicationId, ContentType) VALUES ('{Guid.NewGuid()}', '{Publication}', '{Publication}', 0)");
+        await repository.ExecuteSQLCommandAsync($"UPDATE ArticleHtml SET ParentId = '{Spring}' WHERE ParentId = '2b000000-0000-4000-8000-000000000001'");
+        await repository.ExecuteSQLCommandAsync($"UPDATE ArticleHtml SET ParentId = '{Summer}' WHERE ParentId = '2b000000-0000-4000-8000-000000000003'");
+
+        var menu = RenderIssues();
+
+        menu.WaitForAssertion(() => Assert.Equal(4, menu.FindAll(".flyout-menu-issue-name").Count), Wait);
+        Assert.Equal(["Heart Rhythm Monitors at Home", "Heat Waves and Older Patients", "New Guidance on Vitamin D", "Sleep and Recovery After Surgery"], menu.FindAll(".flyout-menu-issue-name").Select(p => p.TextContent).Order());
     }
 
     [Fact]

@@ -140,9 +140,8 @@ namespace TalsaFen.Client.Shared.Components
 
                         var articles = await _contentRepository.GetAllChildArticlesAsync(issue.Id);
 
-                        // Each matching issue replaces items, so after the loop only the last
-                        // matching issue's articles are listed.
-                        items = [.. articles.OrderBy(x => x.Level).ThenBy(x => x.Order).DistinctBy(x => x.Id).Select(x => new FlyoutMenuModel
+                        // Each matching issue adds its articles after those of the issues before it.
+                        items = [.. items, .. articles.OrderBy(x => x.Level).ThenBy(x => x.Order).DistinctBy(x => x.Id).Select(x => new FlyoutMenuModel
                         {
                             Id = x.Id,
                             ParentId = x.ParentId!,
@@ -287,18 +286,18 @@ namespace TalsaFen.Client.Shared.Components
             if (availableFolder.IsDownloaded)
                 return;
 
-            currentItem = items.FirstOrDefault(x => x.Id == id);
+            var item = items.FirstOrDefault(x => x.Id == id);
             // This assumes the id is in items, since the download buttons are built from that
             // list.
-            if (currentItem!.IsDownloaded || currentItem.IsDownloading)
+            if (item!.IsDownloaded || item.IsDownloading)
                 return;
 
             // A second tap on a waiting item cancels it. The item leaves the queue, the service is
             // told, and its stored download record is deleted.
-            if (currentItem.IsDownloadWaiting)
+            if (item.IsDownloadWaiting)
             {
                 downloadQue.Remove(id);
-                currentItem.IsDownloadWaiting = false;
+                item.IsDownloadWaiting = false;
                 _contentService.UpdateCancelledDownloads(id);
                 await _contentRepository.DeleteDownload(id);
                 await InvokeAsync(StateHasChanged);
@@ -310,13 +309,14 @@ namespace TalsaFen.Client.Shared.Components
             if (items.Any(x => x.IsDownloading))
             {
                 downloadQue.Add(id);
-                currentItem.IsDownloadWaiting = true;
+                item.IsDownloadWaiting = true;
                 await _contentRepository.UpdateFolderIsDownloadingQueueAsync(id);
                 await InvokeAsync(StateHasChanged);
                 return;
             }
 
             this.downloadingItemId = id;
+            currentItem = item;
             // The bar starts at zero for each attempt, including one started from the queue.
             currentItem.ProgressBarValue = 0;
             currentItem.IsDownloading = true;
@@ -336,16 +336,18 @@ namespace TalsaFen.Client.Shared.Components
             // through this task.
             _ = Task.Run(() => _contentService.GetDownloadTemplate(id));
 
-            // This polls every 50 ms until CompleteDownload marks this item downloaded. The
-            // handlers below stay subscribed for that whole time, so progress and completion reach
-            // this component.
-            while (!currentItem.IsDownloaded)
+            // This polls every 50 ms until CompleteDownload ends this item's download, whether it
+            // was stored or failed. The handlers below stay subscribed for that whole time, so
+            // progress and completion reach this component.
+            while (item.IsDownloading)
             {
                 await Task.Delay(50);
             }
 
             _refreshService.RefreshRequested -= refreshHandler;
             _contentService.CompleteRequested -= completeHandler;
+            if (!item.IsDownloaded)
+                return;
 
             var folder = await _contentRepository.GetFolderAsync(id);
             var folderHeader = folder?.Name;
