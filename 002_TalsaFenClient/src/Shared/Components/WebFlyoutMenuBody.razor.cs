@@ -311,17 +311,17 @@ public class WebFlyoutMenuBody : ComponentBase
         }
 
         // The id must be one of items, since the flags below are read straight away.
-        currentItem = items.FirstOrDefault(x => x.Id == id);
+        var item = items.FirstOrDefault(x => x.Id == id);
 
-        if (currentItem.IsDownloaded || currentItem.IsDownloading)
+        if (item.IsDownloaded || item.IsDownloading)
             return;
 
         // A second click on a queued issue cancels it. The id leaves the queue, the service is
         // told, and the stored download record is deleted.
-        if (currentItem.IsDownloadWaiting)
+        if (item.IsDownloadWaiting)
         {
             downloadQue.Remove(id);
-            currentItem.IsDownloadWaiting = false;
+            item.IsDownloadWaiting = false;
             _contentService.UpdateCancelledDownloads(id);
             await _contentRepository.DeleteDownload(id);
             await InvokeAsync(StateHasChanged);
@@ -334,7 +334,7 @@ public class WebFlyoutMenuBody : ComponentBase
         {
             downloadQue.Add(id);
 
-            currentItem.IsDownloadWaiting = true;
+            item.IsDownloadWaiting = true;
 
 
             await _contentRepository.UpdateFolderIsDownloadingQueueAsync(id);
@@ -347,6 +347,7 @@ public class WebFlyoutMenuBody : ComponentBase
         // Set before the download starts so CompleteDownload can tell this download's completion
         // from others.
         downloadingItemId = id;
+        currentItem = item;
 
         currentItem.ProgressBarValue = 0;
         currentItem.IsDownloading = true;
@@ -357,35 +358,37 @@ public class WebFlyoutMenuBody : ComponentBase
 
         _contentService.UpdateDownloads(id);
 
-        _refreshService.RefreshRequested += async () =>
+        // The handlers are kept in locals so the same instances are removed after the wait.
+        Action refreshHandler = async () =>
         {
             await Refresh();
         };
 
-        _contentService.CompleteRequested += async (id, downloaded) =>
+        Action<string, bool> completeHandler = async (id, downloaded) =>
         {
             await CompleteDownload(id, downloaded);
         };
+
+        _refreshService.RefreshRequested += refreshHandler;
+
+        _contentService.CompleteRequested += completeHandler;
 
         // Runs in the background and is not awaited. Completion comes back through
         // CompleteRequested.
         _ = Task.Run(() => _contentService.GetDownloadTemplate(id));
 
-        // Checks every 50 ms until CompleteDownload sets IsDownloaded on this item.
-        while (!currentItem.IsDownloaded)
+        // Checks every 50 ms until CompleteDownload ends this item's download, stored or failed.
+        while (item.IsDownloading)
         {
             await Task.Delay(50);
         }
 
-        _refreshService.RefreshRequested -= async () =>
-        {
-            await Refresh();
-        };
+        _refreshService.RefreshRequested -= refreshHandler;
 
-        _contentService.CompleteRequested -= async (id, downloaded) =>
-        {
-            await CompleteDownload(id, downloaded);
-        };
+        _contentService.CompleteRequested -= completeHandler;
+
+        if (!item.IsDownloaded)
+            return;
 
         var dbFolder = await _contentRepository.GetFolderAsync(id);
 
