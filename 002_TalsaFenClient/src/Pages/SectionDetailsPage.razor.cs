@@ -83,7 +83,7 @@ namespace TalsaFen.Client.Pages
                 var img = await _contentRepository.GetImageLocationByIdAsync(currentFolder.ImageId) ?? new Image();
                 _percentage = 0.15;
 
-                if (img != null)
+                if (!string.IsNullOrEmpty(img.Location))
                 {
                     // Locations already on one of these three hosts are used as they are. Any
                     // other location is treated as a path and prefixed with the configured domain.
@@ -120,6 +120,9 @@ namespace TalsaFen.Client.Pages
                         await Task.Delay(50);
                     }
                     _refreshService.RefreshRequested -= refreshHandler;
+                    // A download that threw or stored nothing leaves the folder not downloaded, so
+                    // the next visit tries again.
+                    currentFolder.IsDownloaded = tLoaded.IsCompletedSuccessfully && tLoaded.Result;
                 }
 
                 // The issue-level image is a fallback used only when the folder's own image gave
@@ -136,10 +139,11 @@ namespace TalsaFen.Client.Pages
                 }
             }
 
-            // Contents are loaded and the folder is marked downloaded even when no folder record
-            // was found above.
+            // Contents are loaded, and the folder is marked downloaded unless its download above
+            // failed, also when no folder record was found above.
             await LoadContent(ArticleId);
-            await _contentRepository.UpdateFolderDownloadedAsync(ArticleId);
+            if (currentFolder?.IsDownloaded != false)
+                await _contentRepository.UpdateFolderDownloadedAsync(ArticleId);
             var model = new WeakReferenceModel()
             {
                 ShowSubMenu = true,
@@ -213,8 +217,9 @@ namespace TalsaFen.Client.Pages
                     if (!string.IsNullOrEmpty(bgColors))
                     {
                         // Empty entries are dropped before indexing, so "a,,b" gives "a" to the
-                        // first folder and "b" to the second.
-                        itemBgColor = bgColors.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[count];
+                        // first folder and "b" to the second. The colours repeat past the last one.
+                        var colors = bgColors.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        itemBgColor = colors[count % colors.Length];
                     }
                 }
                 items.Add(new FlyoutSubmenuModel

@@ -1,6 +1,7 @@
 using Bunit;
 using MauiLinux;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Networking;
 using MudBlazor;
 using TalsaFen.Client.Pages;
@@ -47,6 +48,40 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
         page.WaitForAssertion(() => Assert.Equal(["Heart Rhythm Monitors at Home", "Sleep and Recovery After Surgery"], page.FindAll(".flyout-menu-content p").Select(a => a.TextContent)), Wait);
         page.FindAll(".flyout-menu-content a")[1].Click();
         page.WaitForAssertion(() => Assert.EndsWith($"/content-carousel/Issue/{Sleep}/{Research}/{Spring}", Uri), Wait);
+    }
+
+    [Fact]
+    public async Task SectionDetailsRepeatsTheColoursAndFallsBackToTheIssueCover()
+    {
+        await InstallContent();
+        Get<IConfiguration>()["SectionItemBgColors"] = "#e8eef7";
+        // The issue folder's own image has no location.
+        var repository = Get<IContentRepository>();
+        await repository.ExecuteSQLCommandAsync("INSERT INTO Image (Id, ParentId, Location) VALUES ('no-location', 'none', '')");
+        await repository.ExecuteSQLCommandAsync($"UPDATE Folder SET ImageId = 'no-location' WHERE Id = '{Spring}'");
+
+        var page = Render<SectionDetailsPage>(p => p.Add(s => s.ArticleId, Spring));
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".flyout-menu-panel").Count), Wait);
+        Assert.All(page.FindAll(".flyout-menu-panel"), s => Assert.Contains("#e8eef7", s.GetAttribute("style")));
+        Assert.EndsWith("images/cover-spring.png", page.Find(".section-cover-image").GetAttribute("src"));
+    }
+
+    [Fact]
+    public async Task AFailedSectionDownloadIsTriedAgainOnTheNextVisit()
+    {
+        await InstallContent();
+        var repository = Get<IContentRepository>();
+        Get<IConfiguration>()["Domain"] = "http://127.0.0.1:1/";
+        Render<SectionDetailsPage>(p => p.Add(s => s.ArticleId, Spring));
+        await Eventually(() => Assert.Contains(Analytics.Events, e => e.Name == "open_template"));
+        Assert.False((await repository.CheckFolderAvailableAsync(Spring)).IsDownloaded);
+
+        Get<IConfiguration>()["Domain"] = HubFixture.Domain;
+        var page = Render<SectionDetailsPage>(p => p.Add(s => s.ArticleId, Spring));
+
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".flyout-menu-panel").Count), Wait);
+        await Eventually(async () => Assert.True((await repository.CheckFolderAvailableAsync(Spring)).IsDownloaded));
     }
 
     [Fact]
