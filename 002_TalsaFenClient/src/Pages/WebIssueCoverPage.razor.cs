@@ -79,7 +79,7 @@ namespace TalsaFen.Client.Pages
                 await InvokeAsync(StateHasChanged);
                 var image = await _contentRepository.GetImageLocationByIdAsync(currentFolder.ImageId) ?? new Image();
                 _percentage = 0.15;
-                if (image is not null)
+                if (!string.IsNullOrEmpty(image.Location))
                 {
                     // Locations on these absolute hosts are used as they are. Any other location
                     // is treated as a path and prefixed with CysaVexDomain, e.g. "/img/a.jpg"
@@ -115,6 +115,9 @@ namespace TalsaFen.Client.Pages
                     // Unsubscribed once the download finishes, so later progress events no longer
                     // reach this page.
                     _refreshService.RefreshRequested -= refreshHandler;
+                    // A download that threw or stored nothing leaves the folder not downloaded, so
+                    // the next visit tries again.
+                    currentFolder.IsDownloaded = tLoaded.IsCompletedSuccessfully && tLoaded.Result;
                 }
                 // Falls back to the issue's own image when the folder had none. This runs after
                 // any download, so newly stored data can supply it.
@@ -131,9 +134,10 @@ namespace TalsaFen.Client.Pages
 
 
             // Runs even when no folder was found. The folder is marked downloaded only after its
-            // content has been listed.
+            // content has been listed, and not when its download above failed.
             await LoadContent(ArticleId);
-            await _contentRepository.UpdateFolderDownloadedAsync(ArticleId);
+            if (currentFolder?.IsDownloaded != false)
+                await _contentRepository.UpdateFolderDownloadedAsync(ArticleId);
 
             // Tells the menu to show this submenu and reload its contents. ParentId was
             // set to ArticleId in LoadContent.
@@ -191,8 +195,8 @@ namespace TalsaFen.Client.Pages
         private async Task LoadSubContent(List<Folder> folders)
         {
             // count is the folder's position among its siblings and picks the matching color. For
-            // example, "red,,blue" splits to [red, blue], so the second folder gets blue. Each
-            // recursive call restarts at the first color.
+            // example, "red,,blue" splits to [red, blue], so the second folder gets blue and the
+            // third red again. Each recursive call restarts at the first color.
             int count = 0;
             foreach (var folder in folders)
             {
@@ -202,7 +206,8 @@ namespace TalsaFen.Client.Pages
                     string fullBGColors = _appConfig.SectionItemBgColors;
                     if (!string.IsNullOrEmpty(fullBGColors))
                     {
-                        bgcolor = fullBGColors.Split(",", StringSplitOptions.RemoveEmptyEntries)[count];
+                        var colors = fullBGColors.Split(",", StringSplitOptions.RemoveEmptyEntries);
+                        bgcolor = colors[count % colors.Length];
                     }
                 }
                 items.Add(new FlyoutSubmenuModel { Id = folder.Id, ParentId = folder.ParentId, Name = folder.Name, HasChildren = true, PanelOpened = false, BgColor = bgcolor });

@@ -52,6 +52,37 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
     }
 
     [Fact]
+    public async Task AnIssueCoverRepeatsTheColoursAndFallsBackToTheIssueImage()
+    {
+        await InstallStructure();
+        Get<IConfiguration>()["SectionItemBgColors"] = "#e8eef7";
+        // The issue folder's own image has no location.
+        var repository = Get<IContentRepository>();
+        await repository.ExecuteSQLCommandAsync("INSERT INTO Image (Id, ParentId, Location) VALUES ('no-location', 'none', '')");
+        await repository.ExecuteSQLCommandAsync($"UPDATE Folder SET ImageId = 'no-location' WHERE Id = '{Spring}'");
+
+        var cover = Render<WebIssueCoverPage>(p => p.Add(c => c.ArticleId, Spring));
+
+        cover.WaitForAssertion(() => Assert.Equal(2, cover.FindAll(".flyout-menu-panel").Count), Wait);
+        Assert.All(cover.FindAll(".flyout-menu-panel"), s => Assert.Contains("#e8eef7", s.GetAttribute("style")));
+        Assert.EndsWith("images/cover-spring.png", cover.Find(".section-image-container img").GetAttribute("src"));
+    }
+
+    [Fact]
+    public async Task AnIssueCoverWhoseDownloadFailsIsNotMarkedDownloaded()
+    {
+        await InstallStructure();
+        Get<IConfiguration>()["Domain"] = "http://127.0.0.1:1/";
+        var loaded = new TaskCompletionSource();
+        Get<IRefreshWebHeaderService>().RefreshThumbNavRequested += _ => loaded.TrySetResult();
+
+        Render<WebIssueCoverPage>(p => p.Add(c => c.ArticleId, Spring));
+
+        await loaded.Task.WaitAsync(Wait);
+        Assert.False((await Get<IContentRepository>().CheckFolderAvailableAsync(Spring)).IsDownloaded);
+    }
+
+    [Fact]
     public async Task TheFlyoutListsThePublicationsAndTheirIssues()
     {
         await InstallStructure();
