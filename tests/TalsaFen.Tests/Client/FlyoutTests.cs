@@ -112,6 +112,21 @@ public class FlyoutTests(HubFixture hub) : AppTest(hub, ("HasAuthentication", "f
     }
 
     [Fact]
+    public async Task AClosedMenuNoLongerHearsOfDeletedDownloads()
+    {
+        await InstallContent();
+        await Get<IContentRepository>().UpdateFolderDownloadedAsync(Spring);
+        var menu = RenderIssues();
+        menu.WaitForAssertion(() => Assert.Single(menu.FindAll("img[src='Images/Default/downloaded.png']")), Wait);
+
+        var closed = menu.Instance;
+        await DisposeComponentsAsync();
+        Get<IContentService>().UpdateDeleteDownloads(Spring);
+
+        Assert.True(closed.items.Single(i => i.Id == Spring).IsDownloaded);
+    }
+
+    [Fact]
     public async Task AStoredIssueOpensItsSections()
     {
         await InstallContent();

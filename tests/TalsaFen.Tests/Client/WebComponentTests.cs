@@ -5,6 +5,7 @@ using Microsoft.Extensions.Configuration;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
 using TalsaFen.Client.Shared;
+using TalsaFen.Client.Shared.Components;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.RefreshServices.Interfaces;
 using TalsaFen.Core.Services.Interfaces;
@@ -92,6 +93,21 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         flyout.FindAll(".flyout-menu-body .flyout-menu-panel-header")[0].Click();
 
         flyout.WaitForAssertion(() => Assert.Equal(["Summer 2025", "Spring 2025"], flyout.FindAll(".flyout-menu-body-panel.active .flyout-menu-issue-name").Select(p => p.TextContent)), Wait);
+    }
+
+    [Fact]
+    public async Task AClosedWebMenuNoLongerHearsOfDeletedDownloads()
+    {
+        await InstallStructure();
+        await Get<IContentRepository>().UpdateFolderDownloadedAsync(Spring);
+        var menu = Render<WebFlyoutMenuBody>(p => p.Add(c => c.PublicationId, "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01"));
+        menu.WaitForAssertion(() => Assert.Equal(2, menu.FindAll(".flyout-menu-issue-name").Count), Wait);
+
+        var closed = menu.Instance;
+        await DisposeComponentsAsync();
+        Get<IContentService>().UpdateDeleteDownloads(Spring);
+
+        Assert.True(closed.items.Single(i => i.Id == Spring).IsDownloaded);
     }
 
     [Fact]

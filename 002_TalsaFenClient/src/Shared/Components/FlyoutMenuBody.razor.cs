@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 
 namespace TalsaFen.Client.Shared.Components
 {
-    public class FlyoutMenuBody : ComponentBase
+    public class FlyoutMenuBody : ComponentBase, IDisposable
     {
 
         [Inject]
@@ -419,6 +419,11 @@ namespace TalsaFen.Client.Shared.Components
         private async Task<bool> ValidateAuthentication()
         {
             return await _contentRepository.ValidateAuthentication();
+        }
+
+        public void Dispose()
+        {
+            _contentService.DownloadDeleted -= HandleChange;
         }
 
         public event PropertyChangedEventHandler? PropertyChanged;

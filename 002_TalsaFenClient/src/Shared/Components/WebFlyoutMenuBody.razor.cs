@@ -18,7 +18,7 @@ namespace TalsaFen.Client.Shared.Components;
 /// Lists one publication's issues. Only one issue downloads at a time; later requests wait in
 /// downloadQue and start one by one as each download ends.
 /// </summary>
-public class WebFlyoutMenuBody : ComponentBase
+public class WebFlyoutMenuBody : ComponentBase, IDisposable
 {
     [Inject] private IAptabaseAnalyticsService _aptabaseAnalyticsService { get; set; }
 
@@ -476,6 +476,11 @@ public class WebFlyoutMenuBody : ComponentBase
         var result = await _contentRepository.WebValidateAuthentication();
 
         return result;
+    }
+
+    public void Dispose()
+    {
+        _contentService.DownloadDeleted -= HandleChange;
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
