@@ -140,7 +140,7 @@ namespace TalsaFen.Client.Pages
             }
 
             // Contents are loaded, and the folder is marked downloaded unless its download above
-            // failed, also when no folder record was found above.
+            // failed, even when no folder record was found above.
             await LoadContent(ArticleId);
             if (currentFolder?.IsDownloaded != false)
                 await _contentRepository.UpdateFolderDownloadedAsync(ArticleId);
