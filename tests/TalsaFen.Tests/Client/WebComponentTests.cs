@@ -6,6 +6,7 @@ using Microsoft.Extensions.Configuration;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
 using TalsaFen.Client.Shared;
+using TalsaFen.Client.Shared.Components;
 using TalsaFen.Core.Models.Database;
 using TalsaFen.Core.Models.WeakReferenceMessenger;
 using TalsaFen.Core.RefreshServices.Interfaces;
@@ -55,6 +56,37 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
     }
 
     [Fact]
+    public async Task AnIssueCoverRepeatsTheColoursAndFallsBackToTheIssueImage()
+    {
+        await InstallStructure();
+        Get<IConfiguration>()["SectionItemBgColors"] = "#e8eef7";
+        // The issue folder's own image has no location.
+        var repository = Get<IContentRepository>();
+        await repository.ExecuteSQLCommandAsync("INSERT INTO Image (Id, ParentId, Location) VALUES ('no-location', 'none', '')");
+        await repository.ExecuteSQLCommandAsync($"UPDATE Folder SET ImageId = 'no-location' WHERE Id = '{Spring}'");
+
+        var cover = Render<WebIssueCoverPage>(p => p.Add(c => c.ArticleId, Spring));
+
+        cover.WaitForAssertion(() => Assert.Equal(2, cover.FindAll(".flyout-menu-panel").Count), Wait);
+        Assert.All(cover.FindAll(".flyout-menu-panel"), s => Assert.Contains("#e8eef7", s.GetAttribute("style")));
+        Assert.EndsWith("images/cover-spring.png", cover.Find(".section-image-container img").GetAttribute("src"));
+    }
+
+    [Fact]
+    public async Task AnIssueCoverWhoseDownloadFailsIsNotMarkedDownloaded()
+    {
+        await InstallStructure();
+        Get<IConfiguration>()["Domain"] = "http://127.0.0.1:1/";
+        var loaded = new TaskCompletionSource();
+        Get<IRefreshWebHeaderService>().RefreshThumbNavRequested += _ => loaded.TrySetResult();
+
+        Render<WebIssueCoverPage>(p => p.Add(c => c.ArticleId, Spring));
+
+        await loaded.Task.WaitAsync(Wait);
+        Assert.False((await Get<IContentRepository>().CheckFolderAvailableAsync(Spring)).IsDownloaded);
+    }
+
+    [Fact]
     public async Task TheFlyoutListsThePublicationsAndTheirIssues()
     {
         await InstallStructure();
@@ -64,6 +96,21 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         flyout.FindAll(".flyout-menu-body .flyout-menu-panel-header")[0].Click();
 
         flyout.WaitForAssertion(() => Assert.Equal(["Summer 2025", "Spring 2025"], flyout.FindAll(".flyout-menu-body-panel.active .flyout-menu-issue-name").Select(p => p.TextContent)), Wait);
+    }
+
+    [Fact]
+    public async Task AClosedWebMenuNoLongerHearsOfDeletedDownloads()
+    {
+        await InstallStructure();
+        await Get<IContentRepository>().UpdateFolderDownloadedAsync(Spring);
+        var menu = Render<WebFlyoutMenuBody>(p => p.Add(c => c.PublicationId, "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01"));
+        menu.WaitForAssertion(() => Assert.Equal(2, menu.FindAll(".flyout-menu-issue-name").Count), Wait);
+
+        var closed = menu.Instance;
+        await DisposeComponentsAsync();
+        Get<IContentService>().UpdateDeleteDownloads(Spring);
+
+        Assert.True(closed.items.Single(i => i.Id == Spring).IsDownloaded);
     }
 
     [Fact]
