@@ -324,6 +324,7 @@ namespace TalsaFen.Client.Pages
         {
             RefreshViewState.SetIsEnabled(false);
             RefreshViewState.PropertyChanged -= OnPropertyChanged; ;
+            _contentService.RefreshHomePageAfterPublicationChange -= RefreshContent;
             _refreshFlyoutMenuService.CallRefreshBurgerRequested(false);
             _refreshWebHeaderService.CallRefreshAllPublocationOptionRequested(false);
         }

@@ -2,6 +2,7 @@ using System.Text.Json;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
+using Microsoft.JSInterop;
 using TalsaFen.Client.Pages;
 using TalsaFen.Client.Pages.Components;
 using TalsaFen.Client.Shared;
@@ -18,6 +19,8 @@ namespace TalsaFen.Tests.Client;
 public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "StructureBased"))
 {
     const string Spring = "1a000000-0000-4000-8000-000000000001";
+    const string Main = "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d01", Field = "0b5d6c1e-2f3a-4b4c-8d5e-6f7a8b9c0d02";
+    const string OneIssue = "4d000000-0000-4000-8000-000000000008", TwoIssues = "4d000000-0000-4000-8000-000000000003";
     static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
     async Task InstallStructure()
@@ -147,5 +150,56 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
 
         await Eventually(() => Assert.EndsWith("/SelectionDetails/" + Spring, Get<NavigationManager>().Uri));
         Assert.True(JsonSerializer.Deserialize<AppUser>(LocalStorage["LoggedInUser"]).IsAuthorized);
+    }
+
+    [Fact]
+    public async Task EachIssueWidgetShowsItsOwnTakeOfIssues()
+    {
+        await InstallStructure();
+        Get<IConfiguration>()["PublicationId"] = Field;
+        var all = await Get<IContentRepository>().GetAllWidgetsList();
+        List<Widget> widgets = [all.Single(w => w.Id == OneIssue), all.Single(w => w.Id == TwoIssues)];
+
+        var home = Render<WebWidgetContainer>(p => p.Add(c => c.Widgets, widgets));
+
+        home.WaitForAssertion(() => Assert.Equal(["Summer 2025", "Summer 2025, Spring 2025"],
+            home.FindComponents<WebLargeCollectionWidget>().Select(w => string.Join(", ", w.Instance.Items.Select(i => i.ArticleName)))), Wait);
+    }
+
+    [Fact]
+    public async Task ALinkedWidgetPagesOnInItsLinkedPublication()
+    {
+        await InstallStructure();
+        var widget = (await Get<IContentRepository>().GetAllWidgetsList()).Single(w => w.Id == OneIssue);
+        widget.LinkedPublicationId = Guid.Parse(Main);
+        List<Widget> widgets = [widget];
+        var home = Render<WebWidgetContainer>(p => p.Add(c => c.Widgets, widgets).Add(c => c.PublicationId, Guid.Parse(Field)));
+        await Eventually(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "registerLazyLoad"));
+        var items = home.FindComponent<WebLargeCollectionWidget>().Instance.Items;
+        var shown = items.Count;
+
+        await home.InvokeAsync(home.Instance.ShowComponent);
+
+        Assert.Equal(shown + 1, items.Count);
+        Assert.Equal("Spring 2025", items.Last().ArticleName);
+    }
+
+    [Fact]
+    public async Task ALeftHomePageIgnoresPublicationChangesAndReleasesItsLazyLoad()
+    {
+        await InstallStructure();
+        var offered = false;
+        Get<IRefreshWebHeaderService>().RefreshAllPublocationOptionRequested += shown => offered = shown;
+        var home = Render<WebTemplateCarouselPage>(p => p.Add(c => c.PublicationId, Guid.Parse(Main)));
+        await Eventually(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "registerLazyLoad"));
+        await Eventually(() => Assert.True(offered));
+        var page = home.Instance;
+        var lazyLoad = (DotNetObjectReference<WebWidgetContainer>)JSInterop.Invocations.Last(i => i.Identifier == "registerLazyLoad").Arguments[0];
+
+        await DisposeComponentsAsync();
+        Get<IContentService>().CallRefreshHomePageAfterPublicationChange(null);
+
+        Assert.Equal(Guid.Parse(Main), page.PublicationId);
+        Assert.Throws<ObjectDisposedException>(() => lazyLoad.Value);
     }
 }

@@ -42,6 +42,8 @@ namespace TalsaFen.Client.Pages.Components
         private bool showSingleItem = true;
         private int take;
         private int taken;
+        private Guid? takenPublicationId;
+        private DotNetObjectReference<WebWidgetContainer> objectReference;
         public async Task<List<WidgetContentModel>> LoadContent(Widget widget)
         {
             var _items = new List<WidgetContentModel>();
@@ -106,6 +108,8 @@ namespace TalsaFen.Client.Pages.Components
             {
                 _publicationId = widget.LinkedPublicationId;
             }
+            // ShowComponent pages on from the same publication.
+            takenPublicationId = _publicationId;
             List<Folder> issues;
             // A null Guid? prints as an empty string, so this branch runs only when neither the
             // widget nor the page supplies a publication.
@@ -113,8 +117,9 @@ namespace TalsaFen.Client.Pages.Components
             {
                 // When OnAfterRenderAsync goes through GenerateAllPublicationFragment, take
                 // already holds the sum of all widgets' Take, so that sum is the first page size.
-                // Otherwise take is 0 after construction and the widget's own Take is used. For
-                // example, widgets with Take 4 and 6 give a first fetch of 10.
+                // Otherwise take is 0, as GenerateFragment clears it for each widget, and the
+                // widget's own Take is used. For the sum, widgets with Take 4 and 6 give a first
+                // fetch of 10.
                 issues = await _contentRepository.GetAllMasterFoldersAsync(take == 0 ? widget.Take : take) ?? new List<Folder>();
                 take = take == 0 ? widget.Take : take;
                 // taken is the offset ShowComponent starts from, so after the first page of 10 the
@@ -159,21 +164,22 @@ namespace TalsaFen.Client.Pages.Components
         }
         public void Dispose()
         {
+            objectReference?.Dispose();
         }
         /// <summary>
         /// Called from script through the reference handed to registerLazyLoad when more issues are
         /// needed. New issues are appended to the shared items list, then a re-render is requested.
         /// </summary>
         [JSInvokable]
-        public async void ShowComponent()
+        public async Task ShowComponent()
         {
-            var _publicationId = PublicationId;
+            var _publicationId = takenPublicationId ?? PublicationId;
             List<Folder> issues;
             var _taken = taken;
             var takeLazy = take;
 
-            // Same null-Guid test as in LoadIssues. This uses only PublicationId and ignores any
-            // LinkedPublicationId, so a linked widget's later pages come from the unlinked source.
+            // Same null-Guid test as in LoadIssues, on the publication LoadIssues last paged, so a
+            // linked widget's later pages come from its linked publication.
             if (string.IsNullOrEmpty(_publicationId.ToString()))
             {
                 issues = await _contentRepository.GetAllLazyMasterFoldersAsync(_taken, takeLazy) ?? new List<Folder>();
@@ -266,7 +272,9 @@ namespace TalsaFen.Client.Pages.Components
                 }
                 // Registered after the content is built, so the first lazy fetch can use the take
                 // and taken values set during loading.
-                await _jsRuntime.InvokeVoidAsync("registerLazyLoad", DotNetObjectReference.Create(this));
+                objectReference?.Dispose();
+                objectReference = DotNetObjectReference.Create(this);
+                await _jsRuntime.InvokeVoidAsync("registerLazyLoad", objectReference);
             }
         }
 
@@ -296,6 +304,10 @@ namespace TalsaFen.Client.Pages.Components
             // shapes what later ones receive. Unknown WidgetType values add nothing.
             foreach (var widget in Widgets ?? new List<Widget>())
             {
+                // A widget that loads content fetches its own Take, not the one of the widget
+                // before; a rich text widget keeps the last one for lazy paging.
+                if (widget.WidgetType != "AppRichTextViewModel")
+                    take = 0;
                 if (widget.WidgetType == "AppRichTextViewModel")
                 {
                     renderFragment += (__builder2) =>
@@ -307,90 +319,90 @@ namespace TalsaFen.Client.Pages.Components
                 }
                 else if (widget.WidgetType == "TopStoryViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<WebTopStoryWidget>(13);
                         __builder2.AddComponentParameter(14, "Widget", widget);
-                        __builder2.AddComponentParameter(15, "Item", items.FirstOrDefault());
+                        __builder2.AddComponentParameter(15, "Item", widgetItems.FirstOrDefault());
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "ArticleCollectionTwoItemsViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<WebLargeCollectionWidget>(16);
                         __builder2.AddComponentParameter(17, "Widget", widget);
-                        __builder2.AddComponentParameter(18, "Items", items);
+                        __builder2.AddComponentParameter(18, "Items", widgetItems);
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "AppArticleCollectionColumnViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<SingleColumnWidget>(19);
                         __builder2.AddComponentParameter(20, "Widget", widget);
-                        __builder2.AddComponentParameter(21, "Items", items);
+                        __builder2.AddComponentParameter(21, "Items", widgetItems);
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "AppArticleCarouselViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<SmallCarouselWidget>(22);
                         __builder2.AddComponentParameter(23, "Widget", widget);
-                        __builder2.AddComponentParameter(24, "Items", items);
+                        __builder2.AddComponentParameter(24, "Items", widgetItems);
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "AppArticleCarouselSimpleViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<LargeCarouselWidget>(25);
                         __builder2.AddComponentParameter(26, "Widget", widget);
-                        __builder2.AddComponentParameter(27, "Items", items);
+                        __builder2.AddComponentParameter(27, "Items", widgetItems);
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "ArticleCollectionViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<WebLargeCollectionWidget>(28);
                         __builder2.AddComponentParameter(29, "Widget", widget);
-                        __builder2.AddComponentParameter(30, "Items", items);
+                        __builder2.AddComponentParameter(30, "Items", widgetItems);
                         __builder2.AddComponentParameter(31, "ShowSingleItem", showSingleItem);
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "AppButtonViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<ButtonWidget>(32);
                         __builder2.AddComponentParameter(33, "Widget", widget);
-                        __builder2.AddComponentParameter(34, "Items", items);
+                        __builder2.AddComponentParameter(34, "Items", widgetItems);
                         __builder2.CloseComponent();
                     };
                 }
                 else if (widget.WidgetType == "AppImageViewModel")
                 {
-                    items = await LoadContent(widget);
+                    var widgetItems = items = await LoadContent(widget);
                     renderFragment += (__builder2) =>
                     {
                         __builder2.OpenComponent<ImageWidget>(35);
                         __builder2.AddComponentParameter(36, "Widget", widget);
-                        __builder2.AddComponentParameter(37, "Items", items);
+                        __builder2.AddComponentParameter(37, "Items", widgetItems);
                         __builder2.CloseComponent();
                     };
                 }
