@@ -4,7 +4,7 @@ using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Shared
 {
-    public partial class Header
+    public partial class Header : IDisposable
     {
         [Inject] private IAppConfig _appConfig { get; set; }
         [Inject] private IContentRepository _contentRepository { get; set; }
@@ -15,6 +15,7 @@ namespace TalsaFen.Client.Shared
         [Inject] private IRefreshFlyoutMenuService _refreshService { get; set; }
 
         private bool _visible;
+        private Action _refreshHandler;
        
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
@@ -23,10 +24,11 @@ namespace TalsaFen.Client.Shared
             {
                 // Subscribed once, on first render. Each refresh request toggles the menu rather
                 // than setting a fixed state.
-                _refreshService.RefreshRequested += async () =>
+                _refreshHandler = async () =>
                 {
                     await Refresh();
                 };
+                _refreshService.RefreshRequested += _refreshHandler;
             }                    
         }
 
@@ -48,6 +50,11 @@ namespace TalsaFen.Client.Shared
             // being open.
             _visible = !_visible;
             await InvokeAsync(() => StateHasChanged());
+        }
+
+        public void Dispose()
+        {
+            _refreshService.RefreshRequested -= _refreshHandler;
         }
     }
 }

@@ -6,7 +6,7 @@ using Microsoft.JSInterop;
 
 namespace TalsaFen.Client.Shared
 {
-    public partial class ThumbNavStatic : BaseWidgetViewModel
+    public partial class ThumbNavStatic : BaseWidgetViewModel, IDisposable
 	{
         [Inject]
         private IAppConfig _appConfig { get; set; }
@@ -30,6 +30,7 @@ namespace TalsaFen.Client.Shared
         private string active = string.Empty;
         private DotNetObjectReference<ThumbNavStatic> dotNetHelper;
         private RenderFragment widgetFragment;
+        private Action _refreshHandler;
 
         /// <summary>
         /// The JS helper receives this component's reference once, after the first render, so
@@ -60,16 +61,22 @@ namespace TalsaFen.Client.Shared
 
 
             // Re-renders whenever the custom widgets service raises RefreshRequested.
-            _refreshCustomWidgetService.RefreshRequested += async () =>
+            _refreshHandler = async () =>
             {
                 await Refresh();
             };
+            _refreshCustomWidgetService.RefreshRequested += _refreshHandler;
             await InvokeAsync(StateHasChanged);
         }
 
         private async Task Refresh()
         {
             await InvokeAsync(StateHasChanged);
+        }
+
+        public void Dispose()
+        {
+            _refreshCustomWidgetService.RefreshRequested -= _refreshHandler;
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace TalsaFen.Client.Shared
 {
-    public partial class ThumbNavV2 : BaseWidgetViewModel
+    public partial class ThumbNavV2 : BaseWidgetViewModel, IDisposable
 	{
         [Inject]
         private IRefreshFlyoutMenuService _refreshFlyoutMenuService { get; set; }
@@ -32,6 +32,7 @@ namespace TalsaFen.Client.Shared
 
         private DotNetObjectReference<ThumbNavV2> dotNetHelper;
         private RenderFragment widgetFragment;
+        private Action _refreshHandler;
 
         protected async override Task OnAfterRenderAsync(bool firstRender)
         {
@@ -74,10 +75,11 @@ namespace TalsaFen.Client.Shared
                     builder.CloseElement();
                 };
             
-                _refreshCustomWidgetService.RefreshRequested += async () =>
+                _refreshHandler = async () =>
                 {
                     await Refresh();
                 };
+                _refreshCustomWidgetService.RefreshRequested += _refreshHandler;
 
                 await InvokeAsync(StateHasChanged);
             }
@@ -86,6 +88,11 @@ namespace TalsaFen.Client.Shared
         private async Task Refresh()
         {
             await InvokeAsync(StateHasChanged);
+        }
+
+        public void Dispose()
+        {
+            _refreshCustomWidgetService.RefreshRequested -= _refreshHandler;
         }
 
         [JSInvokable("Navigate")]

@@ -6,7 +6,7 @@ using TalsaFen.Core.Services.Interfaces;
 
 namespace TalsaFen.Client.Shared;
 
-public class WebFooter: ComponentBase
+public class WebFooter: ComponentBase, IDisposable
 {
     [Inject] IAppConfig _appConfig { get; set; }     
     [Inject] IContentRepository _contentRepository { get; set; }     

@@ -13,7 +13,7 @@ namespace TalsaFen.Client.Pages.Components
     /// Renders the single widget named WidgetName from the layout named LayoutName, and exposes the
     /// flyout menu toggle to JavaScript.
     /// </summary>
-    public class DynamicWidget : BaseWidgetViewModel
+    public class DynamicWidget : BaseWidgetViewModel, IDisposable
     {
         // Injected Services
         [Inject] private IRefreshCustomWidgetsService _refreshCustomWidgetService { get; set; }
@@ -38,6 +38,7 @@ namespace TalsaFen.Client.Pages.Components
 
         // Create a DotNetObjectReference for the current instance 
         private DotNetObjectReference<DynamicWidget> dotNetHelper;
+        private Action _refreshHandler;
 
         // Builds the component's render tree
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
@@ -93,9 +94,9 @@ namespace TalsaFen.Client.Pages.Components
                     __builder2.CloseElement();
                 };
 
-                // Subscribes on each initialization and never unsubscribes, so the refresh service
-                // keeps a reference to this component.
-                _refreshCustomWidgetService.RefreshRequested += async () => await Refresh();
+                // Kept in a field so Dispose removes the same delegate instance.
+                _refreshHandler = async () => await Refresh();
+                _refreshCustomWidgetService.RefreshRequested += _refreshHandler;
 
                 await InvokeAsync(StateHasChanged);
             }
@@ -111,6 +112,11 @@ namespace TalsaFen.Client.Pages.Components
         {
             // Only re-renders; the widget HTML is not fetched again.
             await InvokeAsync(StateHasChanged);
+        }
+
+        public void Dispose()
+        {
+            _refreshCustomWidgetService.RefreshRequested -= _refreshHandler;
         }
     }
 }

@@ -15,7 +15,7 @@ using Blazored.LocalStorage;
 
 namespace TalsaFen.Client.Pages.Components
 {
-    public class Onboarding : ComponentBase
+    public class Onboarding : ComponentBase, IDisposable
     {
         [Inject] IStringLocalizer<Language> _myResource { get; set; }
         [Inject] GlobalModel _global { get; set; }
@@ -48,6 +48,11 @@ namespace TalsaFen.Client.Pages.Components
                 _contentService.ChangeInitialDownloadDataState += changeInitialDownloadDataState;
 
             }
+        }
+
+        public void Dispose()
+        {
+            _contentService.ChangeInitialDownloadDataState -= changeInitialDownloadDataState;
         }
 
         private async void changeInitialDownloadDataState(bool isComplated)

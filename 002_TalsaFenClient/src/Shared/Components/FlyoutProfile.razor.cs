@@ -11,12 +11,13 @@ namespace TalsaFen.Client.Shared.Components;
 /// Shows the name from the profile stored under the "Profile" key, or "Anonymous" when no profile
 /// has been loaded.
 /// </summary>
-public class FlyoutProfile : ComponentBase
+public class FlyoutProfile : ComponentBase, IDisposable
 {
     [Inject] private ILocalStorageService _localStorage { get; set; }
     [Inject] private IRefreshProfileService _refreshProfileService { get; set; }
 
     private ProfileModel? profile;
+    private Action _refreshHandler;
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
@@ -57,10 +58,11 @@ public class FlyoutProfile : ComponentBase
             await RefreshProfile();
 
             // Subscribed once, on the first render, so later refresh requests reload the name.
-            _refreshProfileService.RefreshRequested += async () =>
+            _refreshHandler = async () =>
             {
                 await RefreshProfile();
             };
+            _refreshProfileService.RefreshRequested += _refreshHandler;
         }
     }
     
@@ -74,5 +76,10 @@ public class FlyoutProfile : ComponentBase
         }
 
         await InvokeAsync(StateHasChanged);
+    }
+
+    public void Dispose()
+    {
+        _refreshProfileService.RefreshRequested -= _refreshHandler;
     }
 }

@@ -7,7 +7,7 @@ using TalsaFen.Core.RefreshServices.Interfaces;
 
 namespace TalsaFen.Client.Shared.Components;
 
-public class HeaderProfile : ComponentBase
+public class HeaderProfile : ComponentBase, IDisposable
 {
     [Inject]
     private ILocalStorageService _localStorage { get; set; }
@@ -19,6 +19,7 @@ public class HeaderProfile : ComponentBase
     /// Null until loaded from local storage; ProfileIcon treats null as signed out.
     /// </summary>
     private ProfileModel profile;
+    private Action _refreshHandler;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -44,10 +45,11 @@ public class HeaderProfile : ComponentBase
             await RefreshProfile();
 
             // Subscribed once, on first render, so each refresh request triggers one reload.
-            _refreshProfileService.RefreshRequested += async () => 
+            _refreshHandler = async () =>
             {
                 await RefreshProfile();
             };
+            _refreshProfileService.RefreshRequested += _refreshHandler;
         }
     }
 
@@ -62,5 +64,10 @@ public class HeaderProfile : ComponentBase
 
         // InvokeAsync lets the event raise a rerender from outside the renderer's dispatcher.
         await InvokeAsync(StateHasChanged);
+    }
+
+    public void Dispose()
+    {
+        _refreshProfileService.RefreshRequested -= _refreshHandler;
     }
 }
