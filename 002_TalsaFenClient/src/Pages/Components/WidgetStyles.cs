@@ -41,12 +41,13 @@ namespace TalsaFen.Client.Pages.Components
             styles = null;
             GenerateStyleSheet(WidgetStyle, "general");
 
+            var index = 0;
             foreach (var item in classNames)
             {
                 // Class names and styles are paired by position, so ComponentStyles needs at least
-                // as many entries as classNames. IndexOf returns the first match, so with
-                // ["title","body","title"] the third block reuses ComponentStyles[0].
-                GenerateStyleSheet(ComponentStyles.ToArray()[classNames.IndexOf(item)], item);
+                // as many entries as classNames. With ["title","body","title"] the third block
+                // takes ComponentStyles[2].
+                GenerateStyleSheet(ComponentStyles.ToArray()[index++], item);
             }
         }
 
