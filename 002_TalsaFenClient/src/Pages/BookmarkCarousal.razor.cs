@@ -66,10 +66,9 @@ namespace TalsaFen.Client.Pages
                     }
                     else
                     {
-                        // If no bookmarked article has this id, the selection is null and
-                        // FindIndex gives -1.
-                        selectedArticle = this.bookmarkArticle.FirstOrDefault(x => x.Id == ArtileId)!;
-                        selectedIndex = this.bookmarkArticle.FindIndex(x => x.Id == ArtileId);
+                        // If no bookmarked article has this id, the first one is selected.
+                        selectedArticle = this.bookmarkArticle.FirstOrDefault(x => x.Id == ArtileId) ?? this.bookmarkArticle.First();
+                        selectedIndex = this.bookmarkArticle.IndexOf(selectedArticle);
                     }
 
                     // Swiping is only enabled when there is another slide to move to.
@@ -121,7 +120,7 @@ namespace TalsaFen.Client.Pages
                         contentBuilder.AddAttribute(14, "ChildContent", (RenderFragment)(contentChildBuilder =>
                         {
                             contentChildBuilder.OpenComponent<TalsaFen.Client.Pages.Components.ContentContainer>(15);
-                            contentChildBuilder.AddAttribute(5, "ContentItem", this.selectedArticle);
+                            contentChildBuilder.AddAttribute(5, "ContentItem", item);
                             contentChildBuilder.AddAttribute(6, "SectionId", item.Id);
                             contentChildBuilder.AddAttribute(7, "IsBookmarkCarousal", true);
                             contentChildBuilder.CloseComponent();

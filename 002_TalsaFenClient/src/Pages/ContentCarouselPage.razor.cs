@@ -84,14 +84,18 @@ namespace TalsaFen.Client.Pages
         {
 
             // Registered by this instance and removed in Dispose. On "RefreshIssueContent" the
-            // list and fragment are cleared before reloading so items are not appended twice.
+            // list and fragment are cleared before reloading so items are not appended twice; the
+            // message comes from the download's thread, so the reload runs on the dispatcher.
             WeakReferenceMessenger.Default.Register<string>(this, async (recipient, message) =>
             {
                 if (message == "RefreshIssueContent")
                 {
-                    RenderFragment = null;
-                    articles = new List<Article>();
-                    await OnInitializedAsyncPage();
+                    await InvokeAsync(async () =>
+                    {
+                        RenderFragment = null;
+                        articles = new List<Article>();
+                        await OnInitializedAsyncPage();
+                    });
                     await InvokeAsync(StateHasChanged);
                 }
             });
@@ -154,9 +158,7 @@ namespace TalsaFen.Client.Pages
                             // the issue.
                             SelectedArticle = articles.FirstOrDefault() as Article;
                         }
-                        // This is -1 when ArticleId is not found, even though SelectedArticle fell
-                        // back to the first article.
-                        int foundArticleIndex = articles.FindIndex(x => x.Id == this.ArticleId);
+                        int foundArticleIndex = articles.IndexOf(SelectedArticle);
                         this.SelectedIndex = foundArticleIndex;
                         // Add Bookmart and Header Section Name
                         string issueName = await _contentRepository.GetFolderName(SelectedArticle.ParentId);
@@ -217,13 +219,18 @@ namespace TalsaFen.Client.Pages
 
         /// <summary>
         /// async void event handler: exceptions from the reload are not observed by the caller. The
-        /// reload does not clear articles first.
+        /// list and fragment are cleared first, and the reload runs on the renderer's dispatcher.
         /// </summary>
         private async void _contentService_RefreshHomePageAfterUpdateContent(bool obj)
         {
             if (obj)
             {
-                await OnInitializedAsyncPage();
+                await InvokeAsync(async () =>
+                {
+                    RenderFragment = null;
+                    articles = new List<Article>();
+                    await OnInitializedAsyncPage();
+                });
             }
         }
 
@@ -389,9 +396,7 @@ namespace TalsaFen.Client.Pages
                             else if (isWebComponent == "false")
                             {
                                 contentBuilder.OpenComponent<ContentContainer>(17);
-                                // Every slide shows SelectedArticle rather than its own item. The
-                                // carousel length still follows the article count.
-                                contentBuilder.AddComponentParameter(18, "ContentItem", SelectedArticle);
+                                contentBuilder.AddComponentParameter(18, "ContentItem", item);
                                 contentBuilder.AddComponentParameter(19, "SectionId", Id);
                                 contentBuilder.AddComponentParameter(20, "SearchedText", SearchedText);
                                 contentBuilder.CloseComponent();

@@ -125,7 +125,7 @@ public class BookmarkTests(HubFixture hub) : AppTest(hub)
         Assert.All(carousel.FindComponents<ContentContainer>(), c => Assert.Equal(Sleep, c.Instance.ContentItem.Id));
 
         await carousel.InvokeAsync(() => mud.Instance.Previous());
-        carousel.WaitForAssertion(() => Assert.All(carousel.FindComponents<ContentContainer>(), c => Assert.Equal(Heart, c.Instance.ContentItem.Id)));
+        carousel.WaitForAssertion(() => Assert.Equal([Heart, Sleep], carousel.FindComponents<ContentContainer>().Select(c => c.Instance.ContentItem.Id)));
     }
 
     [Fact]
