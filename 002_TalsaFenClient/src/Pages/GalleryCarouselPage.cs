@@ -105,7 +105,7 @@ namespace TalsaFen.Client.Pages
         /// <summary>
         /// Collects slides in two passes: first images wrapped in preview-image-container
         /// paragraphs, with the paragraph text as caption, then every img in the document, skipping
-        /// an id already added; a missing article leaves the list empty.
+        /// one already added; a missing article leaves the list empty.
         /// </summary>
         private async Task SanitizeHTML()
         {
@@ -156,9 +156,9 @@ namespace TalsaFen.Client.Pages
                             }
                             var caption = element.InnerText;
                             images.Add(new Image() { Id = img.Id, Source = src, Caption = caption });
-                            // Recomputed after every add; this gives -1 until an image with
-                            // ImageId is present.
-                            SelectedIndex = images.FindIndex(x => x.Id == ImageId);
+                            // Recomputed after every add; this gives the first slide until an
+                            // image with ImageId is present.
+                            SelectedIndex = Math.Max(0, images.FindIndex(x => x.Id == ImageId));
                         }
                     }
                 }
@@ -171,10 +171,9 @@ namespace TalsaFen.Client.Pages
                     {
                         if (item.Id == ImageId)
                         {
-                            // This index counts every img in the document, so it can differ from
-                            // the slide's position in the list when earlier tags were skipped as
-                            // duplicates.
-                            SelectedIndex = elements.IndexOf(item);
+                            // The slide's position: where the first pass put it, else the end of
+                            // the list, where it is added below.
+                            SelectedIndex = images.Any(x => x.Id == ImageId) ? images.FindIndex(x => x.Id == ImageId) : images.Count;
                         }
                         string src = item.GetAttributeValue("src", "");
                         // Strips this stored path fragment before a relative source gets the
@@ -200,12 +199,10 @@ namespace TalsaFen.Client.Pages
                             {
                             }
                         }
-                        // An image is skipped only when its id equals one added in the first pass.
-                        // Slides added here store no Id, so if several images have no id, the
-                        // first one with no id stops all the later ones.
-                        if (!images.Any(x => x.Id == item.Id))
+                        // An image is skipped only when the first pass already added it.
+                        if (elementsToRemove?.Any(x => x.SelectSingleNode(".//img") == item) != true)
                         {
-                            images.Add(new Image() { Source = src, Caption = item.InnerText });
+                            images.Add(new Image() { Id = item.Id, Source = src, Caption = item.InnerText });
                         }
                     }
                 }
