@@ -94,6 +94,20 @@ public class WebComponentTests(HubFixture hub) : AppTest(hub, ("ContentType", "S
         Assert.Contains("110", zoom.Find(".zoom-options span").TextContent);
     }
 
+    [Fact]
+    public async Task AnArticleShowsWithAnImageThatHasNoSource()
+    {
+        await InstallStructure();
+        await Get<IContentService>().GetDownloadIssue(Spring);
+        var article = await Get<IContentRepository>().GetArticleByIdAsync("3c000000-0000-4000-8000-000000000001");
+        article.Content = "<p>A figure</p><img alt=\"no source\"><img src=\"images/ecg-strip.png\">";
+
+        var view = Render<WebContentContainer>(p => p.Add(c => c.ContentItem, article));
+
+        view.WaitForAssertion(() => Assert.Contains($"src=\"{HubFixture.Domain}images/ecg-strip.png\"", view.Markup), Wait);
+        Assert.Contains("<img alt=\"no source\">", view.Markup);
+    }
+
     [Theory]
     [InlineData("True", "pages/privacy")]
     [InlineData("Terms", "pages/terms")]

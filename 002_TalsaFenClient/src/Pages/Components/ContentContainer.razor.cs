@@ -85,9 +85,8 @@ namespace TalsaFen.Client.Pages.Components
                 content = highlitghedResult;
             }
 
-            // Formats the double with the current culture, so a culture that uses a decimal comma
-            // yields a value such as 1,2 instead of 1.2.
-            await JS.InvokeVoidAsyncWithErrorHandling("eval", $"document.body.style.setProperty('--app-article-zoom-factor', '{zoomFactor}');");
+            // Formats the double with the invariant culture, so CSS gets 1.2 in every locale.
+            await JS.InvokeVoidAsyncWithErrorHandling("eval", $"document.body.style.setProperty('--app-article-zoom-factor', '{zoomFactor.ToString(CultureInfo.InvariantCulture)}');");
             await JS.InvokeVoidAsync("attachTableSwipeProtection");
 
             // contentFinal is the only field BuildRenderTree reads, so the page shows nothing new
@@ -97,8 +96,9 @@ namespace TalsaFen.Client.Pages.Components
             // Refresh HTML for CSS changes
             await InvokeAsync(StateHasChanged);
 
-            // Subscribes on every call, including refreshes, so each reload adds another handler
-            // and one event then triggers several reloads.
+            // Runs on every call, including refreshes; the removal first keeps one handler, and
+            // Dispose removes it.
+            _contentService.RefreshHomePageAfterUpdateContent -= RefreshContent;
             _contentService.RefreshHomePageAfterUpdateContent += RefreshContent;
         }
 
@@ -202,10 +202,9 @@ namespace TalsaFen.Client.Pages.Components
                 return;
             }
 
-            foreach (var node in imageNodes)
+            // An img with no src is left as it is.
+            foreach (var node in imageNodes.Where(n => n.Attributes["src"] != null))
             {
-                // Throws when an img has no src; the caller catches this and stops processing the
-                // remaining images.
                 string src = node.Attributes["src"].Value;
 
                 // Removes the stored path prefix so the rest can be joined onto the CMS domain
@@ -351,6 +350,8 @@ namespace TalsaFen.Client.Pages.Components
         /// </summary>
         public async void Dispose()
         {
+            _contentService.RefreshHomePageAfterUpdateContent -= RefreshContent;
+            WeakReferenceMessenger.Default.Unregister<string>(this);
             // async void: a failure in this JS call cannot be observed by the caller and may
             // surface on the synchronization context.
             await JS.InvokeVoidAsync("makeMainContainerHeightNormal");
@@ -387,16 +388,15 @@ namespace TalsaFen.Client.Pages.Components
 
                 HtmlNodeCollection referenceNodes = htmlDocument.DocumentNode.SelectNodes("//div[contains(@class, 'ref-list')]");
 
-                // Assumes the article has a ref-list div containing li items, each with an anchor
-                // and a div.
-                foreach (var node in referenceNodes)
+                // A ref-list div, li, anchor or div that is missing matches no entry.
+                foreach (var node in referenceNodes ?? Enumerable.Empty<HtmlNode>())
                 {
-                    foreach (var innerNode in node.SelectNodes(".//li"))
+                    foreach (var innerNode in node.SelectNodes(".//li") ?? Enumerable.Empty<HtmlNode>())
                     {
-                        if (innerNode.SelectSingleNode(".//a").Id.Equals(referenceId))
+                        if (innerNode.SelectSingleNode(".//a")?.Id == referenceId)
                         {
                             var divNode = innerNode.SelectSingleNode(".//div");
-                            plainReferenceText = referenceLetter.ToString() + ". " + divNode.InnerHtml;
+                            plainReferenceText = referenceLetter.ToString() + ". " + divNode?.InnerHtml;
                         }
                     }
                 }

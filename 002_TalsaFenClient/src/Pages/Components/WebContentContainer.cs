@@ -97,7 +97,8 @@ namespace TalsaFen.Client.Pages.Components
             if (imageTags == null)
                 return;
 
-            foreach (var link in imageTags)
+            // An img with no src is left as it is.
+            foreach (var link in imageTags.Where(i => i.Attributes["src"] != null))
             {
                 var link_url = link.Attributes["src"].Value;
                 if (!link_url.Contains("https://imagestore.mediasite.example") &&
