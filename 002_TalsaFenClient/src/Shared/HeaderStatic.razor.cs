@@ -21,7 +21,7 @@ namespace TalsaFen.Client.Shared
     /// Header bar component. It listens to content service and refresh events to switch between
     /// title or logo, back or menu button, and bookmark and share actions.
     /// </summary>
-    public class HeaderStatic:ComponentBase
+    public class HeaderStatic:ComponentBase, IDisposable
     {
         #region Inject Services
 
@@ -81,6 +81,7 @@ namespace TalsaFen.Client.Shared
         public bool showFlyoutMenu { get; set; } = false;
         public bool hasHomeHeaderImage = false;
         private bool _visible;
+        private Action _refreshRequested;
 
         #endregion Public Parameters
 
@@ -93,9 +94,8 @@ namespace TalsaFen.Client.Shared
             hasHomeHeaderImage = _appConfig.GetConfigurationValue<bool>("HasHomeHeaderImage");
         }
         /// <summary>
-        /// Subscriptions are made only on the first render, so each instance subscribes once. No
-        /// handler is ever removed, so the service events keep this instance reachable after it is
-        /// disposed.
+        /// Subscriptions are made only on the first render, so each instance subscribes once.
+        /// Dispose removes them.
         /// </summary>
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
@@ -106,10 +106,11 @@ namespace TalsaFen.Client.Shared
                 _contentService.HandleBackButtonForArticlePage += ShowkButtonForArticlePage;
                 // Each refresh flips the flyout's active state. Two refresh requests in a row
                 // therefore leave the menu as it was.
-                _refreshService.RefreshRequested += async () =>
+                _refreshRequested = async () =>
                 {
                     await Refresh();
                 };
+                _refreshService.RefreshRequested += _refreshRequested;
             }
         }
         /// <summary>
@@ -275,6 +276,14 @@ namespace TalsaFen.Client.Shared
             await InvokeAsync(StateHasChanged);
         }
 
+        public void Dispose()
+        {
+            _contentService.ChangeHeader -= changeHeader;
+            _contentService.HandleBookmark -= changeBookmarkFlag;
+            _contentService.HandleBackButtonForArticlePage -= ShowkButtonForArticlePage;
+            _refreshService.RefreshRequested -= _refreshRequested;
+        }
+
         #endregion Lifecycle Methods
 
         #region Public Methods
@@ -315,7 +324,7 @@ namespace TalsaFen.Client.Shared
             var loadedItemInstance = await _contentRepository.GetArticleByIdAsync(articleId);
             HtmlDocument htmlDoc = new HtmlDocument();
             htmlDoc.LoadHtml(loadedItemInstance.Content);
-            // When several DOI spans are present, the last one's link text wins. If none are
+            // When several DOI spans are present, the last link text found wins. If none are
             // found, the share request goes out with an empty Uri.
             HtmlNodeCollection linkNodes = htmlDoc.DocumentNode.SelectNodes("//span[contains(@class, 'highwire-cite-doi')]");
             var href = "";
@@ -323,8 +332,8 @@ namespace TalsaFen.Client.Shared
             {
                 foreach (HtmlNode linkNode in linkNodes)
                 {
-                    // This assumes every matched span has a descendant anchor.
-                    href = linkNode.SelectSingleNode(".//a").InnerText;
+                    // A span with no anchor leaves the link found so far.
+                    href = linkNode.SelectSingleNode(".//a")?.InnerText ?? href;
                 }
             }
             var shareuribody = new ShareTextRequest

@@ -1,4 +1,6 @@
+using System.Globalization;
 using Bunit;
+using CommunityToolkit.Mvvm.Messaging;
 using MauiLinux;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Maui.Networking;
@@ -86,6 +88,47 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
     }
 
     [Fact]
+    public async Task EachSlideShowsItsOwnArticleAndAnIssueWithoutTheArticleOpensAtItsFirst()
+    {
+        await InstallContent();
+        foreach (var articleId in new[] { null, "not-in-the-issue" })
+        {
+            var page = Render<Carousel>(p => p.Add(c => c.ContentType, "Issue").Add(c => c.ArticleId, articleId).Add(c => c.Id, Spring));
+            var carousel = page.WaitForComponent<MudCarousel<object>>(Wait);
+            page.WaitForAssertion(() => Assert.Equal([Heart], page.FindComponents<ContentContainer>().Select(c => c.Instance.ContentItem.Id)), Wait);
+            var inner = page.FindComponent<TalsaFen.Client.Pages.ContentCarouselPage>().Instance;
+            Assert.Equal((0, Heart), (inner.SelectedIndex, inner.SelectedArticle.Id));
+        }
+        await Eventually(() => Assert.Equal(2, Analytics.Events.Count(e => e.Name == "open_issue")));
+        await Task.Delay(500);
+        Assert.DoesNotContain(Analytics.Events, e => e.Name == "open_article");
+
+        var sleep = Render<Carousel>(p => p.Add(c => c.ContentType, "Issue").Add(c => c.ArticleId, Sleep).Add(c => c.Id, Spring));
+        var mud = sleep.WaitForComponent<MudCarousel<object>>(Wait);
+        sleep.WaitForAssertion(() => Assert.Equal([Sleep], sleep.FindComponents<ContentContainer>().Select(c => c.Instance.ContentItem.Id)), Wait);
+        await sleep.InvokeAsync(() => mud.Instance.Next());
+        sleep.WaitForAssertion(() => Assert.Equal([Sleep, Clinic], sleep.FindComponents<ContentContainer>().Select(c => c.Instance.ContentItem.Id)), Wait);
+    }
+
+    [Fact]
+    public async Task ARefreshWhileTheCarouselIsOpenReloadsItOnce()
+    {
+        await InstallContent();
+        var page = Render<Carousel>(p => p.Add(c => c.ContentType, "Issue").Add(c => c.ArticleId, Sleep).Add(c => c.Id, Spring));
+        page.WaitForAssertion(() => Assert.Equal(4, page.FindComponents<MudCarouselItem>().Count), Wait);
+        await Eventually(() => Assert.Single(Analytics.Events, e => e.Name == "open_issue"));
+
+        Get<IContentService>().CallBackRefreshContentAfterUpdateContent(true);
+        await Eventually(() => Assert.Equal(2, Analytics.Events.Count(e => e.Name == "open_issue")));
+        WeakReferenceMessenger.Default.Send("RefreshIssueContent");
+
+        await Eventually(() => Assert.Equal(3, Analytics.Events.Count(e => e.Name == "open_issue")));
+        page.WaitForAssertion(() => Assert.Single(page.FindComponents<MudCarousel<object>>()), Wait);
+        Assert.Equal(4, page.FindComponents<MudCarouselItem>().Count);
+        Assert.Equal([Sleep], page.FindComponents<ContentContainer>().Select(c => c.Instance.ContentItem.Id));
+    }
+
+    [Fact]
     public async Task ArticleShowsWithItsThemeTheChosenTextSizeAndTheSearchedTerm()
     {
         JSInterop.Setup<string>("highlightBodyContent", _ => true).SetResult("<p>after <mark class=\"search-highlight\">surgery</mark></p>");
@@ -155,5 +198,62 @@ public class ReadingTests(HubFixture hub) : AppTest(hub, ("ShowFlyoutMenu", "fal
 
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".gallery-carousel-image").Count), Wait);
         Assert.Contains("data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes(copy)), page.Markup);
+    }
+
+    [Fact]
+    public async Task GalleryKeepsImagesWithoutIdsAndOpensAtTheRequestedOne()
+    {
+        await InstallContent();
+        await Get<IContentRepository>().ExecuteSQLCommandAsync("UPDATE ArticleHtml SET Content = '<img id=\"ecg\" src=\"images/ecg-strip.png\"><p class=\"preview-image-container\"><img src=\"images/heart-monitor.png\">The patch</p>" +
+            $"<img src=\"images/a.png\"><img src=\"images/b.png\">' WHERE Id = '{Heart}'");
+        foreach (var (imageId, slide) in new[] { ("ecg", 1), (null, 0) })
+        {
+            var page = Render<TalsaFen.Client.Pages.GalleryCarouselPage>(p => p.Add(g => g.ArticleId, Heart).Add(g => g.ImageId, imageId));
+            page.WaitForAssertion(() => Assert.Equal(["heart-monitor.png", "ecg-strip.png", "a.png", "b.png"],
+                page.FindAll(".gallery-carousel-image").Select(i => i.GetAttribute("src").Split('/').Last())), Wait);
+            Assert.Equal(slide, page.Instance.configurations.initialSlide);
+        }
+    }
+
+    [Fact]
+    public async Task AnArticleKeepsItsImagesZoomAndReferencesWhateverItLacksAndStopsReloadingOnceClosed()
+    {
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        await InstallContent();
+        await Get<IContentRepository>().SetSettingsForKeyAsync("TextSize", "1.25");
+        var article = await Get<IContentRepository>().GetArticleByIdAsync(Heart);
+        article.Content = "<p>A figure</p><img alt=\"no source\"><img src=\"images/ecg-strip.png\">";
+        var view = Render<ContentContainer>(p => p.Add(c => c.ContentItem, article));
+        view.WaitForAssertion(() => Assert.Contains($"src=\"{HubFixture.Domain}images/ecg-strip.png\"", view.Markup), Wait);
+        Assert.Contains(JSInterop.Invocations["eval"], i => ((string)i.Arguments[0]).Contains("'--app-article-zoom-factor', '1.25'"));
+
+        await view.InvokeAsync(() => view.Instance.OpenSpecialLinks("http://127.0.0.1/x#localReference_ref1"));
+        view.WaitForAssertion(() => view.Find(".reference-popup"), Wait);
+
+        int Loads() => JSInterop.Invocations["attachTableSwipeProtection"].Count;
+        foreach (var loads in new[] { 2, 3 })
+        {
+            Get<IContentService>().CallBackRefreshContentAfterUpdateContent(true);
+            await Eventually(() => Assert.Equal(loads, Loads()));
+        }
+        await DisposeComponentsAsync();
+        Get<IContentService>().CallBackRefreshContentAfterUpdateContent(true);
+        await Task.Delay(500);
+        Assert.Equal(3, Loads());
+    }
+
+    [Fact]
+    public async Task SharingSendsTheArticlesDoiLinkPassingOverACitationWithoutOne()
+    {
+        await InstallContent();
+        await Get<IContentRepository>().ExecuteSQLCommandAsync("UPDATE ArticleHtml SET Content = '<p>Text</p><span class=\"highwire-cite-doi\"><a>https://doi.org/10.1/heart</a></span>" +
+            $"<span class=\"highwire-cite-doi\">no link</span>' WHERE Id = '{Heart}'");
+        var header = Render<HeaderStatic>();
+        Get<IContentService>().UpdateBookmark(Heart, Research, Spring, "Heart Rhythm Monitors at Home");
+
+        header.WaitForAssertion(() => header.Find(".share-img"), Wait);
+        header.Find(".share-img").Click();
+
+        await Eventually(() => Assert.Contains(LinuxEssentials.Opened, o => o.StartsWith("share: Heart Rhythm Monitors at Home") && o.EndsWith("| https://doi.org/10.1/heart")));
     }
 }
