@@ -586,9 +586,10 @@ namespace TalsaFen.Core.Services.Logic
 
             var bytes = e.Result;
             // The stored bytes go through the same extract and install path as a Content download.
-            // The flag reads false when the zip holds nothing or its install fails.
+            // The flag reads false when the zip holds nothing or its install fails, and the
+            // completion reports it.
             isDownloadTemplateComplated = await PersistData(bytes, CacheType.Content);
-            CompleteRequested?.Invoke(templateId, true);
+            CompleteRequested?.Invoke(templateId, isDownloadTemplateComplated);
         }
 
 
