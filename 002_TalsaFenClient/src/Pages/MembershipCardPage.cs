@@ -42,8 +42,9 @@ public class MembershipCardPage : ComponentBase
     }
 
     /// <summary>
-    /// The user's PermissionList holds JSON that is read as MemberCardDetails. With no user, or a
-    /// blank PermissionList, isMember stays false and the join view is shown.
+    /// A member's PermissionList holds JSON that is read as MemberCardDetails. With no user, or a
+    /// blank PermissionList or one of publication abbreviations, isMember stays false and the join
+    /// view is shown.
     /// </summary>
     public async Task Initialize()
     {
@@ -55,7 +56,7 @@ public class MembershipCardPage : ComponentBase
         }
 
         var json = user.PermissionList;
-        if (string.IsNullOrWhiteSpace(json))
+        if (string.IsNullOrWhiteSpace(json) || !json.TrimStart().StartsWith('{'))
         {
             isMember = false;
             return;

@@ -137,16 +137,19 @@ public class SignInTests(HubFixture hub) : AppTest(hub)
         profile.WaitForAssertion(() => Assert.Contains("Anonymous", profile.Markup), Wait);
     }
 
-    [Fact]
-    public async Task MembershipCardShowsTheMembersCardElseTheInvitation()
+    [Theory]
+    [InlineData("lee", "reef-lantern-4", "M-20417")]
+    [InlineData("dana", "harbor-light-7", "JOIN THE SOCIETY")]
+    public async Task MembershipCardShowsTheMembersCardElseTheInvitation(string login, string password, string shown)
     {
         Assert.Contains("JOIN THE SOCIETY", Render<MembershipCardPage>().Markup);
 
-        SignIn("lee", "reef-lantern-4");
+        SignIn(login, password);
         await CurrentUser();
 
         var card = Render<MembershipCardPage>();
-        card.WaitForAssertion(() => Assert.Contains("M-20417", card.Markup), Wait);
+        card.WaitForAssertion(() => Assert.Contains("membership.svg", card.Find("img.membership-header-icon").GetAttribute("src")), Wait);
+        Assert.Contains(shown, card.Markup);
     }
 
     [Fact]
