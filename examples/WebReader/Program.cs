@@ -26,7 +26,7 @@ builder.WebHost.UseStaticWebAssets();
 builder.WebHost.UseKestrel(k => k.Listen(IPAddress.Loopback, builder.Configuration.GetValue("WebReader:Port", 5098)));
 
 var app = builder.Build();
-// The app's own images and styles (001_ClientApp/wwwroot) at the paths its components name.
+// The app's own images and styles (ClientApp/wwwroot) at the paths its components name.
 app.UseRewriter(new RewriteOptions().AddRewrite("^(Images|css)/(.*)", "_content/ClientApp/$1/$2", true));
 app.UseStaticFiles();
 app.MapBlazorHub();
