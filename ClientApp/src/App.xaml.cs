@@ -43,7 +43,6 @@ public partial class App : Microsoft.Maui.Controls.Application
         // continues and the constructor never sees its result.
         OneSignal.Notifications.RequestPermissionAsync(true);
         MainPage = new MainPage(refreshViewState);
-        Microsoft.Maui.Controls.Application Current = Microsoft.Maui.Controls.Application.Current;
         // Resize mode shrinks the window when the soft keyboard opens so inputs inside the web
         // view stay visible.
         Current?.On<Microsoft.Maui.Controls.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
