@@ -200,7 +200,7 @@ namespace TalsaFen.Core.Services.Logic
         /// token limits, temperature, and search-related extensions.</returns>
         public ChatCompletionsOptions ChatQueryConfiguration(string searchText)
         {
-            var chatCompletionsOptions = new ChatCompletionsOptions()
+            return new ChatCompletionsOptions()
             {
                 Messages =
                 {
@@ -209,7 +209,6 @@ namespace TalsaFen.Core.Services.Logic
                 MaxTokens = 800,
                 Temperature = 0f,
             };
-            return chatCompletionsOptions;
         }
     }
 

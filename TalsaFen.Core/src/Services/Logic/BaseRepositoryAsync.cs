@@ -89,8 +89,7 @@ public class BaseRepositoryAsync : IBaseRepositoryAsync
     {
         try
         {
-            var result = await Conn.InsertAsync(e);
-            return result;
+            return await Conn.InsertAsync(e);
         }
         catch (Exception exception)
         {
@@ -103,8 +102,7 @@ public class BaseRepositoryAsync : IBaseRepositoryAsync
     {
         try
         {
-            var result = await Conn.InsertAllAsync(e);
-            return result;
+            return await Conn.InsertAllAsync(e);
         }
         catch (Exception exception)
         {
@@ -137,8 +135,7 @@ public class BaseRepositoryAsync : IBaseRepositoryAsync
     {
         try
         {
-            var result = await Conn.UpdateAsync(e);
-            return result;
+            return await Conn.UpdateAsync(e);
         }
         catch (Exception exception)
         {
@@ -164,8 +161,7 @@ public class BaseRepositoryAsync : IBaseRepositoryAsync
     {
         try
         {
-            var result = await Conn.DeleteAsync(e);
-            return result;
+            return await Conn.DeleteAsync(e);
         }
         catch (Exception exception)
         {
