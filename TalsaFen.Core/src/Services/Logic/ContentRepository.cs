@@ -263,14 +263,14 @@ WHERE a.Key = 'RelatedEntityId'";
     public async Task<Article?> GetArticleByWidgetIdAsync(string where, int take, IEnumerable<string> removeItems, bool isHomePage)
     {
         var removeItemsScript = string.Empty;
-        var orderByDateDesc = string.Empty;
+        var homePageOrderBy = string.Empty;
         if (removeItems.Any())
         {
             removeItemsScript = "AND a.Id NOT IN( '" + string.Join("', '", removeItems.Select(EscapeSqlValue)) + "' )";
         }
         if (isHomePage)
         {
-            orderByDateDesc = @"aeo.[Order] NULLS LAST,
+            homePageOrderBy = @"aeo.[Order] NULLS LAST,
  CASE WHEN aeo.ArticleId IS NULL
  THEN t.[Order]
  ELSE aeo.[Order]
@@ -281,7 +281,7 @@ WHERE a.Key = 'RelatedEntityId'";
        LEFT OUTER JOIN Tags t ON t.ArticleId = a.Id
        LEFT OUTER JOIN ArticleExceptionOrder aeo ON a.Id = aeo.ArticleId
    WHERE {where} {removeItemsScript}
-   ORDER BY {orderByDateDesc} a.PublishedDate DESC
+   ORDER BY {homePageOrderBy} a.PublishedDate DESC
    LIMIT {take}";
         var ret = await _baseRepoAsync.GetQueryAsync<Article>(sqlQuery) ?? new List<Article>();
         return ret.FirstOrDefault() ?? new Article();
@@ -290,7 +290,7 @@ WHERE a.Key = 'RelatedEntityId'";
     public async Task<List<Article>?> GetArticlesByWidgetIdAsync(string where, int take, IEnumerable<string> removeItems, bool isHomePage)
     {
         var removeItemsScript = string.Empty;
-        var orderByDateDesc = string.Empty;
+        var homePageOrderBy = string.Empty;
         if (removeItems.Any())
         {
             removeItemsScript = "AND a.Id NOT IN( '" + string.Join("', '", removeItems.Select(EscapeSqlValue)) + "' )";
@@ -298,7 +298,7 @@ WHERE a.Key = 'RelatedEntityId'";
 
         if (isHomePage)
         {
-            orderByDateDesc = @"aeo.[Order] NULLS LAST,
+            homePageOrderBy = @"aeo.[Order] NULLS LAST,
 	CASE WHEN aeo.ArticleId IS NULL
 	THEN t.[Order]
 	ELSE aeo.[Order]
@@ -309,7 +309,7 @@ END ASC,";
        LEFT OUTER JOIN Tags t ON t.ArticleId = a.Id 
        LEFT OUTER JOIN ArticleExceptionOrder aeo ON a.Id = aeo.ArticleId 
    WHERE {where} {removeItemsScript} 
-   ORDER BY {orderByDateDesc} a.Level ASC, a.[order] ASC, a.PublishedDate 
+   ORDER BY {homePageOrderBy} a.Level ASC, a.[order] ASC, a.PublishedDate 
    DESC LIMIT {take}";
         var ret = await _baseRepoAsync.GetQueryAsync<Article>(sqlQuery);
         return ret;
@@ -968,7 +968,7 @@ FROM Themes ";
             ContentPublishingType = x.Folder.ContentPublishingType,
             Group = x.Folder.Group,
             ImageId = x.Folder.ImageId.ToString() ?? string.Empty,
-            IsDownloaded = folders.Where(o => o.Id == x.Folder.Id.ToString()).Select(@in => @in.IsDownloaded).FirstOrDefault(),
+            IsDownloaded = folders.Where(o => o.Id == x.Folder.Id.ToString()).Select(folder => folder.IsDownloaded).FirstOrDefault(),
             IsDownloading = x.Folder.IsDownloading ?? false,
             IsMasterFolder = x.Folder.IsMasterFolder,
             IsSelected = false,
@@ -1296,7 +1296,7 @@ FROM Themes ";
             {
                 if (!string.IsNullOrWhiteSpace(item.ContentPublishingType))
                 {
-                    var index = (ContentTypes)Enum.Parse(typeof(ContentTypes), item.ContentPublishingType!);
+                    var contentType = (ContentTypes)Enum.Parse(typeof(ContentTypes), item.ContentPublishingType!);
                 }
 
                 folderTimeStamps.Add(new KeyValuePair<string, string>(item.Id, item.UpdatedDate));
