@@ -291,8 +291,8 @@ namespace TalsaFen.Core.Services.Logic
                     
                     // The current folder versions are posted so the server can reply with only
                     // what changed.
-                    var fileZipX = await _httpClientService.GetFileWithPostAsync(url, post);
-                    contentIsUpdated = await HandleRetrievedData(fileZipX, CacheType.Content);
+                    var bytes = await _httpClientService.GetFileWithPostAsync(url, post);
+                    contentIsUpdated = await HandleRetrievedData(bytes, CacheType.Content);
                 }
             }
             catch (Exception exception)
@@ -327,10 +327,10 @@ namespace TalsaFen.Core.Services.Logic
             var rootParentId = (await _contentRepository.GetBasicAppInfoAsync()).RootParentId;
             var getIssueUrl = "/services/ContentEndpoint/GetNewAppContentPack/" + rootParentId;
 
-            var booo = await _httpClientService.GetFileWithPostAsync(getIssueUrl, latestFolderPublishedDate);
+            var bytes = await _httpClientService.GetFileWithPostAsync(getIssueUrl, latestFolderPublishedDate);
 
             // The new pack is installed through the minor cache path.
-            await HandleRetrievedData(booo, CacheType.Minor);
+            await HandleRetrievedData(bytes, CacheType.Minor);
         }
 
         public async Task<bool> GetUpdatedArticle()
@@ -641,9 +641,9 @@ namespace TalsaFen.Core.Services.Logic
             return installed;
         }
 
-        private async Task<bool> InstallCache(byte[] extractedFilePath)
+        private async Task<bool> InstallCache(byte[] extractedFile)
         {
-            var retrievedData = JsonSerializer.Deserialize<CacheModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
+            var retrievedData = JsonSerializer.Deserialize<CacheModel>(_fileManager.ReadTextFromBytes(extractedFile));
 
             // Only a payload marked Major replaces the major cache. Every other payload type is
             // written as a minor cache.
@@ -656,9 +656,9 @@ namespace TalsaFen.Core.Services.Logic
                 return await _contentRepository.BulkInsertUpdateMinorCache(retrievedData, _appSettings.PublicationId,true);
             }
         }
-        private async Task<bool> InstallCacheStructure(byte[] extractedFilePath)
+        private async Task<bool> InstallCacheStructure(byte[] extractedFile)
         {
-            var getTextContent = _fileManager.ReadTextFromBytes(extractedFilePath);
+            var getTextContent = _fileManager.ReadTextFromBytes(extractedFile);
             var cache = JsonSerializer.Deserialize<AppStructureModel>(getTextContent);
 
             // With the static home widget on, every incoming widget skips one issue. The two fixed
@@ -699,9 +699,9 @@ namespace TalsaFen.Core.Services.Logic
 			return await _contentRepository.BulkInsertUpdateStructureCache(cache, _appSettings.PublicationId,true);
 		}
 
-        private async Task<bool> InstallCacheContent(byte[] extractedFilePath)
+        private async Task<bool> InstallCacheContent(byte[] extractedFile)
         {
-            var retrievedData = JsonSerializer.Deserialize<IssuePacketModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
+            var retrievedData = JsonSerializer.Deserialize<IssuePacketModel>(_fileManager.ReadTextFromBytes(extractedFile));
 
             // The image save is started without being awaited, so images keep downloading while
             // the database insert runs. Any error in it is swallowed inside the method.
@@ -710,9 +710,9 @@ namespace TalsaFen.Core.Services.Logic
             return await _contentRepository.BulkInsertUpdateContentCache(retrievedData, _appSettings.PublicationId,true);
         }
 
-        private async Task<bool> InstallArticleContent(byte[] extractedFilePath)
+        private async Task<bool> InstallArticleContent(byte[] extractedFile)
         {
-            var retrievedData = JsonSerializer.Deserialize<UpdateArticleModel>(_fileManager.ReadTextFromBytes(extractedFilePath));
+            var retrievedData = JsonSerializer.Deserialize<UpdateArticleModel>(_fileManager.ReadTextFromBytes(extractedFile));
 
             // A payload that deserializes to null is skipped without an error, while the caller
             // still reports success.
