@@ -311,8 +311,7 @@ END ASC,";
    WHERE {where} {removeItemsScript} 
    ORDER BY {homePageOrderBy} a.Level ASC, a.[order] ASC, a.PublishedDate 
    DESC LIMIT {take}";
-        var ret = await _baseRepoAsync.GetQueryAsync<Article>(sqlQuery);
-        return ret;
+        return await _baseRepoAsync.GetQueryAsync<Article>(sqlQuery);
     }
 
     public async Task<Article> GetArticleTitleAndShareLinkAsync(string articleId)
@@ -617,9 +616,7 @@ FROM Themes ";
         var sqlQuery = $@"SELECT *
                 FROM LayoutWidget
                 WHERE LayoutId = '{id}'";
-        var layout = await _baseRepoAsync.GetQueryAsync<LayoutWidget>(sqlQuery);
-
-        return layout;
+        return await _baseRepoAsync.GetQueryAsync<LayoutWidget>(sqlQuery);
     }
 
     public async Task<List<BookMark>?> GetAllBookmarks()
