@@ -380,9 +380,7 @@ namespace TalsaFen.Core.Services.Logic
 
             var bytes = await _httpService.GetFileAsync(getAppInfoUrl);
 
-            var didPersistData = await PersistData(bytes, CacheType.Major);
-
-            return didPersistData;
+            return await PersistData(bytes, CacheType.Major);
         }
 
         public async Task<bool> GetMinorCacheContentAsync(bool isDownloadingInitialContent = false)
@@ -402,9 +400,7 @@ namespace TalsaFen.Core.Services.Logic
 
             var bytes = await _httpService.GetFileWithPostAsync(getAppInfoUrl, System.Text.Json.JsonSerializer.Serialize(minorCache));
 
-            var didPersistData = await PersistData(bytes, CacheType.Minor);
-
-            return didPersistData;
+            return await PersistData(bytes, CacheType.Minor);
         }
 
         /// <summary>
@@ -489,9 +485,7 @@ namespace TalsaFen.Core.Services.Logic
             var content = JsonSerializer.Serialize(new AppStructureRequestModel { Id = publicationId, ContentType = _appConfig.GetContentType, ContentRecieved = lastDownloadedtime });
             var bytes = await _httpService.GetFileWithPostAsync(getAppInfoUrl, content);
             
-            var didPersistData = await PersistData(bytes, CacheType.Structure);
-            
-            return didPersistData;
+            return await PersistData(bytes, CacheType.Structure);
         }
         /// <summary>
         /// Download Structure cache data from cloud
@@ -502,9 +496,7 @@ namespace TalsaFen.Core.Services.Logic
             var getAppInfoUrl = _configuration.GetValue<string>("Domain") + "api/App/getStructureCache/" + _appSettings.PublicationId;
 
             var bytes = await _httpService.GetFileAsync(getAppInfoUrl);
-            var didPersistData = await PersistData(bytes, CacheType.Structure);
-
-            return didPersistData;
+            return await PersistData(bytes, CacheType.Structure);
         }
         /// <summary>
         /// Download ISSUE/ISSUE Content cloud
@@ -517,9 +509,7 @@ namespace TalsaFen.Core.Services.Logic
             var getAppInfoUrl = _configuration.GetValue<string>("Domain") + "api/App/getIssueById/" + templateId;
 
             var bytes = await _httpService.GetFileAsync(getAppInfoUrl);
-            var didPersistData = await PersistData(bytes, CacheType.Content);
-            
-            return didPersistData;
+            return await PersistData(bytes, CacheType.Content);
         }
 
         public async Task<bool> GetDownloadTemplate(string templateId)
