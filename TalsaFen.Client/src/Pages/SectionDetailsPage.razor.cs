@@ -111,18 +111,18 @@ namespace TalsaFen.Client.Pages
                     // is removed afterwards so the service stops calling back into this page.
                     Action refreshHandler = async () => await Refresh();
                     _refreshService.RefreshRequested += refreshHandler;
-                    var tLoaded = Task.Run(() => _contentService.GetDownloadIssue(ArticleId));
+                    var downloadTask = Task.Run(() => _contentService.GetDownloadIssue(ArticleId));
                     // Polling with short delays keeps the page free to re-render on progress
                     // events. A faulted task also counts as completed, so this loop always ends
                     // once the download call returns or throws.
-                    while (!tLoaded.IsCompleted)
+                    while (!downloadTask.IsCompleted)
                     {
                         await Task.Delay(50);
                     }
                     _refreshService.RefreshRequested -= refreshHandler;
                     // A download that threw or stored nothing leaves the folder not downloaded, so
                     // the next visit tries again.
-                    currentFolder.IsDownloaded = tLoaded.IsCompletedSuccessfully && tLoaded.Result;
+                    currentFolder.IsDownloaded = downloadTask.IsCompletedSuccessfully && downloadTask.Result;
                 }
 
                 // The issue-level image is a fallback used only when the folder's own image gave
@@ -177,17 +177,17 @@ namespace TalsaFen.Client.Pages
             .ThenBy(x => x.Order)
             .ToList();
             await LoadSubContent(folders);
-            var arisky = await _contentRepository.GetAllChildArticlesAsync(parentId);
+            var articles = await _contentRepository.GetAllChildArticlesAsync(parentId);
 
-            if (arisky != null && arisky.Count > 0)
+            if (articles != null && articles.Count > 0)
             {
-                arisky = arisky
+                articles = articles
                 .DistinctBy(x => x.Id)
                 .OrderBy(x => x.Level)
                 .ThenBy(x => x.Order)
                 .ToList();
                 items.AddRange(
-                arisky.Select(x => new FlyoutSubmenuModel
+                articles.Select(x => new FlyoutSubmenuModel
                 {
                     Id = x.Id,
                     ParentId = x.ParentId,
@@ -232,13 +232,13 @@ namespace TalsaFen.Client.Pages
                     BgColor = itemBgColor
                 });
 
-                var arisky = await _contentRepository.GetAllChildArticlesAsync(folder.Id);
+                var articles = await _contentRepository.GetAllChildArticlesAsync(folder.Id);
 
                 // For issue content, articles keep the repository's order and are not
                 // de-duplicated.
                 if (_appConfig.GetContentType != ContentTypes.Issue)
                 {
-                    arisky = arisky
+                    articles = articles
                         .DistinctBy(x => x.Id)
                         .OrderBy(x => x.Level)
                         .ThenBy(x => x.Order)
@@ -246,7 +246,7 @@ namespace TalsaFen.Client.Pages
                 }
 
                 items.AddRange(
-                    arisky.Select(x => new FlyoutSubmenuModel
+                    articles.Select(x => new FlyoutSubmenuModel
                     {
                         Id = x.Id,
                         ParentId = x.ParentId,
