@@ -50,11 +50,11 @@ namespace TalsaFen.Client.Pages
                 {
                     // Bookmarks whose article is not in local storage come back null and are
                     // skipped, so the carousel holds only downloaded articles, in bookmark order.
-                    var bookmarkItem = await this._contentRepository.GetArticleByIdAsync(item.ArticleId)!;
+                    var bookmarkedArticle = await this._contentRepository.GetArticleByIdAsync(item.ArticleId)!;
 
-                    if (bookmarkItem != null)
+                    if (bookmarkedArticle != null)
                     {
-                        this.bookmarkArticle.Add(bookmarkItem);
+                        this.bookmarkArticle.Add(bookmarkedArticle);
                     }
                 }
 
@@ -79,7 +79,7 @@ namespace TalsaFen.Client.Pages
             }
         }
 
-        private async Task HandleTextChange(int newIndex)
+        private async Task HandleSelectedIndexChanged(int newIndex)
         {
             selectedIndex = newIndex;
             // Keeps the selected article in step with the carousel's position after a swipe.
@@ -102,7 +102,7 @@ namespace TalsaFen.Client.Pages
                 builder.OpenComponent<MudCarousel<object>>(0);
                 // The carousel opens at the index chosen from the route id, or 0 by default.
                 builder.AddAttribute(1, "SelectedIndex", selectedIndex);
-                builder.AddAttribute(4, "SelectedIndexChanged", EventCallback.Factory.Create<int>(this, HandleTextChange));
+                builder.AddAttribute(4, "SelectedIndexChanged", EventCallback.Factory.Create<int>(this, HandleSelectedIndexChanged));
                 builder.AddAttribute(5, "EnableSwipeGesture", EnableSwipeGesture);
                 builder.AddAttribute(6, "AutoCycle", false);
                 builder.AddAttribute(7, "ShowArrows", false);

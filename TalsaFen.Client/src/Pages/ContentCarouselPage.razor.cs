@@ -156,10 +156,9 @@ namespace TalsaFen.Client.Pages
                         {
                             // Falls back to the first article when ArticleId is missing or not in
                             // the issue.
-                            SelectedArticle = articles.FirstOrDefault() as Article;
+                            SelectedArticle = articles.FirstOrDefault();
                         }
-                        int foundArticleIndex = articles.IndexOf(SelectedArticle);
-                        this.SelectedIndex = foundArticleIndex;
+                        this.SelectedIndex = articles.IndexOf(SelectedArticle);
                         // Add Bookmart and Header Section Name
                         string issueName = await _contentRepository.GetFolderName(SelectedArticle.ParentId);
                         _contentService.UpdateBookmark(SelectedArticle.Id, SelectedArticle.ParentId, Id, SelectedArticle.Name);
@@ -241,10 +240,10 @@ namespace TalsaFen.Client.Pages
             {
                 if (!foundSection.IsDownloaded)
                 {
-                    var tLoaded = Task.Run(() => this._contentService.GetDownloadIssue(Id));
+                    var downloadTask = Task.Run(() => this._contentService.GetDownloadIssue(Id));
                     // Polls every 50 ms until the background download finishes, and only then
                     // marks the folder as downloaded.
-                    while (!tLoaded.IsCompleted)
+                    while (!downloadTask.IsCompleted)
                     {
                         // Pause/delay between checks (to keep the variable updated, 50 milliseconds in this case)
                         await Task.Delay(50);
@@ -257,10 +256,10 @@ namespace TalsaFen.Client.Pages
 
         private async Task GetArticlesBySelection()
         {
-            Widget showWidget = await _contentRepository.GetWidgetById(WidgetId);
+            Widget widget = await _contentRepository.GetWidgetById(WidgetId);
             // Asks for 10 widget articles and excludes the Ids already in the list. The results
             // are sorted by Level, then Order.
-            var getArticles = await _contentRepository.GetArticlesByWidgetIdAsync(showWidget.Filter, 10, articles.Select(x => x.Id).ToList(), false);
+            var getArticles = await _contentRepository.GetArticlesByWidgetIdAsync(widget.Filter, 10, articles.Select(x => x.Id).ToList(), false);
             List<Article> articleList = getArticles.OrderBy(x => x.Level).ThenBy(x => x.Order).ToList();
             articles.AddRange(articleList);
         }
@@ -292,7 +291,7 @@ namespace TalsaFen.Client.Pages
         /// Called when the carousel index changes. It updates the bookmark, header, submenu
         /// message, stored "Widget" value, current location and analytics for the new article.
         /// </summary>
-        private async Task HandleTextChange(int newIndex)
+        private async Task HandleSelectedIndexChanged(int newIndex)
         {
             // With more than two items, a jump from last to first or first to last is treated as a
             // wraparound and ignored. The selection stays at the end of the list.
@@ -367,7 +366,7 @@ namespace TalsaFen.Client.Pages
             {
                 carouselBuilder.OpenComponent<MudCarousel<object>>(1);
                 carouselBuilder.AddComponentParameter(2, "SelectedIndex", SelectedIndex);
-                carouselBuilder.AddComponentParameter(3, "SelectedIndexChanged", EventCallback.Factory.Create<int>(this, HandleTextChange));
+                carouselBuilder.AddComponentParameter(3, "SelectedIndexChanged", EventCallback.Factory.Create<int>(this, HandleSelectedIndexChanged));
                 carouselBuilder.AddComponentParameter(4, "EnableSwipeGesture", true);
                 carouselBuilder.AddComponentParameter(5, "AutoCycle", false);
                 carouselBuilder.AddComponentParameter(6, "ShowArrows", showArrows);
