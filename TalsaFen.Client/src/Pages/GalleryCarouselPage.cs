@@ -70,7 +70,7 @@ namespace TalsaFen.Client.Pages
                 rtlDirection = _appConfig.IsItArabicLanguage;
                 // Images must be collected before the re-render below, because the carousel markup
                 // is only emitted when the list is non-empty.
-                await SanitizeHTML();
+                await CollectImages();
                 // Configurations is still null during the first render, and nothing is drawn then
                 // because the list is still empty; it is set here before the re-render that first
                 // shows the carousel.
@@ -107,17 +107,17 @@ namespace TalsaFen.Client.Pages
         /// paragraphs, with the paragraph text as caption, then every img in the document, skipping
         /// one already added; a missing article leaves the list empty.
         /// </summary>
-        private async Task SanitizeHTML()
+        private async Task CollectImages()
         {
             var doc = new HtmlDocument();
             var article = await _contentRepository.GetArticleByIdAsync(ArticleId);
             if (article != null)
             {
                 doc.LoadHtml(article.Content);
-                var elementsToRemove = doc.DocumentNode.SelectNodes("//p[contains(@class, 'preview-image-container')]");
-                if (elementsToRemove != null)
+                var previewContainers = doc.DocumentNode.SelectNodes("//p[contains(@class, 'preview-image-container')]");
+                if (previewContainers != null)
                 {
-                    foreach (var element in elementsToRemove)
+                    foreach (var element in previewContainers)
                     {
                         var img = element.SelectSingleNode(".//img");
                         if (img != null)
@@ -200,7 +200,7 @@ namespace TalsaFen.Client.Pages
                             }
                         }
                         // An image is skipped only when the first pass already added it.
-                        if (elementsToRemove?.Any(x => x.SelectSingleNode(".//img") == item) != true)
+                        if (previewContainers?.Any(x => x.SelectSingleNode(".//img") == item) != true)
                         {
                             images.Add(new Image() { Id = item.Id, Source = src, Caption = item.InnerText });
                         }
