@@ -177,7 +177,7 @@ public class PickerPage : ComponentBase
     {
         (int oldIndex, int newIndex) = indices;
 
-        var desination = selectedTopics[oldIndex];
+        var movedTopic = selectedTopics[oldIndex];
         selectedTopics.RemoveAt(oldIndex);
 
         // After RemoveAt the list is one shorter, so a newIndex at or past the new Count appends
@@ -185,11 +185,11 @@ public class PickerPage : ComponentBase
         // 4, so the topic goes back to the end.
         if (newIndex < selectedTopics.Count)
         {
-            selectedTopics.Insert(newIndex, desination);
+            selectedTopics.Insert(newIndex, movedTopic);
         }
         else
         {
-            selectedTopics.Add(desination);
+            selectedTopics.Add(movedTopic);
         }
 
         await PersistTopicsOrderAsync();
