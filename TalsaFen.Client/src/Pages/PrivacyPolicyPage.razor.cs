@@ -43,10 +43,10 @@ namespace TalsaFen.Client.Pages
             {
                 // The "Policys" setting is read as JSON; privacy and terms take different fields
                 // of the same object.
-                string privacyPolicyUrl = await _contentRepository.GetSettingsForKeyAsync("Policys");
-                if(!string.IsNullOrEmpty(privacyPolicyUrl))
+                string settingsJson = await _contentRepository.GetSettingsForKeyAsync("Policys");
+                if(!string.IsNullOrEmpty(settingsJson))
                 {
-                    var policy = JsonSerializer.Deserialize<Policy>(privacyPolicyUrl);
+                    var policy = JsonSerializer.Deserialize<Policy>(settingsJson);
                     if(policy != null)
                     {
                         PrivacyPolicyUrl = policy.PrivacyPolicyUrl;
@@ -57,10 +57,10 @@ namespace TalsaFen.Client.Pages
             else if(IsPolicy.ToLower() == "contactsupport")
             {
                 // Support reads its address from the "SupportDetails" JSON instead of "Policys".
-                string privacyPolicyUrl = await _contentRepository.GetSettingsForKeyAsync("SupportDetails");
-                if (!string.IsNullOrEmpty(privacyPolicyUrl))
+                string settingsJson = await _contentRepository.GetSettingsForKeyAsync("SupportDetails");
+                if (!string.IsNullOrEmpty(settingsJson))
                 {
-                    var supportDetails = JsonSerializer.Deserialize<SupportDetails>(privacyPolicyUrl);
+                    var supportDetails = JsonSerializer.Deserialize<SupportDetails>(settingsJson);
                     if (supportDetails != null)
                     {
                         PrivacyPolicyUrl = supportDetails.ContactUsURL;
@@ -70,10 +70,10 @@ namespace TalsaFen.Client.Pages
             }
             else if(IsPolicy.ToLower() == "terms")
             {
-                string privacyPolicyUrl = await _contentRepository.GetSettingsForKeyAsync("Policys");
-                if (!string.IsNullOrEmpty(privacyPolicyUrl))
+                string settingsJson = await _contentRepository.GetSettingsForKeyAsync("Policys");
+                if (!string.IsNullOrEmpty(settingsJson))
                 {
-                    var policy = JsonSerializer.Deserialize<Policy>(privacyPolicyUrl);
+                    var policy = JsonSerializer.Deserialize<Policy>(settingsJson);
                     if (policy != null)
                     {
                         PrivacyPolicyUrl = policy.TsCsUrl;
