@@ -232,8 +232,8 @@ namespace TalsaFen.Client.Pages
         /// <summary>
         /// onarticle click
         /// </summary>
-        /// <param name="articalName"></param>
-        public async void OnArticleClick(SearchResultItem articalName)
+        /// <param name="article"></param>
+        public async void OnArticleClick(SearchResultItem article)
         {
             // Only full Internet access passes. Any other NetworkAccess value shows the alert and
             // stops.
@@ -244,12 +244,12 @@ namespace TalsaFen.Client.Pages
             }
             // The folder lookup's ParentId is used as the section id, both in the messages and in
             // the route below; with no folder it is left empty.
-            var checkFolderAvailable = await _contentRepository.CheckFolderAvailableAsync(articalName.ParentId);
+            var sectionFolder = await _contentRepository.CheckFolderAvailableAsync(article.ParentId);
             var weakModel = new WeakReferenceModel
             {
                 ShowSubMenu = true,
                 OpenSubMenuPanel = false,
-                ParentId = checkFolderAvailable?.ParentId
+                ParentId = sectionFolder?.ParentId
             };
             // The first message opens the section's submenu. The second, sent after it, loads the
             // article's container and selects the article.
@@ -259,14 +259,14 @@ namespace TalsaFen.Client.Pages
                 ShowSubMenu = false,
                 OpenSubMenuPanel = true,
                 NeedToLoadContainAgain = true,
-                ParentId = articalName.ParentId,
-                SectionParentId = checkFolderAvailable?.ParentId,
-                ArticalId = articalName.Id
+                ParentId = article.ParentId,
+                SectionParentId = sectionFolder?.ParentId,
+                ArticalId = article.Id
             };
             WeakReferenceMessenger.Default.Send(new WeakReferenceMessage(weakReferenceModel));
             // Route segments are article id, parent id, section id and then the current query,
             // escaped so that a slash, question mark or hash stays in its segment.
-            navigation.NavigateTo($"content-carousel/Issue/{articalName.Id}/{articalName.ParentId}/{checkFolderAvailable?.ParentId}/{Uri.EscapeDataString(_search)}", false);
+            navigation.NavigateTo($"content-carousel/Issue/{article.Id}/{article.ParentId}/{sectionFolder?.ParentId}/{Uri.EscapeDataString(_search)}", false);
         }
 
         private async void HandleCheck(ChangeEventArgs e)
@@ -440,14 +440,13 @@ namespace TalsaFen.Client.Pages
             // when AI mode is switched, so no rows remain under an AI answer.
             foreach (var item in localSearchResult)
             {
-                var title = item.Title;
                 builder.OpenElement(72, "div");
                 builder.AddAttribute(73, "class", "search-item theme-font-color");
                 // The foreach variable is new on each pass, so each row's click handler gets its
                 // own item.
                 builder.AddAttribute(74, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnArticleClick(item)));
                 builder.OpenElement(75, "p");
-                builder.AddContent(76, title);
+                builder.AddContent(76, item.Title);
                 builder.CloseElement();
                 builder.CloseElement();
             }
