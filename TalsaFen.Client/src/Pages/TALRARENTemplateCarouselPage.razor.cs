@@ -252,16 +252,16 @@ namespace TalsaFen.Client.Pages
         /// A null argument means no publication. Any other value must parse as a Guid, or new Guid
         /// throws FormatException.
         /// </summary>
-        public async void RefreshPublicationContent(string forcrLoad)
+        public async void RefreshPublicationContent(string publicationId)
         {
 
-            if (forcrLoad == null)
+            if (publicationId == null)
             {
                 PublicationId = null;
             }
             else
             {
-                PublicationId = new Guid(forcrLoad);
+                PublicationId = new Guid(publicationId);
             }
 
             // The list is emptied and rendered before loading so the old carousel is removed while

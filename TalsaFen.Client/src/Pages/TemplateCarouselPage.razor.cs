@@ -200,15 +200,15 @@ namespace TalsaFen.Client.Pages
         /// A null argument returns the page to the stored publication. Any other value must be GUID
         /// text, because Guid.Parse throws on anything else.
         /// </summary>
-        public async void RefreshPublicationContent(string forcrLoad)
+        public async void RefreshPublicationContent(string publicationId)
         {
-            if (forcrLoad == null)
+            if (publicationId == null)
             {
                 PublicationId = null;
             }
             else
             {
-                PublicationId = Guid.Parse(forcrLoad);
+                PublicationId = Guid.Parse(publicationId);
             }
             // Clearing first tears down the old carousel so the new publication's slides are not
             // merged into it.
