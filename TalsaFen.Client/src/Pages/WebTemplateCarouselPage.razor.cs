@@ -106,16 +106,16 @@ namespace TalsaFen.Client.Pages
         /// A null argument switches to all publications. Any other value must be a GUID string, or
         /// Guid.Parse throws a FormatException.
         /// </summary>
-        public async void RefreshContent(string forcrLoad)
+        public async void RefreshContent(string publicationId)
         {
             rerenderWidgets = true;
-            if (forcrLoad == null)
+            if (publicationId == null)
             {
                 this.PublicationId = null;
             }
             else
             {
-                this.PublicationId = Guid.Parse(forcrLoad);
+                this.PublicationId = Guid.Parse(publicationId);
             }
 
             // Trigger carousel reload
