@@ -258,8 +258,7 @@ namespace TalsaFen.Client.Pages
         // Get widgets for a specific publication or folder
         private async Task<List<Widget>> GetWidgets(string id)
         {
-            var result = await contentRepository.GetWidgetsList(id);
-            return result;
+            return await contentRepository.GetWidgetsList(id);
         }
 
         #region DRAG TO REFRESH
