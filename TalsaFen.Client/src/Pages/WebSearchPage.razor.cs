@@ -171,11 +171,11 @@ namespace TalsaFen.Client.Pages
             await InvokeAsync(StateHasChanged);
         }
 
-        public async void OnArticleClick(SearchResultItem articalName)
+        public async void OnArticleClick(SearchResultItem article)
         {
             // The article's parent folder supplies its own ParentId, which serves as the section
             // id in both messages and in the route; with no folder the section id is left empty.
-            Folder? sectionFolder = await _contentRepository.CheckFolderAvailableAsync(articalName.ParentId);
+            Folder? sectionFolder = await _contentRepository.CheckFolderAvailableAsync(article.ParentId);
 
             // The first message is sent before the second one. It updates the sub menu for the
             // section while keeping its panel closed.
@@ -194,9 +194,9 @@ namespace TalsaFen.Client.Pages
                 ShowSubMenu = false,
                 OpenSubMenuPanel = true,
                 NeedToLoadContainAgain = true,
-                ParentId = articalName.ParentId,
+                ParentId = article.ParentId,
                 SectionParentId = sectionFolder?.ParentId,
-                ArticalId = articalName.Id
+                ArticalId = article.Id
             };
 
             // Closes the search panel before the app navigates to the article.
@@ -205,7 +205,7 @@ namespace TalsaFen.Client.Pages
             // Route segments are article id, folder id, section id, then the escaped query text. For
             // example, article 7 in folder 3 of section 1, searched as "gecko", gives
             // content-carousel/Issue/7/3/1/gecko; the router unescapes the text.
-            navigation.NavigateTo($"content-carousel/Issue/{articalName.Id}/{articalName.ParentId}/{sectionFolder?.ParentId}/{Uri.EscapeDataString(_search)}", false, false);
+            navigation.NavigateTo($"content-carousel/Issue/{article.Id}/{article.ParentId}/{sectionFolder?.ParentId}/{Uri.EscapeDataString(_search)}", false, false);
         }
 
         private async void HandleCheck(ChangeEventArgs e)
