@@ -106,16 +106,16 @@ namespace TalsaFen.Client.Pages
         /// A null argument switches to all publications. Any other value must be a GUID string, or
         /// Guid.Parse throws a FormatException.
         /// </summary>
-        public async void RefreshContent(string forcrLoad)
+        public async void RefreshContent(string publicationId)
         {
             rerenderWidgets = true;
-            if (forcrLoad == null)
+            if (publicationId == null)
             {
                 this.PublicationId = null;
             }
             else
             {
-                this.PublicationId = Guid.Parse(forcrLoad);
+                this.PublicationId = Guid.Parse(publicationId);
             }
 
             // Trigger carousel reload
@@ -258,8 +258,7 @@ namespace TalsaFen.Client.Pages
         // Get widgets for a specific publication or folder
         private async Task<List<Widget>> GetWidgets(string id)
         {
-            var result = await contentRepository.GetWidgetsList(id);
-            return result;
+            return await contentRepository.GetWidgetsList(id);
         }
 
         #region DRAG TO REFRESH
