@@ -81,8 +81,7 @@ namespace TalsaFen.Client.Pages.Components
             {
                 // Highlighting runs on the already sanitized markup, so highlight elements added
                 // by the script are not removed with script nodes.
-                string highlitghedResult = await JS.InvokeAsync<string>("highlightBodyContent", content, SearchedText);
-                content = highlitghedResult;
+                content = await JS.InvokeAsync<string>("highlightBodyContent", content, SearchedText);
             }
 
             // Formats the double with the invariant culture, so CSS gets 1.2 in every locale.
@@ -396,7 +395,7 @@ namespace TalsaFen.Client.Pages.Components
                         if (innerNode.SelectSingleNode(".//a")?.Id == referenceId)
                         {
                             var divNode = innerNode.SelectSingleNode(".//div");
-                            plainReferenceText = referenceLetter.ToString() + ". " + divNode?.InnerHtml;
+                            plainReferenceText = referenceLetter + ". " + divNode?.InnerHtml;
                         }
                     }
                 }

@@ -44,8 +44,7 @@ namespace TalsaFen.Client.Pages.Components
             content = SanitizeHTML();
             if (!string.IsNullOrEmpty(SearchedText))
             {
-                var highlightedContent = await JS.InvokeAsync<string>("highlightBodyContent", content, SearchedText);
-                content = highlightedContent;
+                content = await JS.InvokeAsync<string>("highlightBodyContent", content, SearchedText);
             }
             _refreshWebHeaderService.CallRefreshZoomOptionRequested(true);
             _refreshWebHeaderService.CallRequestRefresh(true);
