@@ -150,10 +150,10 @@ namespace TalsaFen.Client.Pages.Components
             try
             {
                 // Only the first meta element is removed; any later ones stay.
-                HtmlNode mainNode = htmlDocument.DocumentNode.SelectSingleNode("//meta");
+                HtmlNode metaNode = htmlDocument.DocumentNode.SelectSingleNode("//meta");
                 HtmlNodeCollection scriptNodes = htmlDocument.DocumentNode.SelectNodes("//script");
 
-                mainNode?.Remove();
+                metaNode?.Remove();
 
                 if (scriptNodes != null)
                 {

@@ -68,9 +68,9 @@ namespace TalsaFen.Client.Pages.Components
 
                 if (_appConfig.LoginRequire)
                 {
-                    var authToken = await _contentRepository.ValidateAuthentication();
+                    var isAuthenticated = await _contentRepository.ValidateAuthentication();
 
-                    if (!authToken)
+                    if (!isAuthenticated)
                     {
                         // Both ids are put in the login route so the same article and widget can be
                         // reached again after signing in.

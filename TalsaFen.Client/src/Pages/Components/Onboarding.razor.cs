@@ -90,8 +90,8 @@ namespace TalsaFen.Client.Pages.Components
             }
             else
             {
-                var containContentType = await _localStorage.ContainKeyAsync("IsAppOpened");
-                if (!containContentType)
+                var isAppOpened = await _localStorage.ContainKeyAsync("IsAppOpened");
+                if (!isAppOpened)
                 {
                     navigationManager.NavigateTo("home");
                     await _localStorage.SetItemAsync("IsAppOpened", true);

@@ -103,9 +103,9 @@ public class TopStoryWidget : BaseWidgetViewModel
     /// </summary>
     protected async Task<bool> CheckOfflineBehaviour(string folderId)
     {
-        var isDownloaded = await _contentRepository.CheckFolderAvailableAsync(folderId);
+        var folder = await _contentRepository.CheckFolderAvailableAsync(folderId);
 
-        if (isDownloaded is { IsDownloaded: true })
+        if (folder is { IsDownloaded: true })
         {
             return true;
         }

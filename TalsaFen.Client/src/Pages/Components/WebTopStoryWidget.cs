@@ -71,11 +71,11 @@ namespace TalsaFen.Client.Pages.Components
             // Need to check the permission here.
             if (_appConfig.GetConfigurationValue<bool>("NeedPermissionValidation"))
             {
-                var article = await _contentRepository.GetFolderAsync(aticleId);
+                var folder = await _contentRepository.GetFolderAsync(aticleId);
 
-                if (article != null)
+                if (folder != null)
                 {
-                    var validated = await _contentService.ValidatePermission(article.ParentId);
+                    var validated = await _contentService.ValidatePermission(folder.ParentId);
 
                     if (!validated)
                     {
