@@ -43,10 +43,8 @@ namespace TalsaFen.Client.Shared
         {
             if (firstRender)
             {
-                string savedArticleTitle = await _localStorage.GetItemAsync<string>("BookmarkTitle");
-                ArticleTitle = savedArticleTitle;
-                string savedNote = await _localStorage.GetItemAsync<string>("BookmarkNote");
-                Note = savedNote;
+                ArticleTitle = await _localStorage.GetItemAsync<string>("BookmarkTitle");
+                Note = await _localStorage.GetItemAsync<string>("BookmarkNote");
                 // Notes are stored with "|||" in place of line breaks (see SaveBookmark), so
                 // "a|||b" is shown as two lines here.
                 if (!string.IsNullOrEmpty(Note))

@@ -45,8 +45,7 @@ namespace TalsaFen.Client.Shared
             var isSubmenu = await LocalStorage.ContainKeyAsync("SubmenuId");
             if (isSubmenu)
             {
-                var SubmenuIdValue = await LocalStorage.GetItemAsync<string>("SubmenuId");
-                parentId = SubmenuIdValue;
+                parentId = await LocalStorage.GetItemAsync<string>("SubmenuId");
             }
             
             // This follows key presence alone, so a stored null still shows the submenu.

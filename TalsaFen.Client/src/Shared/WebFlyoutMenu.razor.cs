@@ -81,8 +81,7 @@ namespace TalsaFen.Client.Shared
 
             if (submenuIdExists)
             {
-                var submenuIdJsonStr = await LocalStorage.GetItemAsync<string>("SubmenuId");
-                parentId = submenuIdJsonStr;
+                parentId = await LocalStorage.GetItemAsync<string>("SubmenuId");
             }
 
             showSubmenu = submenuIdExists;

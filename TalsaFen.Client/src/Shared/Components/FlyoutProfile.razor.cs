@@ -71,8 +71,7 @@ public class FlyoutProfile : ComponentBase, IDisposable
         // When the key is absent, profile keeps its previous value.
         if (await _localStorage.ContainKeyAsync("Profile"))
         {
-            var data = await _localStorage.GetItemAsync<ProfileModel>("Profile");
-            profile = data; 
+            profile = await _localStorage.GetItemAsync<ProfileModel>("Profile");
         }
 
         await InvokeAsync(StateHasChanged);

@@ -58,8 +58,7 @@ public class HeaderProfile : ComponentBase, IDisposable
         // A missing key leaves the current profile unchanged.
         if (await _localStorage.ContainKeyAsync("Profile"))
         {
-            var profile = await _localStorage.GetItemAsync<ProfileModel>("Profile");
-            this.profile = profile;
+            profile = await _localStorage.GetItemAsync<ProfileModel>("Profile");
         }
 
         // InvokeAsync lets the event raise a rerender from outside the renderer's dispatcher.

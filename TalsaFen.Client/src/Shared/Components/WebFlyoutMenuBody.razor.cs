@@ -473,9 +473,7 @@ public class WebFlyoutMenuBody : ComponentBase, IDisposable
 
     private async Task<bool> ValidateAuthentication()
     {
-        var result = await _contentRepository.WebValidateAuthentication();
-
-        return result;
+        return await _contentRepository.WebValidateAuthentication();
     }
 
     public void Dispose()
