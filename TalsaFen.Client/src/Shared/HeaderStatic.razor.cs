@@ -117,9 +117,9 @@ namespace TalsaFen.Client.Shared
         /// Sets the back button state and records which article or widget is showing. GoBack uses
         /// isArticle to choose its destination.
         /// </summary>
-        private async void ShowkButtonForArticlePage(bool obj, bool isArticle, string widgetId, string articleId)
+        private async void ShowkButtonForArticlePage(bool isBackButtonVisible, bool isArticle, string widgetId, string articleId)
         {
-            backButtonVisible = obj;
+            backButtonVisible = isBackButtonVisible;
             this.isArticle = isArticle;
             this.articleId = articleId;
             this.widgetId = widgetId;

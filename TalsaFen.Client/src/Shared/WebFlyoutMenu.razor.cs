@@ -105,8 +105,8 @@ namespace TalsaFen.Client.Shared
             var settingsJsonString = await _contentRepository.GetSettingsForKeyAsync("Settings");
             if(!string.IsNullOrEmpty(settingsJsonString))
             {
-                var deserializeJsonForCatalog = JsonSerializer.Deserialize<Root>(settingsJsonString);
-                parentPublicationName = deserializeJsonForCatalog.configuration.publicationName;
+                var settings = JsonSerializer.Deserialize<Root>(settingsJsonString);
+                parentPublicationName = settings.configuration.publicationName;
             }
 
 

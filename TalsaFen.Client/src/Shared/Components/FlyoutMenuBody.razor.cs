@@ -209,8 +209,8 @@ namespace TalsaFen.Client.Shared.Components
             // the user is told to connect.
             if (Microsoft.Maui.Networking.Connectivity.NetworkAccess != Microsoft.Maui.Networking.NetworkAccess.Internet)
             {
-                var availableFolder = await _helper.CheckOfflineBehaviour(flyoutMenuModel.Id!);
-                if (!availableFolder)
+                var isAvailableOffline = await _helper.CheckOfflineBehaviour(flyoutMenuModel.Id!);
+                if (!isAvailableOffline)
                 {
                     await Microsoft.Maui.Controls.Application.Current!.MainPage!.DisplayAlert("Offline", $"You appear to be offline, please connect to the internet to login", "Close");
                     return;
@@ -328,7 +328,7 @@ namespace TalsaFen.Client.Shared.Components
             // The handlers are held in locals so the same delegate instances can be removed after
             // the wait. Unsubscribing a new lambda would leave these attached.
             Action refreshHandler = async () => await Refresh();
-            Action<string, bool> completeHandler = async (string e, bool obj) => await CompleteDownload(e, obj);
+            Action<string, bool> completeHandler = async (string e, bool downloaded) => await CompleteDownload(e, downloaded);
             _refreshService.RefreshRequested += refreshHandler;
             _contentService.CompleteRequested += completeHandler;
 

@@ -178,12 +178,12 @@ public class WebFlyoutMenuBody : ComponentBase, IDisposable
     /// </summary>
     public async void HandleChange(string id)
     {
-        var item = items.FindIndex(x => x.Id == id);
-        if (item != -1)
+        var itemIndex = items.FindIndex(x => x.Id == id);
+        if (itemIndex != -1)
         {
-            items[item].IsDownloaded = false;
-            items[item].IsDownloading = false;
-            items[item].IsDownloadWaiting = false;
+            items[itemIndex].IsDownloaded = false;
+            items[itemIndex].IsDownloading = false;
+            items[itemIndex].IsDownloadWaiting = false;
         }
     }
 
@@ -450,12 +450,12 @@ public class WebFlyoutMenuBody : ComponentBase, IDisposable
         {
             var firstDownloadQueItem = downloadQue.FirstOrDefault();
 
-            var search = items.FirstOrDefault(x => x.Id == firstDownloadQueItem);
+            var queuedItem = items.FirstOrDefault(x => x.Id == firstDownloadQueItem);
 
             // IsDownloadWaiting must be cleared before the call below, or DownloadIssueClicked
             // would treat the request as a cancel and drop it. No item is downloading at this
             // point, so the request is not queued again.
-            search.IsDownloadWaiting = false;
+            queuedItem.IsDownloadWaiting = false;
 
             await InvokeAsync(StateHasChanged);
 
