@@ -107,8 +107,8 @@ namespace TalsaFen.Client.Pages
 
                     // The download runs as a separate task. The loop yields every 50 ms, which
                     // lets progress events re-render the page while it waits.
-                    var tLoaded = Task.Run(() => _contentService.GetDownloadIssue(ArticleId));
-                    while (!tLoaded.IsCompleted)
+                    var downloadTask = Task.Run(() => _contentService.GetDownloadIssue(ArticleId));
+                    while (!downloadTask.IsCompleted)
                     {
                         await Task.Delay(50);
                     }
@@ -117,7 +117,7 @@ namespace TalsaFen.Client.Pages
                     _refreshService.RefreshRequested -= refreshHandler;
                     // A download that threw or stored nothing leaves the folder not downloaded, so
                     // the next visit tries again.
-                    currentFolder.IsDownloaded = tLoaded.IsCompletedSuccessfully && tLoaded.Result;
+                    currentFolder.IsDownloaded = downloadTask.IsCompletedSuccessfully && downloadTask.Result;
                 }
                 // Falls back to the issue's own image when the folder had none. This runs after
                 // any download, so newly stored data can supply it.

@@ -122,7 +122,7 @@ public interface IContentRepository
     /// <summary>
     /// The second argument is the value stored under the key.
     /// </summary>
-    Task SetSettingsForKeyAsync(string key, string size);
+    Task SetSettingsForKeyAsync(string key, string value);
 
     Task<bool> UpdateTopicAsync(Topic topic);
 

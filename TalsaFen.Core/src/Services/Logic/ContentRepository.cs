@@ -100,11 +100,11 @@ public class ContentRepository(IBaseRepositoryAsync baseRepoAsync, IRefreshInsta
         return settings.Count < 1 ? string.Empty : settings.FirstOrDefault()?.Value ?? string.Empty;
     }
 
-    public async Task SetSettingsForKeyAsync(string key, string size)
+    public async Task SetSettingsForKeyAsync(string key, string value)
     {
         await ExecuteSQLCommandAsync("DELETE FROM Settings WHERE [Key] = '" + EscapeSqlValue(key) + "'");
         var query = $@"INSERT INTO Settings ([Id], [Key], [Value])
-VALUES('{Guid.NewGuid()}', '{EscapeSqlValue(key)}', '{EscapeSqlValue(size)}')";
+VALUES('{Guid.NewGuid()}', '{EscapeSqlValue(key)}', '{EscapeSqlValue(value)}')";
         await ExecuteSQLCommandAsync(query);
     }
 
